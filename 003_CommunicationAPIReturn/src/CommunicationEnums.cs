@@ -1,0 +1,68 @@
+using System;
+using Utilities.EnumExtension;
+
+namespace Communication.APIReturn
+{
+    public enum TalderoCommLoginStatus
+    {
+        [Description(String = "not found")]notFound = 0,
+        [Description(String = "logged")]logged = 1,
+        [Description(String = "deleted")]deleted = 2,
+        [Description(String = "inactivated")]inactivated = 3,
+        /// <summary>
+        /// Marked as the default description, so it is the fallback when a value has no other
+        /// match; the -999 value keeps it apart from the real states.
+        /// </summary>
+        [Description(String = "unknown", IsDefault = true)]unknown = -999,
+    }
+
+    public enum TalderoDriverAvailability
+    {
+        OnJob   = 0,
+        OffJob  = 1,
+    }
+
+    public enum TalderoDriverStatus
+    {
+        Available   = 0,
+        Unavailable = 1,
+    }
+
+    public enum TalderoConnectionType
+    {
+        PSTN,
+        VoIP,
+        Unknown
+    };
+
+	/// <summary>
+	/// The codes fall into numbered bands of one hundred, so a new code belongs in the band for its
+	/// kind.
+	/// </summary>
+	public enum ResponseCode
+	{
+		UnexpectedState = 201,
+		ApplicationVersionNotSupported = 202,
+		Notfound = 300,
+		CannotDelete = 301,
+		CannotUpdate = 302,
+		AlreadyExist = 303,
+		NoService = 400,
+		NotAllowedToHail = 401,
+		CannotAccept = 402,
+		ExternalSystemNotInTrip = 500,
+		ExternalSystemAlreadyPaired = 501,
+		MissingParameter = 800,
+		ParameterValueOutOfRangeOrInvalid = 801,
+		NotSupported = 998,
+		InternalError = 999
+	}
+
+    public enum TalderoPaymentOptionType
+    {
+        /// <summary>
+        /// The description holds the numeric value as text, matching the underlying value.
+        /// </summary>
+        [Description(String = "0")] creditCard = 0,
+    };
+}

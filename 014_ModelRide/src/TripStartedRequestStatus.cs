@@ -1,0 +1,14 @@
+namespace Model.Ride
+{
+    /// <summary>
+    /// noTripOnRideMerchant is value 0, the default of an unset status.
+    /// </summary>
+    public enum TripStartedRequestStatus
+    {
+        noTripOnRideMerchant,
+        internalError,
+        connectionError,
+        timeout,
+        unknown
+    }
+}

@@ -1,5 +1,5 @@
 using System;
-using Utilities.EnumExtension;
+using static Utilities.EnumExtension;
 
 namespace Communication.APIReturn
 {
@@ -14,12 +14,18 @@ namespace Communication.APIReturn
         /// match; the -999 value keeps it apart from the real states.
         /// </summary>
         [Description(String = "unknown", IsDefault = true)]unknown = -999,
+        [Description(String = "logged")]Logged = logged,
+        [Description(String = "logged")]success = logged,
     }
 
     public enum TalderoDriverAvailability
     {
         OnJob   = 0,
         OffJob  = 1,
+        Yes     = OnJob,
+        No      = OffJob,
+        onJob   = OnJob,
+        offJob  = OffJob,
     }
 
     public enum TalderoDriverStatus
@@ -55,7 +61,21 @@ namespace Communication.APIReturn
 		MissingParameter = 800,
 		ParameterValueOutOfRangeOrInvalid = 801,
 		NotSupported = 998,
-		InternalError = 999
+		InternalError = 999,
+		notFound = Notfound,
+		invalidParameter = ParameterValueOutOfRangeOrInvalid,
+		internalError = InternalError,
+		appNotSupported = ApplicationVersionNotSupported,
+		appVersionNotSupported = ApplicationVersionNotSupported,
+		alreadyInUse = AlreadyExist,
+		Missing_arguments = MissingParameter,
+		Driver_already_paired = CannotAccept,
+		Ride_merchant_not_found = ExternalSystemNotInTrip,
+		Ride_is_canceled = 403,
+		phone_number_maximum_error_point = 404,
+		Server_error_toll = 405,
+		ride_status_change = 406,
+		toll_location_not_found = 407
 	}
 
     public enum TalderoPaymentOptionType
@@ -64,5 +84,6 @@ namespace Communication.APIReturn
         /// The description holds the numeric value as text, matching the underlying value.
         /// </summary>
         [Description(String = "0")] creditCard = 0,
+        [Description(String = "0")] card = creditCard,
     };
 }

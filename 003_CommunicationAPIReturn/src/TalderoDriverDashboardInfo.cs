@@ -95,7 +95,11 @@ namespace Communication.APIReturn
             Arrived,
             OnRide,
             Finished,
-            Unknown
+            Unknown,
+            NewRide = Confirmed,
+            DriverArrived = Arrived,
+            TripStarted = OnRide,
+            NoRide = Finished
         }
 
         [JsonProperty("ride_status",Required=Required.Always)]

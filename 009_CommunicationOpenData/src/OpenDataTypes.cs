@@ -37,6 +37,8 @@ namespace Communication.OpenData
         None = 0,
         Taxi = 0x01,            //Taxi
         ForHire = 0x02,         //FHV
+        medallion = Taxi,
+        FHV = ForHire,
     }
 
     /// <summary>
@@ -49,6 +51,9 @@ namespace Communication.OpenData
         OwnerMustDrive = 0x1,
         NamedDriver = 0x2,
         ForHire = 0x3,
+        medallion = OwnerMustDrive,
+        medallionNamed = NamedDriver,
+        standard = ForHire,
     }
 
     /// <summary>
@@ -60,6 +65,9 @@ namespace Communication.OpenData
     {
         Regular = 0x0,
         Hybrid = 0x1,
-        WheelchairAccessible = 0x2
+        WheelchairAccessible = 0x2,
+        standard = Regular,
+        HYB = Hybrid,
+        WAV = WheelchairAccessible
     }
 }

@@ -272,6 +272,12 @@ namespace Utilities
         Unauthorized,
         NotFound,
         Timeout,
-        Unknown
+        Unknown,
+        internalError = InternalError,
+        connectionError = ConnectionError,
+        noInternet = ConnectionError,
+        timeout = Timeout,
+        rideNotFound = NotFound,
+        Success = NoError
     }
 }

@@ -1,4 +1,4 @@
-using Utilities.EnumExtension;
+using static Utilities.EnumExtension;
 
 namespace Taldero.Common 
 {

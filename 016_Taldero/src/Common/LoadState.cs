@@ -9,6 +9,9 @@ namespace Taldero.Common
 		Loading,
 		Loaded,
 		NotFound,
-		Error
+		Error,
+		NoData = Idle,
+		NotLoaded = NotFound,
+		Failure = Error
 	}
 }

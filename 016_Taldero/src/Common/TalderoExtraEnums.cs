@@ -1,4 +1,4 @@
-using Utilities.EnumExtension;
+using static Utilities.EnumExtension;
 
 namespace Taldero.Common 
 {
@@ -12,6 +12,12 @@ namespace Taldero.Common
 
 		[DescriptionAttribute(String = "fixed")]
 		Fixed = 1,
+
+		[DescriptionAttribute(String = "metered")]
+		Standard = Metered,
+
+		[DescriptionAttribute(String = "metered")]
+		regular = Metered,
 	}
 	/// <summary>
 	/// Values 100 and 200 keep these out of the range of the Common enum ordinals; the strings
@@ -24,6 +30,14 @@ namespace Taldero.Common
 
 		[DescriptionAttribute(String = "NYC For Hire Driver")]
 		NYCForHireDriver = 200,
+
+		[DescriptionAttribute(String = "NYC Taxi Driver")]
+		taxi = NYCTaxiDriver,
+
+		[DescriptionAttribute(String = "NYC For Hire Driver")]
+		FHV = NYCForHireDriver,
+
+		Invalid = 0,
 	}
 
 	/// <summary>
@@ -36,5 +50,10 @@ namespace Taldero.Common
 
 		[DescriptionAttribute(String = "NYC Green Taxi")]
 		NYCGreenCab = 200,
+
+		[DescriptionAttribute(String = "NYC Yellow Taxi")]
+		taxi = NYCYellowCab,
+
+		Invalid = 0,
 	}
 }

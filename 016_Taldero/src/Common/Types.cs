@@ -1,5 +1,5 @@
 using System;
-using Utilities.EnumExtension;
+using static Utilities.EnumExtension;
 
 namespace Common
 {

@@ -439,12 +439,12 @@ namespace Model.Ride
             dropReference2 = dashboardRideInfo.dropOffReference2;
             pickupTime = dashboardRideInfo.pickupDate;
             // get stops
-            stops = dashboardRideInfo.stops.Select(t => new TalderoAcceptRideResponse.Stop {
+            stops = dashboardRideInfo.stops?.Select(t => new TalderoAcceptRideResponse.Stop {
                 location_name = t.locationName,
                 location = t.location,
                 lat = t.geo.latitude,
                 lon = t.geo.longitude,
-                reference = new TalderoAcceptRideResponse.Reference {
+                reference = t.reference == null ? null : new TalderoAcceptRideResponse.Reference {
                     address = t.reference.address,
                     reference1 = t.reference.reference1,
                     reference2 = t.reference.reference2,

@@ -111,8 +111,7 @@ namespace Communication.PubSub
             TalderoLogger.Verbose("PubSub", "--------------------- Network Connected! ");
             Taldero.Diagnostic.Debug("--------------------- Network Connected! ");
 
-            // Only a transition from disconnected restarts, but nothing shown sets
-            // isNetworkConnected to false, so this branch may not run after startup.
+            // Only a transition from disconnected restarts.
             if (shouldStartClient == true && isNetworkConnected == false)
             {
                 TalderoLogger.Verbose("PubSub", "--------------------- It will start PubSub "); 
@@ -150,6 +149,7 @@ namespace Communication.PubSub
             Taldero.Diagnostic.Debug("--------------------- Network Disconnected! ");
             Taldero.Diagnostic.Debug("--------------------- It will stop PubSub "); 
 
+            isNetworkConnected = false;
             stopClient();
         }
 
@@ -181,23 +181,26 @@ namespace Communication.PubSub
                             setAvailable(true);
                             break;
 
-                        // Any lost subscription marks the client unavailable and starts a new
-                        // resubscribe loop under a new stamp, which ends the previous loop.
+                        // Any lost subscription marks the client unavailable and, while a user is
+                        // logged in, starts a new resubscribe loop under a new stamp.
                         case PNStatusCategory.PNDisconnectedCategory:
                             //PNDisconnectedCategory -- Return for operation complete, but client is not subscribed to any channel
 
                             setAvailable(false);
-                            startClient();
+                            if (shouldStartClient == true)
+                                startClient();
                             break;
 
                         case PNStatusCategory.PNUnexpectedDisconnectCategory:
                             setAvailable(false);
-                            startClient();
+                            if (shouldStartClient == true)
+                                startClient();
                             break;
 
                         case PNStatusCategory.PNAccessDeniedCategory:
                             setAvailable(false);
-                            startClient();
+                            if (shouldStartClient == true)
+                                startClient();
                             break;
 
                         //PNTimeoutCategory -- Cannot connect to origin. Either page load or AJAX request

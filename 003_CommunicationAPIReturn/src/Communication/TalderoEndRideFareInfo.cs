@@ -74,9 +74,8 @@ namespace Communication
                      
             double val;                   
                 
-            // NumberStyles.None accepts digits only, so "12.5" or "-3" fail here and distance
-            // stays null instead of throwing.
-            if(double.TryParse(json["distance"], NumberStyles.None, CultureInfo.InvariantCulture, out val))
+            // A value that is not a number leaves distance null instead of throwing.
+            if(double.TryParse(json["distance"], NumberStyles.Float, CultureInfo.InvariantCulture, out val))
                 this.distance =  val;
 
             // The invariant culture fixes the decimal separator as '.', so "12.50" parses the same

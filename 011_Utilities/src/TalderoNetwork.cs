@@ -101,15 +101,18 @@ namespace Utilities
             byte[] body = await fetch(message, onFailure, timeoutInSeconds).ConfigureAwait(false);
             if (body == null)
                 return default(T);
+            T ret = default(T);
             try
             {
-                return JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(body));
+                ret = JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(body));
             }
             catch (JsonException)
             {
-                onFailure?.Invoke(FailureReason.InternalError);
-                return default(T);
             }
+            // An empty reply, or one that is not the JSON asked for, is the server's fault.
+            if (ret == null)
+                onFailure?.Invoke(FailureReason.InternalError);
+            return ret;
         }
 
         /// <summary>

@@ -50,14 +50,15 @@ namespace Utilities
         }
 
         /// <summary>
-        /// Appends the parameters to the URL, which ends in '?' or already holds a query.
-        /// Returns the default of T after calling onFailure.
+        /// Appends the parameters to the URL, which ends in '?' or already holds a query; the
+        /// callers encode the values that need it. Returns the default of T after calling
+        /// onFailure.
         /// </summary>
         public static Task<T> doGetFromUrl<T>(string url, Dictionary<string, string> parms, Action<FailureReason> onFailure, int timeoutInSeconds)
         {
             if (parms != null && parms.Count > 0)
                 url += (url.Contains("?") ? (url.EndsWith("?") || url.EndsWith("&") ? "" : "&") : "?")
-                    + string.Join("&", parms.Select(p => p.Key + "=" + WebUtility.UrlEncode(p.Value)));
+                    + string.Join("&", parms.Select(p => p.Key + "=" + p.Value));
             return send<T>(new HttpRequestMessage(HttpMethod.Get, redirect(url)), onFailure, timeoutInSeconds);
         }
 

@@ -123,9 +123,9 @@ namespace Driver.Tests.Core
 			Environment.SetEnvironmentVariable("TALDERO_SERVER", origin + "/");
 			Answer(200, "{\"status\":\"1\",\"response\":\"ok\",\"response_code\":\"0\"}");
 			var ret = await TalderoNetwork.doGetFromUrl<TalderoCommReturn<object>>("https://pilot.example/api/v1/driver/info/boston?driver_license=X",
-				new Dictionary<string, string> { { "name", "A B&C" } }, null, 10).WaitAsync(TimeSpan.FromSeconds(15));
+				new Dictionary<string, string> { { "name", "A%20B%26C" } }, null, 10).WaitAsync(TimeSpan.FromSeconds(15));
 			Assert.True(ret.success);
-			Assert.Equal("GET /api/v1/driver/info/boston?driver_license=X&name=A+B%26C", seen);
+			Assert.Equal("GET /api/v1/driver/info/boston?driver_license=X&name=A%20B%26C", seen);
 			Assert.Equal("status True", PostForm("https://pilot.example/api/v1/driver/user/login"));
 			Assert.Equal("POST /api/v1/driver/user/login", seen);
 		}

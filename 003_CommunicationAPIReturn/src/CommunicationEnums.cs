@@ -38,7 +38,8 @@ namespace Communication.APIReturn
     {
         PSTN,
         VoIP,
-        Unknown
+        Unknown,
+        Phone = PSTN, CallableNumber = PSTN, VoiceCall = VoIP
     };
 
 	/// <summary>

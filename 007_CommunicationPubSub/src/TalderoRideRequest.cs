@@ -42,7 +42,9 @@ namespace Communication.PubSub
             Unknown,
             Invalid,
             Between,
-            Corner
+            Corner,
+            flightNumber,
+            accomodationName
         }
 
         public ReferenceType pickupReferenceType { get; private set; }

@@ -8,7 +8,6 @@ using Android.Views;
 using Android.Widget;
 using Android.OS;
 using Com.Freshchat.Consumer.Sdk;
-using Com.Freshchat.Consumer.Sdk.Exception;
 using Model;
 using driver.v2.Droid;
 

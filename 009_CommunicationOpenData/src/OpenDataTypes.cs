@@ -54,6 +54,7 @@ namespace Communication.OpenData
         medallion = OwnerMustDrive,
         medallionNamed = NamedDriver,
         standard = ForHire,
+        For_Hire = ForHire,
     }
 
     /// <summary>

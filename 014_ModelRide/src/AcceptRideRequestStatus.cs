@@ -10,6 +10,9 @@ namespace Model.Ride
         internalError,
         connectionError,
         timeout,
-        unknown
+        unknown,
+        success,
+        CouldNotAccept = alreadyAccepted, CouldNotReachServer = connectionError, CouldNotSendRequest = timeout, CouldNotReachSimulator = unknown, NoResponseFromSimulator = internalError,
+        failWrongRideId = alreadyAccepted, failNetworkError = connectionError, failTimeouted = timeout, failHTTPComm = unknown, failParsingResult = internalError
     }
 }

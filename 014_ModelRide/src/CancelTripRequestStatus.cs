@@ -8,6 +8,8 @@ namespace Model.Ride
         internalError,
         connectionError,
         timeout,
-        unknown
+        unknown,
+        BAD_DATA_RECIEVED,
+        SERVER_ERROR = internalError, COULD_NOT_REACH_SERVER = connectionError, UNAUTHORIZED = unknown
     }
 }

@@ -9,6 +9,7 @@ namespace Model.Ride
         internalError,
         connectionError,
         timeout,
-        unknown
+        unknown,
+        RideCanceled = rideIsCanceled, CommunicationError = connectionError, ServerFailure = internalError, ServerTimedOut = timeout, Unknown = unknown
     }
 }

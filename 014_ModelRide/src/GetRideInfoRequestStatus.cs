@@ -8,6 +8,8 @@ namespace Model.Ride
         internalError,
         connectionError,
         timeout,
-        unknown
+        unknown,
+        Success,
+        NetworkError = connectionError, Unknown = unknown, CommunicationError = internalError
     }
 }

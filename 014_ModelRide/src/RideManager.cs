@@ -1135,7 +1135,8 @@ namespace Model.Ride
             internalError,
             connectionError,
             timeout,
-            unknown
+            unknown,
+            noLinesAvailable = linesAreBusy, invalidData = linesAreBusy
         }
 
         public void getRiderNumber(
@@ -1208,7 +1209,9 @@ namespace Model.Ride
             internalError,
             connectionError,
             timeout,
-            unknown
+            unknown,
+            missingDriverId = driverNotFound, missingTollId = tollNotFound, missingRideData = rideNotFound,
+            cantConnectToServerDNS = connectionError, cantConnectToServerTimeOut = timeout, genericError = unknown, notParsable = internalError
         }
 
         public void addToll(

@@ -8,6 +8,9 @@ namespace Model.Ride
         internalError,
         connectionError,
         timeout,
-        unknown
+        unknown,
+        Success,
+        NetworkError = connectionError, Unknown = unknown, CommunicationError = internalError,
+        connectionErrorDNS = connectionError, connectionErrorTimeout = timeout, generalError = unknown, notParsable = internalError
     }
 }

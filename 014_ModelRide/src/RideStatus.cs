@@ -10,5 +10,7 @@ namespace Model.Ride
         DriverArrived,
         TripStarted,
         PaymentIsPending,
+        OnDemand = NoRide, Assigned = NewRide, Picked = DriverArrived, Arrived = TripStarted, PendingPayment = PaymentIsPending,
+        heading = NewRide, inProgress = DriverArrived,
     }
 }

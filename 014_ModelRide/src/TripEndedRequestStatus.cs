@@ -8,6 +8,7 @@ namespace Model.Ride
         internalError,
         connectionError,
         timeout,
-        unknown
+        unknown,
+        connectionErrorDNS = connectionError, connectionErrorTimeout = timeout, generalError = unknown, notParsable = internalError
     }
 }

@@ -9,6 +9,7 @@ namespace Model.Ride
         internalError,
         connectionError,
         timeout,
-        unknown
+        unknown,
+        RideNotStarted = noTripOnRideMerchant, CommunicationError = connectionError, ServerFailure = internalError, ServerTimedOut = timeout, Unknown = unknown
     }
 }

@@ -12,7 +12,8 @@ namespace Model.User
         /// <summary>
         /// appNotSupported is 0, the default of an uninitialized LoginStatus, not unknown.
         /// </summary>
-        appNotSupported, notFound, logged, deleted, inactivated, timeout, internalError, connectionError, unknown = -999
+        appNotSupported, notFound, logged, deleted, inactivated, timeout, internalError, connectionError, unknown = -999,
+        Success = logged, NotSameApp = appNotSupported, InvalidUserNamePassword = notFound, UserDeleted = deleted, UserNotActive = inactivated, NetworkError = connectionError, Unknown = unknown, CommunicationError = internalError
     }
 
     /// <summary>
@@ -41,7 +42,8 @@ namespace Model.User
 
     public enum CheckInfoForNewDriverStatus
     {
-        emailAlreadyInUse, phoneAlreadyInUse, invalidNumber, internalError, connectionError, timeout, unknown
+        emailAlreadyInUse, phoneAlreadyInUse, invalidNumber, internalError, connectionError, timeout, unknown,
+        EmailAlreadInUse = emailAlreadyInUse, MobileAlreadInUse = phoneAlreadyInUse, DataWasInvalid = invalidNumber, CouldNotReachServers = connectionError, DeadServer = timeout, AbnormalReply = unknown, CouldNotUnderstandServers = internalError
     }
 
     public enum UpdateDriverPictureStatus
@@ -56,17 +58,19 @@ namespace Model.User
 
     public enum UpdateVehicleProfileStatus
     {
-        internalError, connectionError, timeout, unknown
+        internalError, connectionError, timeout, unknown,
+        Timeout = timeout, NetworkError = connectionError, Invalid = internalError, ProtocolError = unknown
     }
 
     public enum UpdateDriverPaymentInfoStatus
     {
-        driverNotFound, internalError, connectionError, timeout, unknown
+        driverNotFound, internalError, connectionError, timeout, unknown,
+        DriverNotFound = driverNotFound, CouldNotReachServers = connectionError, DeadServer = timeout, AbnormalReply = unknown, CouldNotUnderstandServers = internalError
     }
 
     public enum GetDriverPaymentInfoStatus
     {
-        notFound, internalError, connectionError, timeout, unknown
+        notFound, internalError, connectionError, timeout, unknown, Success
     }
 
     public enum UpdateDriverPasswordStatus
@@ -89,12 +93,15 @@ namespace Model.User
 
     public enum GetDashboardStatus
     {
-        internalError, connectionError, timeout, unknown
+        internalError, connectionError, timeout, unknown, Success,
+        NetworkError = connectionError, Unknown = unknown, CommunicationError = internalError
     }
 
     public enum GetAreasAndCategoriesStatus
     {
-        internalError, connectionError, timeout, unknown
+        internalError, connectionError, timeout, unknown,
+        CouldNotReachServers = connectionError, DeadServer = timeout, AbnormalReply = unknown, CouldNotUnderstandServers = internalError,
+        NetworkError = connectionError, Timeout = timeout, ProtocolError = unknown, Invalid = internalError
     }
 
     /// <summary>
@@ -102,7 +109,10 @@ namespace Model.User
     /// </summary>
     public enum OnOffJobStatus
     {
-        appVersionNotSupported, internalError, connectionError, timeout, unknown
+        appVersionNotSupported, internalError, connectionError, timeout, unknown, success,
+        Offline = timeout, CannotConectToInternet = connectionError, CommunicationError = unknown, ServerError = internalError,
+        failAppNotSupported = appVersionNotSupported, failNetworkError = connectionError, failTimeouted = timeout, failHTTPComm = unknown, failParsingResult = internalError,
+        Deprecated = appVersionNotSupported, ServerStopped = connectionError, Timeout = timeout, ProtocolError = unknown, Invalid = internalError
     }
 
     public enum GetDriverReviewStatus

@@ -13,6 +13,7 @@ using driver.v2.Droid.Activities.Base;
 using driver.v2.Droid.Activities.MainInterface;
 using driver.v2.Droid.Utils;
 using Model;
+using Ride = Model.Ride;
 using Utilities;
 using Taldero.Common;
 using static Taldero.Diagnostic;
@@ -194,7 +195,7 @@ namespace driver.v2.Droid.Activities
 
         private void DriverMissedRequest()
         {
-            RestartActivity(typeof(MainInterface.OnlineActivity));
+            RestartActivity(typeof(OnlineActivity));
         }
 
         private void DriverAcceptedRequest()
@@ -252,7 +253,7 @@ namespace driver.v2.Droid.Activities
                                         ShowAlert("Could not Accept the trip", "Sorry! Another Taldero Driver took the Ride!",
                                             () =>
                                             {
-                                                RestartActivity(typeof(MainInterface.OnlineActivity));
+                                                RestartActivity(typeof(OnlineActivity));
                                             });
 
                                         break;
@@ -261,7 +262,7 @@ namespace driver.v2.Droid.Activities
                                         ShowAlert("Couldn't Accept the Ride", "Could not reach our servers. Check your internet connection. (APRVC059)",
                                             () =>
                                             {
-                                                RestartActivity(typeof(MainInterface.OnlineActivity));
+                                                RestartActivity(typeof(OnlineActivity));
                                             });
 
                                         break;
@@ -270,7 +271,7 @@ namespace driver.v2.Droid.Activities
                                         ShowAlert("Communication Error", "Could not talk to our servers. Please Try again. (APRVC063)",
                                             () =>
                                             {
-                                                RestartActivity(typeof(MainInterface.OnlineActivity));
+                                                RestartActivity(typeof(OnlineActivity));
                                             });
                                         break;
 
@@ -280,7 +281,7 @@ namespace driver.v2.Droid.Activities
                                         ShowAlert("Internal Error", string.Format("Accept a Ride returned an unexpected value ({0}). (APRVC066)", failure),
                                             () =>
                                             {
-                                                RestartActivity(typeof(MainInterface.OnlineActivity));
+                                                RestartActivity(typeof(OnlineActivity));
                                             });
                                         break;
                                 }
@@ -473,8 +474,8 @@ namespace driver.v2.Droid.Activities
 
             // Cleanup runs last so it applies to whichever pickup and drop-off text was chosen
             // above.
-            addressLbl.Text = AddressService.CleanUpAddress(addressLbl.Text, override_city_shortname: true);
-            dropoffAddressLbl.Text = AddressService.CleanUpAddress(dropoffAddressLbl.Text, override_city_shortname: true);
+            addressLbl.Text = AddressService.CleanUpAddress(addressLbl.Text, true);
+            dropoffAddressLbl.Text = AddressService.CleanUpAddress(dropoffAddressLbl.Text, true);
 
         }
 
@@ -543,7 +544,7 @@ namespace driver.v2.Droid.Activities
             {
                 StopPlayer();
                 timer.Stop();
-                RestartActivity(typeof(MainInterface.OnlineActivity));
+                RestartActivity(typeof(OnlineActivity));
             };
 
 

@@ -15,10 +15,9 @@ using Communication.PubSub;
 using driver.v2.Droid.Activities.Base;
 using driver.v2.Droid.Activities.VoiceCall;
 using driver.v2.Droid.CustomViews;
-using driver.v2.Droid.CustomViews.Base;
-using driver.v2.Droid.CustomViews.PercentageBar.BasicPercentageBar;
 using driver.v2.Droid.Services;
 using Model;
+using Ride = Model.Ride;
 using Utilities;
 using Taldero;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
@@ -576,7 +575,7 @@ namespace driver.v2.Droid.Activities
 
         }
 
-        protected void HideSoftKeyboard(Activity activity)
+        protected void HideSoftKeyboard(Android.App.Activity activity)
         {
             var inputMethodManager = Application.GetSystemService(Context.InputMethodService) as InputMethodManager;
             var view = activity.CurrentFocus;

@@ -7,8 +7,6 @@ using Android.Views;
 using AndroidX.AppCompat.App;
 using driver.v2.Droid.Services;
 using Android.Views.InputMethods;
-using driver.v2.Droid.CustomViews.Base;
-using driver.v2.Droid.CustomViews.testCode;
 using driver.v2.Droid.CustomViews;
 using Android.Graphics;
 

@@ -10,8 +10,11 @@ namespace Taldero.Common
 		Loaded,
 		NotFound,
 		Error,
+		Found,
 		NoData = Idle,
 		NotLoaded = NotFound,
-		Failure = Error
+		Failure = Error,
+		Missing = NotFound,
+		NotProvided = Idle
 	}
 }

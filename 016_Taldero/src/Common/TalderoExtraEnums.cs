@@ -18,6 +18,9 @@ namespace Taldero.Common
 
 		[DescriptionAttribute(String = "metered")]
 		regular = Metered,
+
+		[DescriptionAttribute(String = "metered")]
+		Meter = Metered,
 	}
 	/// <summary>
 	/// Values 100 and 200 keep these out of the range of the Common enum ordinals; the strings
@@ -53,6 +56,12 @@ namespace Taldero.Common
 
 		[DescriptionAttribute(String = "NYC Yellow Taxi")]
 		taxi = NYCYellowCab,
+
+		[DescriptionAttribute(String = "NYC Yellow Taxi")]
+		YellowMedallion = NYCYellowCab,
+
+		[DescriptionAttribute(String = "NYC Green Taxi")]
+		GreenMedallion = NYCGreenCab,
 
 		Invalid = 0,
 	}

@@ -18,8 +18,6 @@ using Android.Views;
 using driver.v2.Droid.Common.Constants;
 using Communication.FenleNia;
 
-using Plugin.CurrentActivity;
-
 using Model;
 using Model.Ride;
 using Model.User;
@@ -518,7 +516,7 @@ namespace driver.v2.Droid.Activities.Authentication
 
         private void InitFreshChat() 
         {
-            driver.v2.Droid.Common.FreshchatManager.Init();
+            driver.v2.Droid.FreshchatManager.Init();
         }
 
        

@@ -228,7 +228,7 @@ namespace driver.v2.Droid.Activities.MainInterface
             Singleton.driver.userManager.updateVehicleProfile(data, ShowUpdateVehicleProfileReason,
                () => Singleton.driver.userManager.onJob(
                     TalderoDataStore.userId,
-                    ShowAvailabilityReason));
+                    ShowAvailabilityReason, null));
         }
 
         private bool ValidFields()
@@ -330,7 +330,7 @@ namespace driver.v2.Droid.Activities.MainInterface
                     return;
 
                 ThreadPool.QueueUserWorkItem(o =>
-                    Singleton.driver.userManager.GetVehicleInfo(license)
+                    Singleton.driver.userManager.GetVehicleInfo(license, null)
                 );
             });
         }

@@ -5,7 +5,7 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Android.Preferences;
-using Cocosw.BottomSheetActions;
+using Calratix.BottomSheetActions;
 
 namespace driver.v2.Droid.Activities.MainInterface
 {

@@ -11,7 +11,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AndroidX.CardView.Widget;
-using Com.OneSignal;
 using driver.v2.Droid.CustomViews;
 using driver.v2.Droid.Services;
 using driver.v2.Droid.Utils;

@@ -10,7 +10,7 @@ using Com.Sothree.Slidinguppanel;
 using Android.Widget;
 using Android.Graphics;
 using Android.Locations;
-using Cocosw.BottomSheetActions;
+using Calratix.BottomSheetActions;
 using Android.Views;
 using driver.v2.Droid.Services;
 using driver.v2.Droid.Activities.VoiceCall;
@@ -21,12 +21,10 @@ using Model.Ride;
 using Model.User;
 using Model;
 using Communication.PubSub;
-using Plugin.Geolocator;
 using driver.v2.Droid.CustomViews;
 using com.here.flexpolyline;
 using driver.v2.Droid.Activities.Trip;
 using Communication.OpenData;
-using driver.v2.Droid.util;
 using Taldero.Common;
 using Communication.APIReturn;
 
@@ -283,7 +281,7 @@ namespace driver.v2.Droid.Activities.MainInterface
 
             // Cleanup runs on the already formatted text, so it must come after
             // RepresentAddressForDriver and UseNyc.
-            addressField.Text = AddressService.CleanUpAddress(addressField.Text, useShortAddress: true);
+            addressField.Text = AddressService.CleanUpAddress(addressField.Text, true);
         }
 
         void FillAddressFields2(string address, string referenceAddress, string reference1, string reference2, string referenceType)
@@ -294,7 +292,7 @@ namespace driver.v2.Droid.Activities.MainInterface
                 addressService.RepresentAddressForDriver(address, referenceAddress, referenceType)
             );
 
-            addressField2.Text = AddressService.CleanUpAddress(addressField2.Text, useShortAddress: true);
+            addressField2.Text = AddressService.CleanUpAddress(addressField2.Text, true);
         }
 
         /// <summary>

@@ -13,19 +13,13 @@ using System.Threading;
 
 using Model;
 using Calligraphy;
-using Plugin.Permissions.Abstractions;
 
 using Newtonsoft.Json;
 using Model.Ride;
 using driver.v2.Droid;
 
-using Refractored.Controls;
 using driver.v2.Droid.Activities.Trip;
-using driver.v2.Droid.Permissions;
 
-using Android.Gms.Common;
-using Android.Gms.Common.Apis;
-using Android.Gms.Location;
 using Utilities;
 using driver.v2.Droid.Activities;
 using Communication.APIReturn;

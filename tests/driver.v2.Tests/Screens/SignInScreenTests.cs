@@ -1,0 +1,48 @@
+using Driver.Tests.Server;
+using Xunit;
+
+namespace Driver.Tests.Screens
+{
+	[Collection("Server")]
+	public class SignInScreenTests
+	{
+		readonly ServerFixture fixture;
+
+		public SignInScreenTests(ServerFixture fixture)
+		{
+			this.fixture = fixture;
+		}
+
+		static void LogIn(Phone phone, string email, string password)
+		{
+			Assert.Contains("view btnLogIn", phone.WaitFor("activity: InitialAuthenticationActivity"));
+			phone.Do("tap btnLogIn");
+			phone.WaitFor("activity: LoginActivity");
+			phone.Do("type emailField " + email);
+			phone.Do("type passwordField " + password);
+			phone.Do("tap logInBtn");
+		}
+
+		[Fact]
+		public void SignInReachesTheOfflineScreenWithTheDriversName()
+		{
+			using (var phone = new Phone(fixture.Origin))
+			{
+				LogIn(phone, "driver@taldero.test", "Taxi#1001");
+				Assert.Contains("\"Ana Lopez\"", phone.WaitFor("activity: OfflineActivity"));
+			}
+		}
+
+		[Theory]
+		[InlineData("driver@taldero.test", "wrong", "Invalid User or Password")]
+		[InlineData("", "Taxi#1001", "Must provide email address")]
+		public void RefusedSignInShowsItsAlert(string email, string password, string alert)
+		{
+			using (var phone = new Phone(fixture.Origin))
+			{
+				LogIn(phone, email, password);
+				Assert.Contains("activity: LoginActivity", phone.WaitFor(alert));
+			}
+		}
+	}
+}

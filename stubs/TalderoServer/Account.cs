@@ -135,9 +135,6 @@ namespace TalderoServer
 					return Reply.Fail (Code.NotFound, "ride_id");
 				d ["lat"] = lat;
 				d ["lon"] = lon;
-				d ["course"] = r ["course"];
-				if (r ["ride_id"] != null)
-					ride ["driver_eta"] = r ["eta"];
 				return Reply.Ok (new JsonObject {
 					["verified"] = Str (d, "verified"),
 					["driver_status"] = Str (d, "availability") == "Yes" && ride == null ? "Available" : "Unavailable",

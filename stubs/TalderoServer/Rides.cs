@@ -489,8 +489,6 @@ namespace TalderoServer
 			ride ["status"] = "Finished";
 			ride ["pay_status"] = "pending";
 			ride ["ended_at"] = FormatDate (now);
-			ride ["drop_lat_actual"] = dropLat;
-			ride ["drop_lon_actual"] = dropLon;
 			ride ["total"] = new JsonObject {
 				["distance"] = Math.Round (meters), ["free_ride_time"] = 0, ["ride_time"] = Math.Round (seconds / 60, 1), ["wait_time"] = 0,
 				["fare"] = fare, ["extras"] = 0, ["surcharges"] = Round (surcharges), ["toll"] = tolls, ["accessFee"] = access, ["service_tax"] = tax,

@@ -22,9 +22,11 @@ namespace Driver.Tests.Screens
 		{
 			var bin = new DirectoryInfo(AppContext.BaseDirectory);
 			var root = bin;
-			while (!File.Exists(Path.Combine(root.FullName, "driver.v2.sln")))
+			while (root != null && !File.Exists(Path.Combine(root.FullName, "driver.v2.sln")))
 				root = root.Parent;
-			var host = Path.Combine(root.FullName, "stubs", "Host", "bin", bin.Parent.Name, bin.Name, "Host.dll");
+			// Built in the tree (stubs/Host/bin/CONFIG/TFM) or with --artifacts-path (bin/Host/CONFIG).
+			var host = root != null ? Path.Combine(root.FullName, "stubs", "Host", "bin", bin.Parent.Name, bin.Name, "Host.dll")
+				: Path.Combine(bin.Parent.Parent.FullName, "Host", bin.Name, "Host.dll");
 			var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
 			start.ArgumentList.Add(host);
 			start.ArgumentList.Add(dataDir);

@@ -549,6 +549,34 @@ namespace Android.Host
 			ResumeTop(top, Result.Canceled, null);
 		}
 
+		/// <summary>The picker on screen (GET_CONTENT, alone or in a chooser) answers with a small JPEG made here.</summary>
+		public static void Pick()
+		{
+			var top = TopEntry;
+			if ((top?.External?.Extras?.Get(Intent.ExtraIntent) as Intent ?? top?.External)?.Action != Intent.ActionGetContent)
+			{
+				Out.WriteLine("error: no picker on screen");
+				return;
+			}
+			var path = Path.Combine(DataDir, "picked.jpg");
+			using (var file = File.Create(path))
+				Android.Graphics.Bitmap.CreateBitmap(64, 64, Android.Graphics.Bitmap.Config.Argb8888).Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 90, file);
+			Stack.Remove(top);
+			ResumeTop(top, Result.Ok, new Intent { Data = Android.Net.Uri.Parse("file://" + path) });
+		}
+
+		/// <summary>The home button: the app goes to the background, its top screen paused and stopped.</summary>
+		public static void Home()
+		{
+			TopEntry?.Activity?.PerformStop();
+		}
+
+		/// <summary>The app's launcher icon while the app runs: its top screen comes back as it was.</summary>
+		public static void Open()
+		{
+			TopEntry?.Activity?.PerformRestartAndResume();
+		}
+
 		// ---- show ----
 		public static void Show()
 		{

@@ -16,7 +16,7 @@ namespace Host
 {
 	static class Program
 	{
-		const string Help = "commands: show | tap ID | longtap ID | type ID TEXT | item ID N | slide ID | menu ID | alert BUTTON | back | location LAT LNG | wait SECONDS | quit";
+		const string Help = "commands: show | tap ID | longtap ID | type ID TEXT | item ID N | slide ID | menu ID | alert BUTTON | back | pick | home | open | location LAT LNG | wait SECONDS | quit";
 
 		static int Main(string[] args)
 		{
@@ -106,6 +106,9 @@ namespace Host
 					case "menu": Device.Menu(rest); break;
 					case "alert": Device.Alert(rest); break;
 					case "back": Device.Back(); break;
+					case "pick": Device.Pick(); break;
+					case "home": Device.Home(); break;
+					case "open": Device.Open(); break;
 					case "location": Device.FeedLocation(double.Parse(a[0], CultureInfo.InvariantCulture), double.Parse(a[1], CultureInfo.InvariantCulture)); break;
 					case "wait": Device.Pump(double.Parse(a[0], CultureInfo.InvariantCulture)); break;
 					case "quit": return false;

@@ -31,6 +31,7 @@ namespace TalderoServer
 				var device = r ["deviceToken"] ?? "";
 				bool aliveOther = d ["logged_in"]?.GetValue<bool> () == true && Str (d, "device_token") != device;
 				d ["logged_in"] = true;
+				d.Remove ("signing_up");
 				d ["sec_key"] = Guid.NewGuid ().ToString ("N");
 				d ["device_token"] = device;
 				d ["app_code"] = r ["app_code"];
@@ -151,6 +152,7 @@ namespace TalderoServer
 				if (d == null || r ["user_type"] != "driver")
 					return Reply.Fail (Code.NotFound, "email");
 				d ["recovery_otp"] = s.NewOtp ();
+				Console.WriteLine ($"e-mail to {Str (d, "email")}: your Taldero recovery code is {Str (d, "recovery_otp")}");
 				return Reply.Ok (new JsonObject { ["otp"] = Str (d, "recovery_otp") });
 			});
 
@@ -212,7 +214,7 @@ namespace TalderoServer
 						["plate"] = r ["vehicle_license_plate"] ?? "", ["license"] = r ["vehicle_license"] ?? "", ["license_type"] = r ["vehicle_license_type"] ?? "",
 						["accessible"] = r ["vehicle_accessible"] ?? "No",
 					},
-					["lat"] = 0.0, ["lon"] = 0.0, ["ignored_requests"] = 0, ["rides"] = new JsonArray (),
+					["lat"] = 0.0, ["lon"] = 0.0, ["ignored_requests"] = 0, ["rides"] = new JsonArray (), ["signing_up"] = true,
 				});
 				return Reply.Ok (new JsonObject { ["user_id"] = id }, "registered");
 			});
@@ -261,7 +263,7 @@ namespace TalderoServer
 
 			#region Payouts, ratings and earnings
 			api ("driver/user/enroll_ach_payout", r => {
-				var d = LoggedDriver (s, r, "user_id", out var fail);
+				var d = LoggedDriver (s, r, "user_id", out var fail, true);
 				if (fail != null)
 					return fail;
 				var missing = r.Missing ("first_name", "last_name", "home_street_address", "home_city_address", "home_state_address", "home_zip_address",
@@ -379,8 +381,9 @@ namespace TalderoServer
 		}
 
 		#region Helpers
-		/// <summary>The signed-in driver named by the key, or the failure to send: unknown (300) or signed out (201).</summary>
-		static JsonObject LoggedDriver (Store s, Req r, string key, out Reply fail)
+		/// <summary>The signed-in driver named by the key, or the failure to send: unknown (300) or signed out (201).
+		/// With signUp, a new driver who has not signed in yet counts too (the sign-up screens send its picture and payout).</summary>
+		static JsonObject LoggedDriver (Store s, Req r, string key, out Reply fail, bool signUp = false)
 		{
 			fail = null;
 			if (r.Missing (key) != null) {
@@ -390,7 +393,7 @@ namespace TalderoServer
 			var d = s.DriverById (r [key]);
 			if (d == null)
 				fail = Reply.Fail (Code.NotFound, key);
-			else if (d ["logged_in"]?.GetValue<bool> () != true)
+			else if (d ["logged_in"]?.GetValue<bool> () != true && !(signUp && d ["signing_up"] != null))
 				fail = Reply.Fail (Code.UnexpectedState, "not logged in");
 			return d;
 		}
@@ -405,11 +408,12 @@ namespace TalderoServer
 		{
 			var v = d ["vehicle"];
 			var model = s.Find ("models", "model_id", Str (v, "model_id"));
+			// With no picture, driver_image names one that answers 404: the app then asks the driver for a picture.
 			return new JsonObject {
 				["status"] = "logged", ["is_alive_other"] = "No", ["verified"] = Str (d, "verified"),
-				["driver_image"] = PictureUrl (d, "driver_picture", origin), ["driver_location"] = Str (d, "location_id"),
+				["driver_image"] = PictureUrl (d, "driver_picture", origin) ?? origin + "/pictures/" + Str (d, "driver_id") + "-none.jpg", ["driver_location"] = Str (d, "location_id"),
 				["driver_id"] = Str (d, "driver_id"), ["first_name"] = Str (d, "first_name"), ["last_name"] = Str (d, "last_name"),
-				["driver_extra"] = new JsonObject { ["license"] = Str (d, "driver_license"), ["license_type"] = Str (d, "driver_license_type"), ["accessible"] = Str (d, "driver_accessible") },
+				["driver_extra"] = Str (d, "driver_license") == null ? null : new JsonObject { ["license"] = Str (d, "driver_license"), ["license_type"] = Str (d, "driver_license_type"), ["accessible"] = Str (d, "driver_accessible") },
 				["email"] = Str (d, "email"), ["country_code"] = Str (d, "country_code"), ["phone_number"] = Str (d, "phone_number"), ["sec_key"] = Str (d, "sec_key"),
 				["vehicle_image"] = PictureUrl (d, "vehicle_picture", origin), ["vehicle_number"] = Str (v, "plate"),
 				["vehicle_model"] = Str (model, "name") ?? Str (v, "model_id"), ["vehicle_type_id"] = Str (v, "type_id"),
@@ -454,6 +458,7 @@ namespace TalderoServer
 
 		static Reply CheckNewPhone (Store s, string email, string phone)
 		{
+			phone = new string (phone.Where (char.IsDigit).ToArray ());
 			if (email != null && s.DriverByEmail (email) != null)
 				return Reply.Fail (Code.AlreadyExist, "email");
 			if (s.DriverByPhone (phone) != null)
@@ -461,6 +466,7 @@ namespace TalderoServer
 			if (!IsPhoneNumber (phone))
 				return Reply.Fail (Code.InvalidParameter, "phone_number");
 			s.PhoneOtps [phone] = s.NewOtp ();
+			Console.WriteLine ($"sms to {phone}: your Taldero code is {s.PhoneOtps [phone]}");
 			return Reply.Ok (new JsonObject { ["otp"] = s.PhoneOtps [phone] });
 		}
 
@@ -483,7 +489,7 @@ namespace TalderoServer
 
 		static Reply UploadPicture (Store s, Req r, string field)
 		{
-			var d = LoggedDriver (s, r, "user_id", out var fail);
+			var d = LoggedDriver (s, r, "user_id", out var fail, true);
 			if (fail != null)
 				return fail;
 			var file = r.Form.Files ["picture.b64"];
@@ -496,7 +502,8 @@ namespace TalderoServer
 			} catch (FormatException) {
 				return Reply.Fail (Code.InvalidParameter, "picture.b64");
 			}
-			if (jpeg.Length < 4 || jpeg [0] != 0xFF || jpeg [1] != 0xD8)
+			// A JPEG, or a PNG (the medallion screen sends the car's drawable as one).
+			if (jpeg.Length < 4 || !(jpeg [0] == 0xFF && jpeg [1] == 0xD8 || jpeg [0] == 0x89 && jpeg [1] == 'P'))
 				return Reply.Fail (Code.InvalidParameter, "picture.b64");
 			d [field] = s.KeepPicture (Str (d, "driver_id") + "-" + field.Split ('_') [0], jpeg);
 			return Reply.Ok (LoginInfo (s, d, r.Origin), "picture updated");

@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
@@ -107,8 +108,9 @@ namespace TalderoServer
 			var builder = WebApplication.CreateSlimBuilder ();
 			builder.Logging.ClearProviders ();
 			builder.WebHost.UseUrls ($"http://127.0.0.1:{port}");
-			var app = builder.Build ();
 			var store = new Store (dataDir ?? DataDir ());
+			builder.Services.AddSingleton (store);
+			var app = builder.Build ();
 			var pubsub = new PubSub ();
 			app.Use (async (ctx, next) => {
 				try {

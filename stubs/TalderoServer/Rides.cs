@@ -132,7 +132,8 @@ namespace TalderoServer
 			}));
 
 			api ("driver/payment-received", r => Step (s, r, "driver_id", "Finished", ride => {
-				if (!double.TryParse (r ["amount"], NumberStyles.Float, CultureInfo.InvariantCulture, out var amount) || amount < Num (ride ["total"], "grand_fare"))
+				// The app sends the amount as it shows it ("$ 12.5").
+				if (!double.TryParse (r ["amount"]?.TrimStart ('$', ' '), NumberStyles.Float, CultureInfo.InvariantCulture, out var amount) || amount < Num (ride ["total"], "grand_fare"))
 					return Reply.Fail (Code.InvalidParameter, "amount");
 				Pay (s, ride, "cash", Round (amount - Num (ride ["total"], "grand_fare")));
 				return Reply.Ok (null, "paid in cash");
@@ -243,7 +244,7 @@ namespace TalderoServer
 					return Reply.Missing ("moving_speed");
 				airport ["status"] = percent;
 				airport ["moving_speed"] = r ["moving_speed"];
-				airport ["updated_at"] = FormatDate (DateTime.UtcNow);
+				airport ["updated_at"] = DateTime.UtcNow.ToString ("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 				return Reply.Ok (new JsonObject { ["airports"] = s.App ["airports"].DeepClone () });
 			});
 
@@ -320,7 +321,7 @@ namespace TalderoServer
 				var ride = s.RideById (r ["ride_id"]);
 				if (ride == null)
 					return Results.NotFound (new { error = "no ride " + r ["ride_id"] });
-				if (!new [] { "requested", "later", "Confirmed", "Arrived" }.Contains (Str (ride, "status")))
+				if (!new [] { "requested", "later", "Confirmed", "Arrived", "Onride" }.Contains (Str (ride, "status")))
 					return Results.Conflict (new { error = "ride is " + Str (ride, "status") });
 				double fee = 0;
 				if (r ["fee"] != null && (!double.TryParse (r ["fee"], NumberStyles.Float, CultureInfo.InvariantCulture, out fee) || fee < 0))

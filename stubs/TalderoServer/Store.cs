@@ -19,7 +19,7 @@ namespace TalderoServer
 		public readonly JsonObject App;
 		public readonly JsonArray Drivers;
 		public readonly JsonArray Riders;
-		/// <summary>Every ride booked on this server (later rides from data/rides.json, then the requested ones).</summary>
+		/// <summary>Every ride booked on this server (later and past rides from data/rides.json, then the requested ones).</summary>
 		public readonly JsonArray Rides;
 		/// <summary>Road reports the drivers added.</summary>
 		public readonly JsonArray Reports = new JsonArray ();

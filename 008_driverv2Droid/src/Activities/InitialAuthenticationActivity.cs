@@ -10,7 +10,7 @@ namespace driver.v2.Droid.Activities
 {
     /// <summary>
     /// The launcher and the root the flow returns to after sign-out or registration: Log in or
-    /// Sign up.
+    /// Sign up; it opens the update screen when the server says this version needs an update.
     /// </summary>
     [Activity(Label = "Taldero Driver", MainLauncher = true, ScreenOrientation = ScreenOrientation.Portrait)]
     public class InitialAuthenticationActivity : BaseActivity
@@ -22,6 +22,10 @@ namespace driver.v2.Droid.Activities
 
             FindViewById<View>(Resource.Id.btnLogIn).Click += (sender, e) => openActivity(typeof(LoginActivity));
             FindViewById<View>(Resource.Id.btnSignUp).Click += (sender, e) => openActivity(typeof(CreateAccountActivity));
+
+            // The server calls back only when this version needs an update.
+            Singleton.driver.userManager.getAppVersionUpdate(MainApplication.getVersionString(), MainApplication.getVersionIdString(),
+                update => RunOnUiThread(() => openActivity(typeof(UpdateActivity))));
         }
     }
 }

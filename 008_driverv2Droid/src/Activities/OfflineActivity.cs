@@ -271,9 +271,9 @@ namespace driver.v2.Droid.Activities
 
 		void LoadDriverProfilePicture()
 		{
-			// A picture is decoded only in the Found state. The same bitmap is shared by the main
+			// A picture is decoded only in the Loaded state. The same bitmap is shared by the main
 			// view and the menu view.
-			if (TalderoDataStore.profilePictureState == LoadState.Found)
+			if (TalderoDataStore.profilePictureState == LoadState.Loaded)
 			{
 				RunOnUiThread(() =>
 				{
@@ -301,8 +301,8 @@ namespace driver.v2.Droid.Activities
 		}
 
 		/// <summary>
-		/// Returns true only when the licence is present and the state is Loaded, or is Found and
-		/// not yet expired. Loading returns false without an alert. An unknown state throws into
+		/// Returns true only when the licence is present and the state is Loaded and the licence
+		/// is not yet expired. Loading returns false without an alert. An unknown state throws into
 		/// the catch, and any other exception (for example missing driverInfo) also returns false
 		/// silently.
 		/// </summary>
@@ -319,8 +319,6 @@ namespace driver.v2.Droid.Activities
 				switch (NewDriverDataStore.driverInfoState)
 				{
 					case LoadState.Loaded:
-						return true;
-					case LoadState.Found:
 						// Example: an expiration date of yesterday, compared against DateTime.Now,
 						// blocks going on duty.
 						if (NewDriverDataStore.driverInfo.expirationDate < DateTime.Now)

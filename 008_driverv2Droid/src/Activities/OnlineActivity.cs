@@ -1088,6 +1088,7 @@ namespace driver.v2.Droid.Activities
 
             headerView.Click += (sender, e) =>
             {
+                isMenuItemClick = true;
                 RestartActivity(typeof(EditProfileActivity));
                 drawerLayout.CloseDrawers();
             };
@@ -1114,14 +1115,9 @@ namespace driver.v2.Droid.Activities
 
             ShowLoadingOverlay("Working ...", "Going off job");
 
+            // OnDriverOffJob opens OfflineActivity.
             Singleton.driver.userManager.offJob(Model.TalderoDataStore.userId,
-            ShowGoOfflineAvailabilityReason,
-            //onFinish
-
-            () => {
-                RestartActivity(typeof(OfflineActivity));               
-            
-            });
+            ShowGoOfflineAvailabilityReason, null);
         }
 
         void UpdateDriverLocation(Location newLocation)

@@ -16,10 +16,14 @@ namespace Driver.Tests.Screens
 	{
 		readonly Process process;
 		readonly BlockingCollection<string> output = new BlockingCollection<string>();
-		readonly string dataDir = Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N"));
+		readonly string dataDir;
+		readonly bool ownDataDir;
 
-		public Phone(string origin)
+		/// <summary>dataDir: the app's private data to start with and keep (a restart of the app); none: a new phone.</summary>
+		public Phone(string origin, string dataDir = null)
 		{
+			ownDataDir = dataDir == null;
+			this.dataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N"));
 			var bin = new DirectoryInfo(AppContext.BaseDirectory);
 			var root = bin;
 			while (root != null && !File.Exists(Path.Combine(root.FullName, "driver.v2.sln")))
@@ -29,7 +33,7 @@ namespace Driver.Tests.Screens
 				: Path.Combine(bin.Parent.Parent.FullName, "Host", bin.Name, "Host.dll");
 			var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
 			start.ArgumentList.Add(host);
-			start.ArgumentList.Add(dataDir);
+			start.ArgumentList.Add(this.dataDir);
 			start.Environment["TALDERO_SERVER"] = origin;
 			process = Process.Start(start);
 			process.OutputDataReceived += (s, e) => { if (e.Data != null) output.Add(e.Data); };
@@ -75,7 +79,7 @@ namespace Driver.Tests.Screens
 			catch (Exception)
 			{
 			}
-			if (Directory.Exists(dataDir))
+			if (ownDataDir && Directory.Exists(dataDir))
 				Directory.Delete(dataDir, true);
 		}
 	}

@@ -29,7 +29,10 @@ namespace Driver.Tests.Screens
 			using (var phone = new Phone(fixture.Origin))
 			{
 				LogIn(phone, "driver@taldero.test", "Taxi#1001");
-				Assert.Contains("\"Ana Lopez\"", phone.WaitFor("activity: OfflineActivity"));
+				phone.WaitFor("activity: OfflineActivity");
+				// The name stands in the drawer's header.
+				phone.Do("tap menuImageView");
+				Assert.Contains("view driverNameMenuTextView TextView \"Ana Lopez\"", phone.Do("show"));
 			}
 		}
 

@@ -502,6 +502,7 @@ namespace driver.v2.Droid.Activities.Authentication
                     Singleton.driver.userManager.GetVehicleInfo(TalderoDataStore.extraVehicleLicense, reason =>
                     {
                     });
+                    Singleton.driver.userManager.FindRideMerchant(new Taldero.Common.IRideMerchant[] { new UrlHandler() }, reason => { });
                     
                     GetDashboard();
                 }
@@ -598,10 +599,10 @@ namespace driver.v2.Droid.Activities.Authentication
 								{
 									switch (reason)
 									{
-										// Success here opens the payout-details screen. Any other
-										// status, or the second callback, treats the driver as not
-										// verified.
-										case GetDriverPaymentInfoStatus.Success:
+										// No payout details found opens the payout-details screen. Any
+										// other status, or the second callback, treats the driver as
+										// not verified.
+										case GetDriverPaymentInfoStatus.notFound:
 											Intent intent = new Intent(this, typeof(AddPaymentInfoActivity));
 											intent.PutExtra("mode", "login");
 											this.StartActivityForResult(intent, RequestCodes.CollectMissedUserInfo);

@@ -48,7 +48,7 @@ namespace driver.v2.Droid.Activities.MainInterface
         private TextView nextStopIndex;
         private DateTime lastLocationTime;
         private GestureDetector _gestureDetector;
-        private ListViewSwipeItem.GestureListener _gestureListener;
+        private ListViewSwipeItem.GestureListener _gestureListener = new ListViewSwipeItem.GestureListener();
         private EstimatesViewHandler estimatesViewHandler;
         private Toll currentToll;
         private int lastDistanceMeters = int.MaxValue;

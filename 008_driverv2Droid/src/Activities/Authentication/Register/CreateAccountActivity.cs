@@ -118,28 +118,24 @@ namespace driver.v2.Droid.Activities.Authentication.Register
             {    
                 Android.Net.Uri uri = data.Data;
                 byte[] billData = new byte[0];
-                int compressionRate = 1;
+                int compressionRate = 100;
 
                 using (Bitmap billImage = Android.Provider.MediaStore.Images.Media.GetBitmap(this.ContentResolver, uri))
                 {
 
-                    // The JPEG quality starts at 1 and doubles each pass (1, 2, 4 … 64, 128). The
-                    // loop ends once the output is 1 MiB or smaller. Because quality goes up each
-                    // pass, the image grows rather than shrinks as the loop continues.
+                    // The JPEG quality starts at 100 and halves each pass (100, 50, 25 … 1). The
+                    // loop ends once the output is 1 MiB or smaller, or after quality 1.
                     do
                     {
                         using (MemoryStream stream = new MemoryStream())
                         {
                             billImage.Compress(Bitmap.CompressFormat.Jpeg, compressionRate, stream);
                             stream.Flush();
-                            // GetBuffer returns the stream's whole internal buffer, which can be
-                            // longer than the bytes actually written. Both the size check and the
-                            // stored bytes use this buffer length.
-                            billData = stream.GetBuffer();
-                            compressionRate *= 2;
+                            billData = stream.ToArray();
+                            compressionRate /= 2;
                         }
                     }
-                    while (billData.Length > 1024 * 1024);
+                    while (billData.Length > 1024 * 1024 && compressionRate > 0);
                 }
 
                 using (Bitmap billImage = DecodeByteArray(billData, 0, billData.Length))

@@ -39,10 +39,10 @@ namespace driver.v2.Droid.Activities.Menu.Balance
         {
             FindViewById<TextView>(Resource.Id.summaryText).Text = history.Current == null
                 ? "Balance: $0.00"
-                : $"Balance: ${history.Current.Fare:0.00} ({history.Current.State})";
+                : $"Balance: ${history.Current.ToDriver:0.00} ({history.Current.State})";
             FindViewById<ListView>(Resource.Id.itemsList).Adapter = new ArrayAdapter<string>(this, Resource.Layout.list_item,
                 (history.History ?? new System.Collections.Generic.List<DriverPayoutItem>())
-                    .Select(p => $"{p.StateAt:d} ${p.Fare:0.00} {p.State}").ToArray());
+                    .Select(p => $"{p.StateAt:d} ${p.ToDriver:0.00} {p.State}").ToArray());
         }
     }
 }

@@ -24,9 +24,9 @@ namespace driver.v2.Droid.Activities.Menu.Earnings
                 reason => HideLoadingOverlay(() => ShowAlert("Couldn't get earnings", $"Getting the earnings returned {reason}.")),
                 earnings => HideLoadingOverlay(() =>
                 {
-                    FindViewById<TextView>(Resource.Id.summaryText).Text = $"Since {PeriodStart:d}: ${earnings.Summary.Fare:0.00}";
+                    FindViewById<TextView>(Resource.Id.summaryText).Text = $"Since {PeriodStart:d}: ${earnings.Summary.ToDriver:0.00}";
                     FindViewById<ListView>(Resource.Id.itemsList).Adapter = new ArrayAdapter<string>(this, Resource.Layout.list_item,
-                        earnings.EarningPerRide.Select(r => $"{r.RideEndTime:g} ride {r.RideId}").ToArray());
+                        earnings.EarningPerRide.Select(r => $"{r.RideEndTime:g} ride {r.RideId}: ${r.Earnings.ToDriver:0.00}").ToArray());
                 }));
         }
     }

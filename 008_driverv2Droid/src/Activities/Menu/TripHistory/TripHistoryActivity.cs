@@ -9,7 +9,7 @@ using Model;
 namespace driver.v2.Droid.Activities.Menu.TripHistory
 {
     /// <summary>
-    /// The driver's past trips (getRideList), one row each: date, pickup, drop-off and status.
+    /// The driver's past trips (getRideList), one row each: booking date, pickup, drop-off and status; a row shows its trip.
     /// </summary>
     [Activity(Label = "TripHistoryActivity", ScreenOrientation = ScreenOrientation.Portrait)]
     public class TripHistoryActivity : BaseActivity
@@ -26,9 +26,23 @@ namespace driver.v2.Droid.Activities.Menu.TripHistory
                 {
                     var rides = info.rides ?? new Communication.APIReturn.TalderoRideListItem[0];
                     FindViewById<TextView>(Resource.Id.summaryText).Text = $"{rides.Length} trips";
-                    FindViewById<ListView>(Resource.Id.itemsList).Adapter = new ArrayAdapter<string>(this, Resource.Layout.list_item,
-                        rides.Select(r => $"{r.pickupDate:g} {r.pickupAddress} -> {r.dropAddress} ({r.status})").ToArray());
+                    var list = FindViewById<ListView>(Resource.Id.itemsList);
+                    list.Adapter = new ArrayAdapter<string>(this, Resource.Layout.list_item,
+                        rides.Select(r => $"{r.bookingDate:g} {r.pickupAddress} -> {r.dropAddress} ({r.status})").ToArray());
+                    list.ItemClick += (sender, e) => ShowRide(rides[e.Position].rideId);
                 }));
+        }
+
+        /// <summary>
+        /// One trip's details (getRideInfo): the passenger, the pickup and drop-off, the status and the fare.
+        /// </summary>
+        void ShowRide(string rideId)
+        {
+            ShowLoadingOverlay("Loading...", "Getting the trip");
+            Singleton.driver.rideManager.getRideInfo(TalderoDataStore.userId, rideId,
+                reason => HideLoadingOverlay(() => ShowAlert("Couldn't get trip", $"Getting the trip returned {reason}.")),
+                ride => HideLoadingOverlay(() => ShowAlert("Trip " + ride.rideId,
+                    $"{ride.passengerFirstName}: {ride.pickupLocation} -> {ride.dropOffLocation} ({ride.rideStatus}), ${ride.fare:0.00}")));
         }
     }
 }

@@ -214,6 +214,7 @@ namespace Model
         public static string email { get { return instance.loginInfo.email; } }
         public static string firstName { get { return instance.loginInfo.driverName; } }
         public static string lastName { get { return instance.loginInfo.driverLastName; } }
+        public static string motdMessage { get { return instance.loginInfo.MOTD?.message; } }
         /// <summary>
         /// Throws when signed out. A missing driverExtra gives null here, and Invalid or false in
         /// the two getters below.

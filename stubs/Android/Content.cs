@@ -104,6 +104,8 @@ namespace Android.Content
 
 		public virtual object GetSystemService(string name)
 		{
+			if (name == TelephonyService && !Device.Telephony)
+				return null;
 			lock (systemServices)
 			{
 				if (!systemServices.TryGetValue(name, out var s))
@@ -429,7 +431,7 @@ namespace Android.Provider
 
 namespace Android.Telephony
 {
-	/// <summary>The host device has a phone: calls go out through the dialler intent.</summary>
+	/// <summary>The host device has a phone (unless the host says `telephony off`): calls go out through the dialler intent.</summary>
 	public class TelephonyManager : Java.Lang.Object { }
 
 	/// <summary>Formats a North American number as it is typed: 2125551234 -> 212-555-1234.</summary>

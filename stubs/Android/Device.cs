@@ -114,6 +114,8 @@ namespace Android.Host
 		public static Application App { get; private set; }
 		public static string PackageName = "com.taldero.driver";
 		public static string DataDir { get; private set; }
+		/// <summary>Whether the device has a phone line (the telephony service).</summary>
+		public static bool Telephony = true;
 
 		/// <summary>Starts the app as Android does: the Application object, then the launcher activity.</summary>
 		public static void Start(Type applicationType, Type resourceClass, Type launcher, string dataDir)

@@ -202,7 +202,8 @@ namespace Android.Views
 				return;
 			var text = Describe();
 			if (Id != 0 || text != null)
-				w.WriteLine("view " + (Res.Name(Id) ?? "-") + " " + TypeName + (text != null ? " " + text : "") + (Enabled ? "" : " disabled"));
+				w.WriteLine("view " + (Res.Name(Id) ?? "-") + " " + TypeName + (text != null ? " " + text : "") + (Enabled ? "" : " disabled")
+					+ (BackgroundColor != 0 ? " background " + new Color(BackgroundColor) : ""));
 			PrintInside(w);
 		}
 

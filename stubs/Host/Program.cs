@@ -16,7 +16,7 @@ namespace Host
 {
 	static class Program
 	{
-		const string Help = "commands: show | tap ID | longtap ID | type ID TEXT | item ID N | slide ID | menu ID | alert BUTTON | back | pick | home | open | location LAT LNG | wait SECONDS | quit";
+		const string Help = "commands: show | tap ID | longtap ID | type ID TEXT | item ID N | slide ID | menu ID | alert BUTTON | back | pick | home | open | location LAT LNG | wait SECONDS | telephony on|off | call FROM | quit";
 
 		static int Main(string[] args)
 		{
@@ -111,6 +111,11 @@ namespace Host
 					case "open": Device.Open(); break;
 					case "location": Device.FeedLocation(double.Parse(a[0], CultureInfo.InvariantCulture), double.Parse(a[1], CultureInfo.InvariantCulture)); break;
 					case "wait": Device.Pump(double.Parse(a[0], CultureInfo.InvariantCulture)); break;
+					case "telephony": Device.Telephony = a[0] != "off"; break;
+					case "call":
+						if (!Com.Sinch.Android.Rtc.SinchClient.Ring(a[0]))
+							Device.Out.WriteLine("error: no voice client is started");
+						break;
 					case "quit": return false;
 					case "help": Device.Out.WriteLine(Help); break;
 					default: Device.Out.WriteLine("error: unknown command " + cmd + " (" + Help + ")"); break;

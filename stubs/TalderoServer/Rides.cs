@@ -43,7 +43,8 @@ namespace TalderoServer
 					return Reply.Missing ("ride_merchant");
 				if (Str (ride, "status") == "cancelled")
 					return Reply.Fail (Code.RideIsCanceled, "ride_id");
-				if (Str (ride, "driver_id") != null || Str (ride, "status") != "requested")
+				// A ride booked for later is started by the driver it was assigned to.
+				if (Str (ride, "status") == "later" ? Str (ride, "driver_id") != Str (d, "driver_id") : Str (ride, "driver_id") != null || Str (ride, "status") != "requested")
 					return Reply.Fail (Code.CannotAccept, "ride_id");
 				if (Str (d, "availability") != "Yes" || s.CurrentRide (d) != null)
 					return Reply.Fail (Code.CannotUpdate, "availability");

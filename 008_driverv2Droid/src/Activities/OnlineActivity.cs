@@ -559,7 +559,7 @@ namespace driver.v2.Droid.Activities
             var listView = (ListView)sender;
             var layout = e.View;
 
-            TextView tvPercent = layout.FindViewById<TextView>(Resource.Id.tvPercent);
+            TextView tvPercent = layout.FindViewById<TextView>(Resource.Id.txtValue);
 
             if (e.Position == listView.CheckedItemPosition)
             {
@@ -623,6 +623,8 @@ namespace driver.v2.Droid.Activities
             if (!isGoingOffline && !isOnRideRequest && !isMenuItemClick)
             {
                 StartStayAliveService();
+                // After 20 minutes in the background, a reminder to reopen the app is posted (type 1).
+                start20MinTimer();
             }
             base.OnPause();
 
@@ -632,14 +634,11 @@ namespace driver.v2.Droid.Activities
                 _timer = null;
             }
 
-            // After 20 minutes in the background, a reminder to reopen the app is posted (type 1).
-            // The timer is not stopped in OnResume, so it can still fire after the driver returns.
-            start20MinTimer();
-
         }
 
         protected override void OnResume()
         {
+            stop20MinTimer();
             // The flags are cleared on every return so the next OnPause judges the exit afresh.
             isMenuItemClick = false;
             StopStayAliveService();
@@ -732,7 +731,7 @@ namespace driver.v2.Droid.Activities
                     msg = "Open Taldero Driver to stay online.";
                     break;
                 case 2:
-                    msg = "You have an upcoming trip in 10 minutes!";
+                    msg = "You have an upcoming trip in 5 minutes!";
                     break;
                 case 3:
                     msg = "You have an upcoming trip in 30 minutes!";
@@ -1268,6 +1267,7 @@ namespace driver.v2.Droid.Activities
 
         void OpenPrearangedTrips()
         {
+            isMenuItemClick = true;
             RestartActivity(typeof(PrearangedTripsActivity));
         }
 
@@ -1559,6 +1559,9 @@ namespace driver.v2.Droid.Activities
             }
 
 
+            // No fix yet (a driver going online before one arrives): the news timer asks again.
+            if (TalderoLocationManager.LastPublishedLocation == null)
+                return;
             Singleton.driver.rideManager.getReportsNews(driverId, TalderoLocationManager.LastPublishedLocation.Latitude,TalderoLocationManager.LastPublishedLocation.Longitude, (reason) =>
             {
 
@@ -1684,6 +1687,8 @@ namespace driver.v2.Droid.Activities
                 driverId = Model.TalderoDataStore.userId;
             }
 
+            if (TalderoLocationManager.LastPublishedLocation == null)
+                return;
             Singleton.driver.rideManager.getTodayEvents(driverId, TalderoLocationManager.LastPublishedLocation.Latitude, TalderoLocationManager.LastPublishedLocation.Longitude, (reason) =>
             {
                 System.Console.WriteLine("get events failed " + reason);
@@ -1693,18 +1698,20 @@ namespace driver.v2.Droid.Activities
                 events = success.data.events;
 
 
-                // This callback is not marshalled to the UI thread, unlike getNewsReports.
-                TextView tvNew = FindViewById<TextView>(Resource.Id.newsEventsText);
-
-                if (events.Count > 0)
+                RunOnUiThread(() =>
                 {
-                    tvNew.Text = events[lastPositionEvents].Name;
+                    TextView tvNew = FindViewById<TextView>(Resource.Id.newsEventsText);
 
-                }
-                else
-                {
-                    tvNew.Text = "";
-                }
+                    if (events.Count > 0)
+                    {
+                        tvNew.Text = events[lastPositionEvents].Name;
+
+                    }
+                    else
+                    {
+                        tvNew.Text = "";
+                    }
+                });
 
             });
         }
@@ -1877,8 +1884,6 @@ namespace driver.v2.Droid.Activities
                 {
                     if (!notificationSent)
                     {
-                        // This reminder fires at 5 minutes, although its message text says 10
-                        // minutes.
                         sendLocalNotification(2);
                     }
                     notificationSent = true;

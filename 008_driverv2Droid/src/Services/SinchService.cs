@@ -1,6 +1,7 @@
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Com.Sinch.Android.Rtc;
 using driver.v2.Droid.Activities.VoiceCall;
 
 namespace driver.v2.Droid.Services
@@ -18,9 +19,9 @@ namespace driver.v2.Droid.Services
         public const string CALL_ID = "CALL_ID";
 
         /// <summary>
-        /// The driver the client is started for; null while stopped.
+        /// The voice client started for the driver; null while stopped.
         /// </summary>
-        internal string UserId { get; set; }
+        internal SinchClient Client { get; set; }
 
         internal TalderoVoIPCall CurrentCall { get; set; }
 

@@ -55,7 +55,7 @@ namespace Driver.Tests.Screens
 				Assert.Contains("activity: OfflineActivity", SignIn(phone));
 				phone.Do("location 40.7075 -74.0113");
 				phone.Do("tap goOnlineBtn");
-				phone.WaitFor("activity: ConfirmMedallionActivity");
+				phone.WaitFor("\"5J21 (Yellow)\"");
 				phone.Do("tap btnConfirmMedallion");
 				phone.WaitFor("activity: OnlineActivity");
 				return phone;
@@ -192,11 +192,13 @@ namespace Driver.Tests.Screens
 		}
 
 		[Fact]
-		public void DirectionsOpenTheMapsAppAndTheDriverCancelsWithAReason()
+		public void RecentreAndDirectionsThenTheDriverCancelsWithAReason()
 		{
 			using (var phone = Online())
 			{
 				var id = Accept(phone);
+				phone.Do("tap locate_map_btn");
+				Assert.Contains("camera: 40.70750,-74.01130", phone.Do("show"));
 				phone.Do("tap directions_btn");
 				phone.WaitFor("dialog: Select Navigation Item");
 				phone.Do("tap google_maps");

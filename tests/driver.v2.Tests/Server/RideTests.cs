@@ -243,7 +243,7 @@ namespace Driver.Tests.Server
 			Online();
 
 			var read = Call<TalderoCommReturn<AirportStatusResponse>>(t => rides.getAirportStatus(Me, f => t.TrySetResult(null), r => t.TrySetResult(r)));
-			Assert.Equal(new[] { "jfk", "lga" }, read.data.airports.Select(a => a.id));
+			Assert.Equal(new[] { "jfk", "lga", "LGAP5", "LGAP7", "JFK", "JFKSHO" }, read.data.airports.Select(a => a.id));
 			var updated = Call<TalderoCommReturn<AirportStatusResponse>>(t => rides.updateAirportStatus(Me, "lga", "fast", "15", f => t.TrySetResult(null), r => t.TrySetResult(r)));
 			Assert.Equal(15, updated.data.airports.Single(a => a.id == "lga").status);
 			Assert.Equal("fast", updated.data.airports.Single(a => a.id == "lga").moving_speed);

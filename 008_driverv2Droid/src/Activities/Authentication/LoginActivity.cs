@@ -474,7 +474,8 @@ namespace driver.v2.Droid.Activities.Authentication
 
         void GetExtraInfo()
         {
-            
+            // The message of the day is shown once Online resumes.
+            MainApplication.message = TalderoDataStore.motdMessage;
 
             // Saves the email in plain preferences and the password only in SecureStorage; a
             // SecureStorage failure is ignored, so the login still goes ahead.

@@ -10,7 +10,7 @@ namespace driver.v2.Droid.Activities.VoiceCall
 {
     /// <summary>
     /// The voice call in progress (extra SinchService.CALL_ID, or the service's current call):
-    /// who and its state; hanging up goes back to the screen of the ride.
+    /// who and its state as it changes; hanging up goes back to the screen of the ride.
     /// </summary>
     [Activity(Label = "CallScreenActivity", ScreenOrientation = ScreenOrientation.Portrait)]
     public class CallScreenActivity : BaseActivity
@@ -42,6 +42,12 @@ namespace driver.v2.Droid.Activities.VoiceCall
                 return;
             }
             FindViewById<TextView>(Resource.Id.callerName).Text = call.DisplayName;
+            ShowState(call);
+            call.StateChanged += ShowState;
+        }
+
+        void ShowState(TalderoVoIPCall call)
+        {
             FindViewById<TextView>(Resource.Id.callState).Text = call.State.ToString();
         }
     }

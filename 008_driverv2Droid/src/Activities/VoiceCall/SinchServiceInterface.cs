@@ -1,11 +1,14 @@
 using Android.OS;
+using Com.Sinch.Android.Rtc;
 using driver.v2.Droid.Services;
+using Utilities;
 
 namespace driver.v2.Droid.Activities.VoiceCall
 {
     /// <summary>
     /// What a screen bound to the SinchService may do: start the voice client for the driver,
-    /// place a call and see the call in progress.
+    /// place a call and see the call in progress. A call coming in while none is in progress
+    /// becomes the current call and is announced through TalderoNotificationCenter.
     /// </summary>
     public class SinchServiceInterface : Binder
     {
@@ -18,19 +21,31 @@ namespace driver.v2.Droid.Activities.VoiceCall
 
         public bool IsStarted()
         {
-            return service.UserId != null;
+            return service.Client != null;
         }
 
         public void StartClient(string userId)
         {
-            service.UserId = userId;
+            service.Client = new SinchClient(userId);
+            service.Client.IncomingCall += call =>
+            {
+                if (GetCurrentCall() != null)
+                {
+                    call.Hangup();
+                    return;
+                }
+                service.CurrentCall = new TalderoVoIPCall(call, call.RemoteUserId);
+                TalderoNotificationCenter.PublishOnIncomingCall();
+            };
+            service.Client.Start();
         }
 
         public void StopClient()
         {
             service.CurrentCall?.Hangup();
             service.CurrentCall = null;
-            service.UserId = null;
+            service.Client?.Terminate();
+            service.Client = null;
         }
 
         /// <summary>
@@ -42,7 +57,7 @@ namespace driver.v2.Droid.Activities.VoiceCall
             {
                 return null;
             }
-            service.CurrentCall = new TalderoVoIPCall(displayName, TalderoVoIPCall.CallState.Initiating);
+            service.CurrentCall = new TalderoVoIPCall(service.Client.CallUser(callId), displayName);
             return service.CurrentCall;
         }
 

@@ -1,9 +1,11 @@
 using System;
+using Sinch = Com.Sinch.Android.Rtc;
 
 namespace driver.v2.Droid.Activities.VoiceCall
 {
     /// <summary>
-    /// One in-app voice call with the passenger, as kept by the SinchService.
+    /// One in-app voice call with the passenger, as kept by the SinchService: the voice client's call
+    /// and the name it is shown with.
     /// </summary>
     public class TalderoVoIPCall
     {
@@ -18,28 +20,49 @@ namespace driver.v2.Droid.Activities.VoiceCall
             Ended
         }
 
-        public TalderoVoIPCall(string displayName, CallState state)
+        readonly Sinch.Call call;
+
+        public TalderoVoIPCall(Sinch.Call call, string displayName)
         {
-            CallId = Guid.NewGuid().ToString();
+            this.call = call;
             DisplayName = displayName;
-            State = state;
+            call.StateChanged += c => StateChanged?.Invoke(this);
         }
 
-        public string CallId { get; }
+        public string CallId => call.CallId;
         public string DisplayName { get; }
-        public CallState State { get; private set; }
+
+        /// <summary>
+        /// Raised on the UI thread when State changes.
+        /// </summary>
+        public event Action<TalderoVoIPCall> StateChanged;
+
+        public CallState State
+        {
+            get
+            {
+                switch (call.State)
+                {
+                    case Sinch.CallState.Initiating:
+                        return CallState.Initiating;
+                    case Sinch.CallState.Progressing:
+                        return call.Incoming ? CallState.Incoming : CallState.Ringing;
+                    case Sinch.CallState.Established:
+                        return CallState.Established;
+                    default:
+                        return CallState.Ended;
+                }
+            }
+        }
 
         public void Answer()
         {
-            if (State == CallState.Incoming)
-            {
-                State = CallState.Established;
-            }
+            call.Answer();
         }
 
         public void Hangup()
         {
-            State = CallState.Ended;
+            call.Hangup();
         }
     }
 }

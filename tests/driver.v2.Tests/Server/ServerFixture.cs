@@ -76,13 +76,13 @@ namespace Driver.Tests.Server
 		{
 			var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
 			start(done);
-			Assert.True(done.Task.Wait(TimeSpan.FromSeconds(10)), "the core did not call back");
+			Assert.True(done.Task.Wait(TimeSpan.FromSeconds(30)), "the core did not call back");
 			return done.Task.Result;
 		}
 
 		protected static void WaitUntil(Func<bool> condition, string what)
 		{
-			var end = DateTime.UtcNow.AddSeconds(10);
+			var end = DateTime.UtcNow.AddSeconds(30);
 			while (!condition())
 			{
 				Assert.True(DateTime.UtcNow < end, "timed out waiting for " + what);

@@ -31,7 +31,6 @@ namespace TalderoServer
 		RideIsCanceled = 403,
 		PhoneNumberMaximumErrorPoint = 404,
 		ServerErrorToll = 405,
-		TollLocationNotFound = 407,
 		ExternalSystemNotInTrip = 500,
 		MissingParameter = 800,
 		InvalidParameter = 801,

@@ -112,9 +112,6 @@ namespace TalderoServer
 					var known = s.Find ("tolls", "toll_id", r ["toll_id"]);
 					if (known == null)
 						return Reply.Fail (Code.MissingParameter, "toll_id");
-					if (!TryCoordinate (r ["driver_latitude"], 90, out var lat) || !TryCoordinate (r ["driver_longitude"], 180, out var lon)
-						|| Meters (lat, lon, Num (known, "lat"), Num (known, "lon")) > Num (known, "radius"))
-						return Reply.Fail (Code.TollLocationNotFound, "toll_location");
 					toll = new JsonObject { ["toll_id"] = Str (known, "toll_id"), ["amount"] = Num (known, "amount") };
 				}
 				(ride ["tolls"] ??= new JsonArray ()).AsArray ().Add (toll);
@@ -454,6 +451,9 @@ namespace TalderoServer
 				["wheelchair"] = r ["wheelchair"] ?? "No", ["lap_dog"] = r ["lap_dog"] ?? "No", ["airport"] = r ["airport"] ?? "No",
 				["bonus"] = double.TryParse (r ["bonus"], NumberStyles.Float, CultureInfo.InvariantCulture, out var bonus) ? bonus : 0,
 			};
+			// The app reads a ride's stops as ending with the drop-off.
+			if (stops.Count > 0)
+				stops.Add (ride ["drop"].DeepClone ());
 			Estimate (s, ride);
 			return ride;
 		}

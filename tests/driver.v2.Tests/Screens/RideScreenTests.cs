@@ -74,11 +74,12 @@ namespace Driver.Tests.Screens
 			return (reply.StatusCode, JsonDocument.Parse(reply.Content.ReadAsStringAsync().Result).RootElement);
 		}
 
-		/// <summary>A rider at City Hall asks for a ride to Weehawken (through the Lincoln Tunnel), retried until this driver can be reached.</summary>
+		/// <summary>A rider at City Hall asks for a ride to Weehawken (through the Lincoln Tunnel), retried until this driver can be reached; extra fields replace these.</summary>
 		string RequestRide(params (string, string)[] extra)
 		{
 			var form = new[] { ("rider_id", "u2001"), ("pickup_address", "City Hall Park, New York"), ("pickup_lat", "40.7128"), ("pickup_lon", "-74.0060"),
-				("drop_address", "Port Imperial, Weehawken"), ("drop_lat", "40.7640"), ("drop_lon", "-74.0215") }.Concat(extra).ToArray();
+				("drop_address", "Port Imperial, Weehawken"), ("drop_lat", "40.7640"), ("drop_lon", "-74.0215") }
+				.Where(f => !extra.Any(e => e.Item1 == f.Item1)).Concat(extra).ToArray();
 			var end = DateTime.UtcNow.AddSeconds(10);
 			while (true)
 			{
@@ -154,22 +155,24 @@ namespace Driver.Tests.Screens
 			}
 		}
 
-		[Fact]
-		public void AcceptArriveStartAddTollsAndEndAFixedFarePaidInCash()
+		[Theory]
+		[InlineData("Port Imperial, Weehawken", "40.7640", "-74.0215", 5, "Lincoln Tnl - Peak", "$12.50")]
+		[InlineData("JFK Airport, Queens", "40.6413", "-73.7781", 0, "Queens Midtown Tnl", "$6.12")]
+		public void AcceptArriveStartAddTollsAndEndAFixedFarePaidInCash(string drop, string lat, string lon, int row, string toll, string amount)
 		{
 			using (var phone = Online())
 			{
-				var id = Accept(phone, ("fare_type", "fixed"));
+				var id = Accept(phone, ("fare_type", "fixed"), ("drop_address", drop), ("drop_lat", lat), ("drop_lon", lon));
 				phone.Do("slide arrived_start_btn");
 				Assert.Contains("view txtWaitTime", phone.WaitFor("\"START TRIP\""));
 				phone.Do("slide arrived_start_btn");
 				Assert.Contains("\"END TRIP\"", phone.WaitFor("activity: OnTripActivity"));
 
 				phone.Do("tap tollBtn");
-				Assert.Contains("row tollsListView 5 \"Lincoln Tnl - Peak\" \"$12.50\"", phone.WaitFor("dialog: ChooseTollLocationDialog"));
-				phone.Do("item tollsListView 5");
+				Assert.Contains($"row tollsListView {row} \"{toll}\" \"{amount}\"", phone.WaitFor("dialog: ChooseTollLocationDialog"));
+				phone.Do($"item tollsListView {row}");
 				phone.Do("tap btnOk");
-				phone.WaitFor("dialog: Toll added to trip | Lincoln Tnl - Peak $12.50");
+				phone.WaitFor($"dialog: Toll added to trip | {toll} {amount}");
 				phone.Do("alert OK");
 				phone.Do("tap tollBtn");
 				phone.Do("tap btnManual");
@@ -241,7 +244,7 @@ namespace Driver.Tests.Screens
 		{
 			using (var phone = Online())
 			{
-				Accept(phone, ("fare_type", "fixed"), ("stops", "Battery Park, New York;40.7033;-74.0170|Pier 40, New York;40.7295;-74.0113"));
+				var id = Accept(phone, ("fare_type", "fixed"), ("stops", "Battery Park, New York;40.7033;-74.0170|Pier 40, New York;40.7295;-74.0113"));
 				phone.Do("slide arrived_start_btn");
 				phone.WaitFor("\"START 1\"");
 				phone.Do("slide arrived_start_btn");
@@ -249,9 +252,15 @@ namespace Driver.Tests.Screens
 				phone.Do("slide endTripBtn");
 				Assert.Contains("view addressField TextView \"Pier 40, NYC\"", phone.WaitFor("\"START 2\""));
 				phone.Do("slide endTripBtn");
-				phone.WaitFor("\"END TRIP\"");
+				phone.WaitFor("\"END 2\"");
+				phone.Do("slide endTripBtn");
+				phone.WaitFor("\"START 3\"");
+				phone.Do("slide endTripBtn");
+				Assert.Contains("view addressField TextView \"Port Imperial, Weehawken\"", phone.WaitFor("\"END TRIP\""));
+				phone.Do("location 40.7640 -74.0215");
 				phone.Do("slide endTripBtn");
 				phone.WaitFor("activity: OnlineActivity");
+				Assert.Contains("ride is Finished/paid", Post("/sim/rider_pay", ("ride_id", id)).body.ToString());
 			}
 		}
 

@@ -140,12 +140,12 @@ namespace Driver.Tests.Server
 			Assert.Equal(RideStatus.DriverArrived, rides.rideStatus);
 			Assert.Equal<object>("ok", Start(id));
 			Assert.Equal(RideStatus.TripStarted, rides.rideStatus);
-			Assert.Equal<object>("ok", Call<object>(t => rides.addToll("t-lincoln", 40.7625, -74.012, f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
-			Assert.Equal<object>(RideManager.AddTollStatus.internalError, Call<object>(t => rides.addToll("t-rfk", 40.7625, -74.012, f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
+			Assert.Equal<object>("ok", Call<object>(t => rides.addToll("LT", 40.6413, -73.7781, f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
+			Assert.Equal<object>(RideManager.AddTollStatus.tollNotFound, Call<object>(t => rides.addToll("t-rfk", 40.7625, -74.012, f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
 			Assert.Equal<object>("ok", Call<object>(t => rides.addToll(2.5, 40.77, -73.98, f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
 			var ended = End(id);
 			double fees = 2.5 + 1.0 + 0.3 + 0.5;
-			Assert.Equal(request.costEstimate + 6.12 + 2.5 + fees, ended.rideFare, 2);
+			Assert.Equal(request.costEstimate + 10.5 + 2.5 + fees, ended.rideFare, 2);
 			Assert.True(ended.needPayment && ended.isCashEnabled);
 			Assert.Equal<object>(RidePaidInCashStatus.internalError, Call<object>(t => rides.ridePaidInCash(Me, id, "1.00", f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
 			Assert.Equal<object>("ok", Call<object>(t => rides.ridePaidInCash(Me, id, ended.rideFare.ToString(CultureInfo.InvariantCulture), f => t.TrySetResult(f), () => t.TrySetResult("ok"))));

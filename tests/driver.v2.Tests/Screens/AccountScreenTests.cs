@@ -91,7 +91,23 @@ namespace Driver.Tests.Screens
 			string email = NewEmail(), number = NewPhone();
 			using (var phone = new Phone(fixture.Origin))
 			{
+				// After another driver's sign-in in the same app, a licence that no open data holds is still refused.
+				LogIn(phone, "driver@taldero.test", "Taxi#1001");
+				phone.WaitFor("activity: OfflineActivity");
+				phone.Do("tap menuImageView");
+				phone.Do("tap signOutBtn");
 				OpenSignUp(phone);
+				CreateAccount(phone, email, number, "tlcField", "8888888");
+				phone.WaitFor("activity: VerifyNumberActivity");
+				string code;
+				lock (Store.Sync)
+					code = Store.PhoneOtps[number];
+				phone.Do("type codeField " + code);
+				phone.Do("tap btnVerify");
+				phone.WaitFor("dialog: License not found");
+				phone.Do("alert OK");
+				phone.Do("back");
+				phone.WaitFor("activity: CreateAccountActivity");
 				phone.Do("tap btnProfilePicture");
 				phone.Do("pick");
 				Assert.Contains("view btnProfilePicture CircleImageView image jpeg 64x64", phone.WaitFor("activity: CreateAccountActivity"));
@@ -101,7 +117,6 @@ namespace Driver.Tests.Screens
 				phone.Do("tap btnVerify");
 				phone.WaitFor("dialog: Invalid Code");
 				phone.Do("alert OK");
-				string code;
 				lock (Store.Sync)
 					code = Store.PhoneOtps[number];
 				phone.Do("type codeField " + code);

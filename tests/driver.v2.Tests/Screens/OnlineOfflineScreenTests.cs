@@ -50,35 +50,38 @@ namespace Driver.Tests.Screens
 			phone.WaitFor("activity: OfflineActivity");
 		}
 
-		string Availability()
+		string Availability(string email = Shift)
 		{
 			lock (Store.Sync)
-				return Store.Str(Store.DriverByEmail(Shift), "availability");
+				return Store.Str(Store.DriverByEmail(email), "availability");
 		}
 
-		[Fact]
-		public void GoingOnlineConfirmsTheMedallionAndGoingOfflineReturns()
+		[Theory]
+		[InlineData(Shift, "Shift#7001", "Gia Moretti", "5J21", "Toyota_Camry", "T123456C", "No")]
+		[InlineData("boston@taldero.test", "Bost#6001", "Rosa Silva", "B46", "CToyota_Camry_black", "MA4006", "Yes")]
+		[InlineData("cambridge@taldero.test", "Camb#6002", "Gil Moreau", "C17", "CToyota_Camry_black", "CAB17", "No")]
+		public void GoingOnlineConfirmsTheMedallionAndGoingOfflineReturns(string email, string password, string name, string medallion, string image, string plate, string wheelchair)
 		{
-			using (var phone = SignIn())
+			using (var phone = SignIn(email, password))
 			{
 				phone.Do("tap menuImageView");
 				var offline = phone.Do("show");
 				Assert.Contains("view profilePictureImageView CircleImageView image jpeg", offline);
-				Assert.Contains("view driverNameMenuTextView TextView \"Gia Moretti\"", offline);
+				Assert.Contains("view driverNameMenuTextView TextView \"" + name + "\"", offline);
 				phone.Do("back");
 				phone.Do("tap goOnlineBtn");
-				var confirm = phone.WaitFor("\"5J21 (Yellow)\"");
-				Assert.Contains("view img_taxi_confirm CircleImageView image Toyota_Camry", confirm);
-				Assert.Contains("view txtInfoMedallionPlate TextView \"T123456C\"", confirm);
+				var confirm = phone.WaitFor("\"" + medallion + " (Yellow)\"");
+				Assert.Contains("view img_taxi_confirm CircleImageView image " + image, confirm);
+				Assert.Contains("view txtInfoMedallionPlate TextView \"" + plate + "\"", confirm);
 				Assert.Contains("view txtInfoMedallionExpiryDate TextView \"" + DateTime.Now.AddYears(1).ToShortDateString() + "\"", confirm);
-				Assert.Contains("view txtInfoMedallionWheelchair TextView \"No\"", confirm);
+				Assert.Contains("view txtInfoMedallionWheelchair TextView \"" + wheelchair + "\"", confirm);
 				phone.Do("tap btnConfirmMedallion");
 				phone.WaitFor("activity: OnlineActivity");
-				Assert.Equal("Yes", Availability());
+				Assert.Equal("Yes", Availability(email));
 				lock (Store.Sync)
-					Assert.NotNull(Store.Str(Store.DriverByEmail(Shift), "vehicle_picture"));
+					Assert.NotNull(Store.Str(Store.DriverByEmail(email), "vehicle_picture"));
 				GoOffline(phone);
-				Assert.Equal("No", Availability());
+				Assert.Equal("No", Availability(email));
 			}
 		}
 

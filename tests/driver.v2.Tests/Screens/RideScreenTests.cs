@@ -135,6 +135,7 @@ namespace Driver.Tests.Screens
 				Assert.Matches("view tv_cost_estimate TextView \"\\$[1-9][0-9]*\\.[0-9]{2}\"", offer);
 				Assert.Contains("view bonus_value TextView \"$5.00\"", offer);
 				Assert.Contains("view accept_trip_doorman_view", offer);
+				Assert.DoesNotContain("view layoutPlane", offer);
 				Assert.Matches("progressBar ProgressBar progress [1-9]", phone.WaitFor("progress 1"));
 				phone.Do("tap cancel_button");
 				phone.WaitFor("activity: OnlineActivity");

@@ -496,6 +496,10 @@ namespace driver.v2.Droid.Activities.Authentication
                 // start before they finish.
                 ThreadPool.QueueUserWorkItem(o =>
                 {
+                    // The look-ups pick the driver's city from the serving areas, so those are loaded first.
+                    var areas = new ManualResetEventSlim();
+                    Singleton.driver.userManager.getAreasAndCategories(reason => areas.Set(), areas.Set);
+                    areas.Wait();
                     Singleton.driver.userManager.GetDriverInfo(TalderoDataStore.extraDriverLicense, reason =>
                     {
                     });

@@ -42,6 +42,8 @@ namespace driver.v2.Droid.Activities.Authentication.Register
         {
             base.OnCreate(savedInstanceState);
             SetContentView(Resource.Layout.CreateAccount);
+            // A new sign-up starts without the picture picked for an earlier one.
+            NewDriverDataStore.profilePicture = null;
 
             SetupOutlets();
             SetupButtons();

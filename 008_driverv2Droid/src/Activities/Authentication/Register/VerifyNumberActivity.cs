@@ -34,7 +34,7 @@ namespace driver.v2.Droid.Activities.Authentication.Register
                 ShowAlert("Invalid Code", "The code does not match the one we sent you.");
                 return;
             }
-            if (NewDriverDataStore.driverInfo == null)
+            if (NewDriverDataStore.driverInfoState != Taldero.Common.LoadState.Loaded)
             {
                 ShowAlert("License not found", "Your TLC license could not be checked. Please go back and check it.");
                 return;

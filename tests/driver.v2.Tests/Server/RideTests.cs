@@ -7,7 +7,6 @@ using System.Net.Http;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
-using Communication;
 using Communication.APIReturn;
 using Communication.PubSub;
 using Model;
@@ -18,7 +17,10 @@ using Xunit;
 
 namespace Driver.Tests.Server
 {
-	/// <summary>Issue 4: the core's ride jobs against the server stand-in, with the rider's side posted to /sim/ and pushed through PubSub.</summary>
+	/// <summary>
+	/// Issue 4: the refusals on a ride that the app's screens never provoke, through the core against the server stand-in, with
+	/// the rider's side posted to /sim/ and pushed through PubSub (the ride jobs themselves run through the screens).
+	/// </summary>
 	[Collection("Server")]
 	public class RideTests : ServerTest
 	{
@@ -112,195 +114,19 @@ namespace Driver.Tests.Server
 		}
 
 		[Fact]
-		public void RiderRequest_ArrivesAsOnRideRequest()
-		{
-			Online();
-
-			var request = RequestAndReceive(out var id);
-
-			Assert.Equal("1560 Broadway, New York", request.pickupAddress);
-			Assert.Equal(40.7725, request.dropOffLatitude, 4);
-			Assert.Equal("Blue coat", request.note);
-			Assert.True(request.metersEstimate > 1500 && request.metersEstimate < 1600, "great-circle meters: " + request.metersEstimate);
-			Assert.Equal(8.0, request.costEstimate);
-			Assert.Equal(TalderoFareType.Metered, request.fareType);
-			Assert.Equal(HttpStatusCode.OK, Sim("rider_cancel", ("ride_id", id)).status);
-		}
-
-		[Fact]
-		public void AcceptArriveStartTollsEnd_ThenPaidInCash()
-		{
-			Online();
-			var request = RequestAndReceive(out var id, "fixed");
-
-			Assert.Equal<object>("ok", Accept(id));
-			Assert.Equal(RideStatus.NewRide, rides.rideStatus);
-			Assert.Equal("u2001", rides.passengerId);
-			Assert.Equal<object>("ok", Arrive(id));
-			Assert.Equal(RideStatus.DriverArrived, rides.rideStatus);
-			Assert.Equal<object>("ok", Start(id));
-			Assert.Equal(RideStatus.TripStarted, rides.rideStatus);
-			Assert.Equal<object>("ok", Call<object>(t => rides.addToll("LT", 40.6413, -73.7781, f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
-			Assert.Equal<object>(RideManager.AddTollStatus.tollNotFound, Call<object>(t => rides.addToll("t-rfk", 40.7625, -74.012, f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
-			Assert.Equal<object>("ok", Call<object>(t => rides.addToll(2.5, 40.77, -73.98, f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
-			var ended = End(id);
-			double fees = 2.5 + 1.0 + 0.3 + 0.5;
-			Assert.Equal(request.costEstimate + 10.5 + 2.5 + fees, ended.rideFare, 2);
-			Assert.True(ended.needPayment && ended.isCashEnabled);
-			Assert.Equal<object>(RidePaidInCashStatus.internalError, Call<object>(t => rides.ridePaidInCash(Me, id, "1.00", f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
-			Assert.Equal<object>("ok", Call<object>(t => rides.ridePaidInCash(Me, id, ended.rideFare.ToString(CultureInfo.InvariantCulture), f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
-			Assert.Equal(RideStatus.NoRide, rides.rideStatus);
-			var list = Call<TalderoRideListInfo>(t => rides.getRideList(Me, f => t.TrySetResult(null), r => t.TrySetResult(r)));
-			Assert.Contains(list.rides, r => r.rideId == id && r.status == TalderoRideListItem.Status.Completed && r.endRideFare.grandFare == ended.rideFare);
-		}
-
-		[Fact]
-		public void SecondDriversAccept_IsRefused()
-		{
-			Online();
-			RequestAndReceive(out var id);
-			Assert.Equal<object>("ok", Accept(id));
-
-			var login = Call<TalderoCommReturn<TalderoDriverLoginInfo>>(t => UrlHandler.DriverLogin(new Dictionary<string, string> { { "email", "driver@taldero.test" },
-				{ "password", "Taxi#1001" }, { "app_code", AppCode }, { "app_version_id", "231" } }, f => t.TrySetResult(null), r => t.TrySetResult(r)));
-			Assert.Equal("d1001", login.data.driverId);
-			Assert.Equal<object>(AcceptRideRequestStatus.alreadyAccepted, Accept(id, "d1001"));
-			Assert.Equal(HttpStatusCode.OK, Sim("rider_cancel", ("ride_id", id)).status);
-		}
-
-		[Fact]
-		public void RiderCancel_ReachesOnRideCanceled_AndArrivingIsRefused()
-		{
-			Online();
-			RequestAndReceive(out var id);
-			Assert.Equal<object>("ok", Accept(id));
-
-			var cancelled = Expect<TalderoRideCanceled>(h => TalderoNotificationCenter.OnRideCanceled += h, h => TalderoNotificationCenter.OnRideCanceled -= h,
-				() => Assert.Equal(HttpStatusCode.OK, Sim("rider_cancel", ("ride_id", id), ("fee", "5")).status));
-
-			Assert.Equal(id, cancelled.rideId);
-			Assert.Equal("u2001", cancelled.passengerId);
-			Assert.Equal(5.0, cancelled.cancellationFee);
-			Assert.Equal<object>(DriverArrivedRequestStatus.rideIsCanceled, Arrive(id));
-		}
-
-		[Fact]
-		public void PaymentPaid_EndsTheTripWithTheRidersTip()
+		public void RideCalls_TheScreensNeverSendAreRefused()
 		{
 			Online();
 			RequestAndReceive(out var id, "fixed");
 			Assert.Equal<object>("ok", Accept(id));
+			Assert.Equal<object>(CancelTripRequestStatus.internalError, Call<object>(t => rides.cancelTrip(Me, id, "99", f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
 			Assert.Equal<object>("ok", Arrive(id));
 			Assert.Equal<object>("ok", Start(id));
+			Assert.Equal<object>(RideManager.AddTollStatus.tollNotFound, Call<object>(t => rides.addToll("t-rfk", 40.7625, -74.012, f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
 			var ended = End(id);
-
-			var paid = Expect<TalderoRideEnded>(h => TalderoNotificationCenter.OnTripEndedExternally += h, h => TalderoNotificationCenter.OnTripEndedExternally -= h,
-				() => Assert.Equal(HttpStatusCode.OK, Sim("rider_pay", ("ride_id", id), ("tip", "3")).status));
-
-			Assert.Equal(id, paid.rideId);
-			Assert.Equal("4242", paid.paymentMethod.CardDigits);
-			Assert.Equal(3.0, paid.fareInfo.tip);
-			Assert.Equal(ended.rideFare + 3, paid.fareInfo.grandFare.Value, 2);
-			Assert.Equal<object>(RidePaidInCashStatus.internalError, Call<object>(t => rides.ridePaidInCash(Me, id, "100", f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
-		}
-
-		[Fact]
-		public void CancelWithAReason_FromTheServersList()
-		{
-			Online();
-			RequestAndReceive(out var id);
-			Assert.Equal<object>("ok", Accept(id));
-
-			var reasons = Call<TalderoCancellationReasonItem[]>(t => rides.getCancellationReason(Me, id, f => t.TrySetResult(null), r => t.TrySetResult(r)));
-			Assert.Equal("Rider asked to cancel", reasons.Single(r => r.id == "2").description);
-			Assert.Equal<object>(CancelTripRequestStatus.internalError, Call<object>(t => rides.cancelTrip(Me, id, "99", f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
-			Assert.Equal<object>("ok", Call<object>(t => rides.cancelTrip(Me, id, "2", f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
-			Assert.True(rides.isLastCancelledRide(id));
+			Assert.Equal<object>(RidePaidInCashStatus.internalError, Call<object>(t => rides.ridePaidInCash(Me, id, "1.00", f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
+			Assert.Equal<object>("ok", Call<object>(t => rides.ridePaidInCash(Me, id, ended.rideFare.ToString(CultureInfo.InvariantCulture), f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
 			Assert.Equal(RideStatus.NoRide, rides.rideStatus);
-		}
-
-		[Fact]
-		public void LaterRides_ListAssignAndCancel()
-		{
-			Online();
-			var pickup = DateTime.UtcNow.AddDays(2).ToString("yyyy.MM.dd.HH.mm.ss", CultureInfo.InvariantCulture);
-			var id = RequestRide("fixed", ("pickup_date", pickup));
-			TalderoRideListInfo Open() => Call<TalderoRideListInfo>(t => rides.getRideLaterList(Me, f => t.TrySetResult(null), r => t.TrySetResult(r)));
-
-			Assert.Contains(Open().rides, r => r.rideId == id);
-			Assert.Equal<object>("ok", Call<object>(t => rides.assignLaterRide(Me, id, f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
-			Assert.DoesNotContain(Open().rides, r => r.rideId == id);
-			Call<TalderoRideListInfo>(t => rides.getDriverRideLaterList(Me, f => t.TrySetResult(null), r => t.TrySetResult(r)));
-			Assert.Contains(TalderoDataStore.myPickups, r => r.rideId == id && r.pickupDate.ToUniversalTime().ToString("yyyy.MM.dd.HH.mm.ss") == pickup);
-			Assert.Equal<object>("ok", Call<object>(t => rides.cancelLaterRide(Me, id, f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
-			Assert.Contains(Open().rides, r => r.rideId == id);
-			Assert.Equal<object>(CancelTripRequestStatus.internalError, Call<object>(t => rides.cancelLaterRide(Me, id, f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
-		}
-
-		[Fact]
-		public void AirportStatus_ReadAndUpdated()
-		{
-			Online();
-
-			var read = Call<TalderoCommReturn<AirportStatusResponse>>(t => rides.getAirportStatus(Me, f => t.TrySetResult(null), r => t.TrySetResult(r)));
-			Assert.Equal(new[] { "jfk", "lga", "LGAP5", "LGAP7", "JFK", "JFKSHO" }, read.data.airports.Select(a => a.id));
-			var updated = Call<TalderoCommReturn<AirportStatusResponse>>(t => rides.updateAirportStatus(Me, "lga", "fast", "15", f => t.TrySetResult(null), r => t.TrySetResult(r)));
-			Assert.Equal(15, updated.data.airports.Single(a => a.id == "lga").status);
-			Assert.Equal("fast", updated.data.airports.Single(a => a.id == "lga").moving_speed);
-			var refused = Call<TalderoCommReturn<AirportStatusResponse>>(t => rides.updateAirportStatus(Me, "lga", "fast", "150", f => t.TrySetResult(null), r => t.TrySetResult(r)));
-			Assert.Equal(ResponseCode.invalidParameter, refused.responseCode);
-		}
-
-		[Fact]
-		public void Reports_AddedAndListedNearby_AndTodaysEvents()
-		{
-			Online();
-
-			var added = Call<TalderoCommReturn<ReportsResponse>>(t => rides.addReport(Me, 3, 40.7571, -73.9899, f => t.TrySetResult(null), r => t.TrySetResult(r)));
-			var report = added.data.reports.First();
-			Assert.Equal(new object[] { 3, "W 42nd St" }, new object[] { report.type, report.street_name });
-			var near = Call<TalderoCommReturn<ReportsResponse>>(t => rides.getReportsNews(Me, 40.758, -73.9855, f => t.TrySetResult(null), r => t.TrySetResult(r)));
-			Assert.Contains(near.data.reports, r => r.id == report.id);
-			Assert.NotEmpty(near.data.news);
-			var far = Call<TalderoCommReturn<ReportsResponse>>(t => rides.getReportsNews(Me, 42.36, -71.06, f => t.TrySetResult(null), r => t.TrySetResult(r)));
-			Assert.DoesNotContain(far.data.reports, r => r.id == report.id);
-			var events = Call<TalderoCommReturn<EventsResponse>>(t => rides.getTodayEvents(Me, 40.758, -73.9855, f => t.TrySetResult(null), r => t.TrySetResult(r)));
-			var show = events.data.events.Single(e => e.Id == "e-1");
-			Assert.Equal(DateTime.UtcNow.Date.AddHours(19.5), show.From.ToUniversalTime());
-		}
-
-		[Fact]
-		public void ConnectToRider_GivesTheRidersNumberUntilTheLinesAreBusy()
-		{
-			Online();
-			RequestAndReceive(out var id);
-			Assert.Equal<object>("ok", Accept(id));
-			object Connect() => Call<object>(t => rides.getRiderNumber(Me, "u2001", f => t.TrySetResult(f), r => t.TrySetResult(r.ConnectionType + " " + r.CallId)));
-
-			Assert.Equal<object>("PSTN +12125550201", Connect());
-			Connect();
-			Connect();
-			Assert.Equal<object>(RideManager.GetRiderNumberStatus.linesAreBusy, Connect());
-			Assert.Equal(HttpStatusCode.OK, Sim("rider_cancel", ("ride_id", id)).status);
-		}
-
-		[Fact]
-		public void Dashboard_RestoresTheRideAfterSignIn()
-		{
-			Online();
-			RequestAndReceive(out var id);
-			Assert.Equal<object>("ok", Accept(id));
-			Assert.Equal<object>("ok", Arrive(id));
-			SignOut();
-			SignIn("second@taldero.test", "Cab@2002");
-
-			var restored = Expect<TalderoDriverDashboardRideInfo>(h => TalderoNotificationCenter.OnRideInfoFromDashboard += h, h => TalderoNotificationCenter.OnRideInfoFromDashboard -= h,
-				() => Assert.Equal("ok", Call<object>(t => users.getDriverDashboard(Me, f => t.TrySetResult(f), () => t.TrySetResult("ok")))));
-
-			Assert.Equal(id, restored.rideId);
-			Assert.Equal(TalderoDriverDashboardRideInfo.RideStatus.Arrived, restored.rideStatus);
-			WaitUntil(() => rides.rideStatus == RideStatus.DriverArrived && rides.rideId == id && rides.passengerId == "u2001", "the ride manager to take the ride");
-			Assert.Equal(HttpStatusCode.OK, Sim("rider_cancel", ("ride_id", id)).status);
 		}
 	}
 }

@@ -78,5 +78,26 @@ namespace driver.v2.Droid.Activities.Base
             bitmap.Compress(Bitmap.CompressFormat.Png, 0, ms);
             return ms.ToArray();
         }
+
+        /// <summary>Opens the photo picker; the picked photo comes back to OnActivityResult under requestCode.</summary>
+        public static void PickPicture(this Activity activity, int requestCode)
+        {
+            var intent = new Intent();
+            intent.SetType("image/*");
+            intent.SetAction(Intent.ActionGetContent);
+            activity.StartActivityForResult(Intent.CreateChooser(intent, "Select Picture"), requestCode);
+        }
+
+        /// <summary>Shows the picked photo in imageView and returns it as JPEG (quality 80).</summary>
+        public static byte[] ShowPickedPicture(this Activity activity, Intent data, ImageView imageView)
+        {
+            using (Bitmap picture = Android.Provider.MediaStore.Images.Media.GetBitmap(activity.ContentResolver, data.Data))
+            using (var stream = new MemoryStream())
+            {
+                picture.Compress(Bitmap.CompressFormat.Jpeg, 80, stream);
+                imageView.SetImageBitmap(picture);
+                return stream.ToArray();
+            }
+        }
     }
 }

@@ -1,13 +1,11 @@
-using System;
-using System.IO;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Android.Graphics;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
+using driver.v2.Droid.Activities.Base;
 using Model;
 
 namespace driver.v2.Droid.Activities.Authentication.Register
@@ -31,13 +29,7 @@ namespace driver.v2.Droid.Activities.Authentication.Register
             SetContentView(Resource.Layout.add_profile_picture);
 
             pictureView = FindViewById<ImageView>(Resource.Id.imgProfilePicture);
-            FindViewById<View>(Resource.Id.btnChoosePicture).Click += (sender, e) =>
-            {
-                var intent = new Intent();
-                intent.SetType("image/*");
-                intent.SetAction(Intent.ActionGetContent);
-                StartActivityForResult(Intent.CreateChooser(intent, "Select Picture"), PickImageId);
-            };
+            FindViewById<View>(Resource.Id.btnChoosePicture).Click += (sender, e) => this.PickPicture(PickImageId);
             FindViewById<View>(Resource.Id.btnSavePicture).Click += (sender, e) => Save();
         }
 
@@ -49,13 +41,7 @@ namespace driver.v2.Droid.Activities.Authentication.Register
                 return;
             }
 
-            using (Bitmap picture = Android.Provider.MediaStore.Images.Media.GetBitmap(ContentResolver, data.Data))
-            using (var stream = new MemoryStream())
-            {
-                picture.Compress(Bitmap.CompressFormat.Jpeg, 80, stream);
-                jpegPicture = stream.ToArray();
-                pictureView.SetImageBitmap(picture);
-            }
+            jpegPicture = this.ShowPickedPicture(data, pictureView);
         }
 
         void Save()

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -10,6 +8,7 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using DE.Hdodenhof.CircleImageView;
+using driver.v2.Droid.Activities.Base;
 using Model;
 using Utilities;
 
@@ -46,13 +45,7 @@ namespace driver.v2.Droid.Activities.Menu.EditProfile
                 pictureView.SetImageBitmap(BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length));
             }
 
-            pictureView.Click += (sender, e) =>
-            {
-                var intent = new Intent();
-                intent.SetType("image/*");
-                intent.SetAction(Intent.ActionGetContent);
-                StartActivityForResult(Intent.CreateChooser(intent, "Select Picture"), PickImageId);
-            };
+            pictureView.Click += (sender, e) => this.PickPicture(PickImageId);
             FindViewById<View>(Resource.Id.btnSaveProfile).Click += (sender, e) => SaveProfile();
             FindViewById<View>(Resource.Id.btnChangePassword).Click += (sender, e) => ChangePassword();
         }
@@ -99,15 +92,7 @@ namespace driver.v2.Droid.Activities.Menu.EditProfile
                 return;
             }
 
-            byte[] jpegPicture;
-            using (Bitmap picture = Android.Provider.MediaStore.Images.Media.GetBitmap(ContentResolver, data.Data))
-            using (var stream = new MemoryStream())
-            {
-                picture.Compress(Bitmap.CompressFormat.Jpeg, 80, stream);
-                jpegPicture = stream.ToArray();
-                pictureView.SetImageBitmap(picture);
-            }
-
+            byte[] jpegPicture = this.ShowPickedPicture(data, pictureView);
             ShowLoadingOverlay("Working...", "Uploading picture");
             Singleton.driver.userManager.updateDriverPicture(TalderoDataStore.userId, jpegPicture,
                 reason => HideLoadingOverlay(() => ShowAlert("Couldn't save picture", $"Uploading the picture returned {reason}.")),

@@ -64,16 +64,6 @@ namespace Driver.Tests.Screens
 			phone.Do("tap btnSubmitPayment");
 		}
 
-		static void LogIn(Phone phone, string email, string password)
-		{
-			phone.WaitFor("activity: InitialAuthenticationActivity");
-			phone.Do("tap btnLogIn");
-			phone.WaitFor("activity: LoginActivity");
-			phone.Do("type emailField " + email);
-			phone.Do("type passwordField " + password);
-			phone.Do("tap logInBtn");
-		}
-
 		/// <summary>Registers a new driver and gives it a profile picture, as the sign-up screens do.</summary>
 		string RegisterWithPicture(string email)
 		{
@@ -92,7 +82,7 @@ namespace Driver.Tests.Screens
 			using (var phone = new Phone(fixture.Origin))
 			{
 				// After another driver's sign-in in the same app, a licence that no open data holds is still refused.
-				LogIn(phone, "driver@taldero.test", "Taxi#1001");
+				phone.LogIn("driver@taldero.test", "Taxi#1001");
 				phone.WaitFor("activity: OfflineActivity");
 				phone.Do("tap menuImageView");
 				phone.Do("tap signOutBtn");
@@ -133,7 +123,7 @@ namespace Driver.Tests.Screens
 					Assert.Equal(new byte[] { 0xff, 0xd9 }, picture.Skip(picture.Length - 2));
 					Assert.Equal("021000021", Store.Str(driver["ach"], "bank_routing_number"));
 				}
-				LogIn(phone, email, "Secret#1");
+				phone.LogIn(email, "Secret#1");
 				phone.WaitFor("dialog: Not Verified Yet");
 			}
 		}
@@ -163,16 +153,16 @@ namespace Driver.Tests.Screens
 			Register(email, "Secret#1");
 			using (var phone = new Phone(fixture.Origin))
 			{
-				LogIn(phone, email, "Secret#1");
+				phone.LogIn(email, "Secret#1");
 				phone.WaitFor("activity: AddProfilePictureActivity");
 				phone.Do("tap btnChoosePicture");
 				phone.Do("pick");
 				phone.Do("tap btnSavePicture");
-				LogIn(phone, email, "Secret#1");
+				phone.LogIn(email, "Secret#1");
 				AddPaymentInfo(phone);
 				phone.WaitFor("dialog: Success");
 				phone.Do("alert OK");
-				LogIn(phone, email, "Secret#1");
+				phone.LogIn(email, "Secret#1");
 				phone.WaitFor("dialog: Not Verified Yet");
 				phone.Do("alert OK");
 				phone.WaitFor("activity: InitialAuthenticationActivity");
@@ -193,7 +183,7 @@ namespace Driver.Tests.Screens
 			RegisterWithPicture(email);
 			using (var phone = new Phone(fixture.Origin))
 			{
-				LogIn(phone, email, "Secret#1");
+				phone.LogIn(email, "Secret#1");
 				AddPaymentInfo(phone, field, value);
 				Assert.Contains("activity: AddPaymentInfoActivity", phone.WaitFor(alert));
 			}

@@ -1,9 +1,5 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Net;
-using System.Net.Http;
-using System.Text.Json;
 using System.Threading;
 using Driver.Tests.Server;
 using Microsoft.Extensions.DependencyInjection;
@@ -23,18 +19,11 @@ namespace Driver.Tests.Screens
 	public class CallScreenTests
 	{
 		const string Me = "d1201";
-		static readonly HttpClient http = new HttpClient();
 		readonly ServerFixture fixture;
 
 		public CallScreenTests(ServerFixture fixture)
 		{
 			this.fixture = fixture;
-		}
-
-		(HttpStatusCode status, JsonElement body) Post(string path, params (string key, string value)[] form)
-		{
-			var reply = http.PostAsync(fixture.Origin + path, new FormUrlEncodedContent(form.Select(f => new KeyValuePair<string, string>(f.key, f.value)))).Result;
-			return (reply.StatusCode, JsonDocument.Parse(reply.Content.ReadAsStringAsync().Result).RootElement);
 		}
 
 		bool Listening()
@@ -56,11 +45,7 @@ namespace Driver.Tests.Screens
 					phone.WaitFor("activity: InitialAuthenticationActivity");
 					if (voip)
 						phone.Do("telephony off");
-					phone.Do("tap btnLogIn");
-					phone.WaitFor("activity: LoginActivity");
-					phone.Do("type emailField calls@taldero.test");
-					phone.Do("type passwordField Call#1201");
-					phone.Do("tap logInBtn");
+					phone.LogIn("calls@taldero.test", "Call#1201");
 					phone.WaitFor("activity: OfflineActivity");
 					phone.Do("location 40.8296 -73.9262");
 					phone.Do("tap goOnlineBtn");
@@ -77,7 +62,7 @@ namespace Driver.Tests.Screens
 						Assert.True(DateTime.UtcNow < end, "d1201 does not listen for ride requests");
 						Thread.Sleep(200);
 					}
-					var (status, body) = Post("/sim/ride_request", form);
+					var (status, body) = fixture.Post("/sim/ride_request", form);
 					Assert.True(status == HttpStatusCode.OK, "ride request: " + status + " " + body);
 					ride = body.GetProperty("ride_id").GetString();
 					Assert.Equal(Me, body.GetProperty("driver_id").GetString());
@@ -97,8 +82,8 @@ namespace Driver.Tests.Screens
 			finally
 			{
 				if (ride != null)
-					Post("/sim/rider_cancel", ("ride_id", ride));
-				Post("/api/v1/driver/update_availability", ("user_id", Me), ("availability", "No"));
+					fixture.Post("/sim/rider_cancel", ("ride_id", ride));
+				fixture.Post("/api/v1/driver/update_availability", ("user_id", Me), ("availability", "No"));
 			}
 		}
 

@@ -1,7 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Net.Http;
-using System.Threading.Tasks;
 using Driver.Tests.Server;
 using Xunit;
 
@@ -24,12 +21,7 @@ namespace Driver.Tests.Screens
 		static Phone SignIn(string origin)
 		{
 			var phone = new Phone(origin);
-			phone.WaitFor("activity: InitialAuthenticationActivity");
-			phone.Do("tap btnLogIn");
-			phone.WaitFor("activity: LoginActivity");
-			phone.Do("type emailField menu@taldero.test");
-			phone.Do("type passwordField Menu#1010");
-			phone.Do("tap logInBtn");
+			phone.LogIn("menu@taldero.test", "Menu#1010");
 			phone.WaitFor("activity: OfflineActivity");
 			return phone;
 		}
@@ -171,7 +163,7 @@ namespace Driver.Tests.Screens
 		}
 
 		[Fact]
-		public async Task OnlineDrawerOpensEachScreenAndTheProfile()
+		public void OnlineDrawerOpensEachScreenAndTheProfile()
 		{
 			using (var phone = SignIn(fixture.Origin))
 			{
@@ -208,8 +200,7 @@ namespace Driver.Tests.Screens
 				finally
 				{
 					// Signed out, so the server pushes no rider's request to this driver in other tests.
-					using (var http = new HttpClient())
-						await http.PostAsync(fixture.Origin + "/api/v1/driver/user/logout", new FormUrlEncodedContent(new Dictionary<string, string> { { "user_id", "d1010" } }));
+					fixture.Post("/api/v1/driver/user/logout", ("user_id", "d1010"));
 				}
 			}
 		}

@@ -24,12 +24,7 @@ namespace Driver.Tests.Screens
 		Phone SignIn(string email = Shift, string password = "Shift#7001", string dataDir = null)
 		{
 			var phone = new Phone(fixture.Origin, dataDir);
-			phone.WaitFor("activity: InitialAuthenticationActivity");
-			phone.Do("tap btnLogIn");
-			phone.WaitFor("activity: LoginActivity");
-			phone.Do("type emailField " + email);
-			phone.Do("type passwordField " + password);
-			phone.Do("tap logInBtn");
+			phone.LogIn(email, password);
 			phone.WaitFor("activity: OfflineActivity");
 			// The phone's fix (Online's news look-up reads the last one when it opens).
 			phone.Do("location 40.6400 -74.0800");

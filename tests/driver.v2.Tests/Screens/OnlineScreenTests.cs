@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
@@ -24,7 +21,6 @@ namespace Driver.Tests.Screens
 	{
 		const string Me = "d1901";
 		const string Midtown = "40.7580 -73.9855";
-		static readonly HttpClient http = new HttpClient();
 		readonly ServerFixture fixture;
 		/// <summary>Every screen shown in the test: markers, notifications and crashes print once, on the next show.</summary>
 		readonly StringBuilder shown = new StringBuilder();
@@ -100,22 +96,17 @@ namespace Driver.Tests.Screens
 			}
 		}
 
-		HttpResponseMessage Send(string path, params (string key, string value)[] form)
-		{
-			return http.PostAsync(fixture.Origin + path, new FormUrlEncodedContent(form.Select(f => new KeyValuePair<string, string>(f.key, f.value)))).Result;
-		}
-
 		JsonElement Post(string path, params (string key, string value)[] form)
 		{
-			var reply = Send(path, form);
-			Assert.Equal(HttpStatusCode.OK, reply.StatusCode);
-			return JsonDocument.Parse(reply.Content.ReadAsStringAsync().Result).RootElement;
+			var (status, body) = fixture.Post(path, form);
+			Assert.Equal(HttpStatusCode.OK, status);
+			return body;
 		}
 
 		/// <summary>The rider cancels the ride, if it is still open.</summary>
 		void CancelRide(string id)
 		{
-			Send("/sim/rider_cancel", ("ride_id", id));
+			fixture.Post("/sim/rider_cancel", ("ride_id", id));
 		}
 
 		/// <summary>A rider books a ride from address (in Lower Manhattan) for the given time from now; its id.</summary>

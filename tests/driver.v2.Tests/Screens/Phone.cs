@@ -55,6 +55,17 @@ namespace Driver.Tests.Screens
 			return text.ToString();
 		}
 
+		/// <summary>From the launcher, signs in with the e-mail and password as a user types them.</summary>
+		public void LogIn(string email, string password)
+		{
+			WaitFor("activity: InitialAuthenticationActivity");
+			Do("tap btnLogIn");
+			WaitFor("activity: LoginActivity");
+			Do("type emailField " + email);
+			Do("type passwordField " + password);
+			Do("tap logInBtn");
+		}
+
 		/// <summary>Shows the screen until it holds text, and returns that screen.</summary>
 		public string WaitFor(string text, int seconds = 20)
 		{

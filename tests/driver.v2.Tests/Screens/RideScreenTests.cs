@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
-using System.Text.Json;
 using System.Threading;
 using Driver.Tests.Server;
 using Xunit;
@@ -19,7 +16,6 @@ namespace Driver.Tests.Screens
 	public class RideScreenTests
 	{
 		const string Me = "d1801";
-		static readonly HttpClient http = new HttpClient();
 		readonly ServerFixture fixture;
 
 		public RideScreenTests(ServerFixture fixture)
@@ -30,12 +26,7 @@ namespace Driver.Tests.Screens
 		/// <summary>Signs in as d1801 and returns the first screen after the sign-in.</summary>
 		static string SignIn(Phone phone)
 		{
-			phone.WaitFor("activity: InitialAuthenticationActivity");
-			phone.Do("tap btnLogIn");
-			phone.WaitFor("activity: LoginActivity");
-			phone.Do("type emailField rides@taldero.test");
-			phone.Do("type passwordField Ride#8001");
-			phone.Do("tap logInBtn");
+			phone.LogIn("rides@taldero.test", "Ride#8001");
 			var end = DateTime.UtcNow.AddSeconds(20);
 			string screen;
 			while ((screen = phone.Do("show")).Contains("activity: LoginActivity") || screen.Contains("activity: InitialAuthenticationActivity"))
@@ -67,13 +58,6 @@ namespace Driver.Tests.Screens
 			}
 		}
 
-		/// <summary>Posts to the server's path (the rider's side under /sim/, or the API as another driver); the status and the JSON reply.</summary>
-		(HttpStatusCode status, JsonElement body) Post(string path, params (string key, string value)[] form)
-		{
-			var reply = http.PostAsync(fixture.Origin + path, new FormUrlEncodedContent(form.Select(f => new KeyValuePair<string, string>(f.key, f.value)))).Result;
-			return (reply.StatusCode, JsonDocument.Parse(reply.Content.ReadAsStringAsync().Result).RootElement);
-		}
-
 		/// <summary>A rider at City Hall asks for a ride to Weehawken (through the Lincoln Tunnel), retried until this driver can be reached; extra fields replace these.</summary>
 		string RequestRide(params (string, string)[] extra)
 		{
@@ -83,7 +67,7 @@ namespace Driver.Tests.Screens
 			var end = DateTime.UtcNow.AddSeconds(10);
 			while (true)
 			{
-				var (status, body) = Post("/sim/ride_request", form);
+				var (status, body) = fixture.Post("/sim/ride_request", form);
 				if (status == HttpStatusCode.OK)
 				{
 					Assert.Equal(Me, body.GetProperty("driver_id").GetString());
@@ -139,8 +123,8 @@ namespace Driver.Tests.Screens
 				Assert.Matches("progressBar ProgressBar progress [1-9]", phone.WaitFor("progress 1"));
 				phone.Do("tap cancel_button");
 				phone.WaitFor("activity: OnlineActivity");
-				Assert.Contains("ride is requested", Post("/sim/trip_paired", ("ride_id", id)).body.ToString());
-				Post("/sim/rider_cancel", ("ride_id", id));
+				Assert.Contains("ride is requested", fixture.Post("/sim/trip_paired", ("ride_id", id)).body.ToString());
+				fixture.Post("/sim/rider_cancel", ("ride_id", id));
 			}
 		}
 
@@ -151,7 +135,7 @@ namespace Driver.Tests.Screens
 			{
 				var id = RequestRide();
 				phone.WaitFor("activity: AcceptPassengerRequestActivity");
-				Assert.Equal(HttpStatusCode.OK, Post("/sim/rider_cancel", ("ride_id", id)).status);
+				Assert.Equal(HttpStatusCode.OK, fixture.Post("/sim/rider_cancel", ("ride_id", id)).status);
 				phone.WaitFor("activity: OnlineActivity", 30);
 			}
 		}
@@ -191,7 +175,7 @@ namespace Driver.Tests.Screens
 
 				phone.Do("slide endTripBtn");
 				phone.WaitFor("activity: OnlineActivity");
-				Assert.Contains("ride is Finished/paid", Post("/sim/rider_pay", ("ride_id", id)).body.ToString());
+				Assert.Contains("ride is Finished/paid", fixture.Post("/sim/rider_pay", ("ride_id", id)).body.ToString());
 			}
 		}
 
@@ -218,7 +202,7 @@ namespace Driver.Tests.Screens
 				Assert.Contains("row cancelReasonList 1 \"Rider asked to cancel\"", phone.WaitFor("activity: TripCancelActivity"));
 				phone.Do("item cancelReasonList 1");
 				phone.WaitFor("activity: OnlineActivity");
-				Assert.Contains("ride is cancelled", Post("/sim/trip_paired", ("ride_id", id)).body.ToString());
+				Assert.Contains("ride is cancelled", fixture.Post("/sim/trip_paired", ("ride_id", id)).body.ToString());
 			}
 		}
 
@@ -229,14 +213,14 @@ namespace Driver.Tests.Screens
 			{
 				var id = RequestRide();
 				phone.WaitFor("activity: AcceptPassengerRequestActivity");
-				Post("/api/v1/driver/user/login", ("email", "rides2@taldero.test"), ("password", "Ride#8002"), ("app_code", "Android.Driver.V1"), ("app_version_id", "231"));
-				Post("/api/v1/driver/update_availability", ("user_id", "d1802"), ("availability", "Yes"));
-				Assert.Equal("1", Post("/api/v1/driver/accept-ride", ("driver_id", "d1802"), ("ride_id", id), ("ride_merchant", "taldero_sim")).body.GetProperty("status").GetString());
+				fixture.Post("/api/v1/driver/user/login", ("email", "rides2@taldero.test"), ("password", "Ride#8002"), ("app_code", "Android.Driver.V1"), ("app_version_id", "231"));
+				fixture.Post("/api/v1/driver/update_availability", ("user_id", "d1802"), ("availability", "Yes"));
+				Assert.Equal("1", fixture.Post("/api/v1/driver/accept-ride", ("driver_id", "d1802"), ("ride_id", id), ("ride_merchant", "taldero_sim")).body.GetProperty("status").GetString());
 				phone.Do("tap acceptButton");
 				phone.WaitFor("Sorry! Another Taldero Driver took the Ride!");
 				phone.Do("alert OK");
 				phone.WaitFor("activity: OnlineActivity");
-				Post("/sim/rider_cancel", ("ride_id", id));
+				fixture.Post("/sim/rider_cancel", ("ride_id", id));
 			}
 		}
 
@@ -261,7 +245,7 @@ namespace Driver.Tests.Screens
 				phone.Do("location 40.7640 -74.0215");
 				phone.Do("slide endTripBtn");
 				phone.WaitFor("activity: OnlineActivity");
-				Assert.Contains("ride is Finished/paid", Post("/sim/rider_pay", ("ride_id", id)).body.ToString());
+				Assert.Contains("ride is Finished/paid", fixture.Post("/sim/rider_pay", ("ride_id", id)).body.ToString());
 			}
 		}
 
@@ -278,13 +262,13 @@ namespace Driver.Tests.Screens
 				if (action == "rider_pay")
 				{
 					EndTrip(phone);
-					Assert.Equal(HttpStatusCode.OK, Post("/sim/rider_pay", ("ride_id", id), ("tip", "2")).status);
+					Assert.Equal(HttpStatusCode.OK, fixture.Post("/sim/rider_pay", ("ride_id", id), ("tip", "2")).status);
 				}
 				else
-					Assert.Equal(HttpStatusCode.OK, Post("/sim/" + action, ("ride_id", id), ("fee", "5")).status);
+					Assert.Equal(HttpStatusCode.OK, fixture.Post("/sim/" + action, ("ride_id", id), ("fee", "5")).status);
 				Assert.Contains(text, phone.WaitFor(title));
 				if (action == "trip_paired")
-					Post("/sim/rider_cancel", ("ride_id", id));
+					fixture.Post("/sim/rider_cancel", ("ride_id", id));
 				phone.WaitFor("dialog: ");
 				phone.Do("alert OK");
 				phone.WaitFor("activity: OnlineActivity");
@@ -314,10 +298,10 @@ namespace Driver.Tests.Screens
 				SignIn(phone);
 				Assert.Contains(text, phone.WaitFor(screen));
 				if (ended)
-					Assert.Contains("ride is Finished/paid", Post("/sim/rider_pay", ("ride_id", id)).body.ToString());
+					Assert.Contains("ride is Finished/paid", fixture.Post("/sim/rider_pay", ("ride_id", id)).body.ToString());
 			}
 			if (!ended)
-				Post("/sim/rider_cancel", ("ride_id", id));
+				fixture.Post("/sim/rider_cancel", ("ride_id", id));
 		}
 	}
 }

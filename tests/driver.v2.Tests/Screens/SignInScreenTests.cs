@@ -16,11 +16,7 @@ namespace Driver.Tests.Screens
 		static void LogIn(Phone phone, string email, string password)
 		{
 			Assert.Contains("view btnLogIn", phone.WaitFor("activity: InitialAuthenticationActivity"));
-			phone.Do("tap btnLogIn");
-			phone.WaitFor("activity: LoginActivity");
-			phone.Do("type emailField " + email);
-			phone.Do("type passwordField " + password);
-			phone.Do("tap logInBtn");
+			phone.LogIn(email, password);
 		}
 
 		[Fact]

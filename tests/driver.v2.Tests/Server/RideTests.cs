@@ -1,10 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
-using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Communication.APIReturn;
@@ -25,7 +22,6 @@ namespace Driver.Tests.Server
 	public class RideTests : ServerTest
 	{
 		const string Me = "d1002";
-		static readonly HttpClient http = new HttpClient();
 		RideManager rides { get { return fixture.Driver.rideManager; } }
 
 		public RideTests(ServerFixture fixture) : base(fixture) { }
@@ -41,13 +37,6 @@ namespace Driver.Tests.Server
 			Assert.Equal<object>("ok", Call<object>(t => users.updateDriverLocation(Me, 40.758, -73.9855, 0, 5, f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
 		}
 
-		/// <summary>Posts the other side's action; the reply's status code and JSON.</summary>
-		(HttpStatusCode status, JsonElement body) Sim(string action, params (string key, string value)[] form)
-		{
-			var reply = http.PostAsync(fixture.Origin + "/sim/" + action, new FormUrlEncodedContent(form.Select(f => new KeyValuePair<string, string>(f.key, f.value)))).Result;
-			return (reply.StatusCode, JsonDocument.Parse(reply.Content.ReadAsStringAsync().Result).RootElement);
-		}
-
 		/// <summary>A rider's request at Times Square, retried while no driver is reachable yet (the core announces its PubSub channel asynchronously).</summary>
 		string RequestRide(string fareType = "metered", params (string, string)[] extra)
 		{
@@ -56,7 +45,7 @@ namespace Driver.Tests.Server
 			var end = DateTime.UtcNow.AddSeconds(10);
 			while (true)
 			{
-				var (status, body) = Sim("ride_request", form);
+				var (status, body) = fixture.Post("/sim/ride_request", form);
 				if (status == HttpStatusCode.OK)
 					return body.GetProperty("ride_id").GetString();
 				Assert.True(status == HttpStatusCode.Conflict && DateTime.UtcNow < end, "ride request: " + status + " " + body);

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Communication.OpenData;
@@ -25,6 +28,7 @@ namespace Driver.Tests.Server
 		public readonly driver.v2.Driver Driver;
 		/// <summary>Whether the driver's PubSub client is subscribed (set from the core's PubSub events).</summary>
 		public volatile bool PubSubReady;
+		static readonly HttpClient http = new HttpClient();
 
 		public ServerFixture()
 		{
@@ -39,6 +43,13 @@ namespace Driver.Tests.Server
 			Driver = new driver.v2.Driver();
 			Utilities.TalderoNotificationCenter.OnPubSubReady += () => PubSubReady = true;
 			Utilities.TalderoNotificationCenter.OnPubSubDisconnected += () => PubSubReady = false;
+		}
+
+		/// <summary>Posts the form to the server's path (the rider's side under /sim/, or the API as another driver); the status and the JSON reply.</summary>
+		public (HttpStatusCode status, JsonElement body) Post(string path, params (string key, string value)[] form)
+		{
+			var reply = http.PostAsync(Origin + path, new FormUrlEncodedContent(form.Select(f => new KeyValuePair<string, string>(f.key, f.value)))).Result;
+			return (reply.StatusCode, JsonDocument.Parse(reply.Content.ReadAsStringAsync().Result).RootElement);
 		}
 
 		public void Dispose()

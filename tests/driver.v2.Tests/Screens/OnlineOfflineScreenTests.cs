@@ -45,7 +45,7 @@ namespace Driver.Tests.Screens
 			phone.WaitFor("activity: OfflineActivity");
 		}
 
-		string Availability(string email = Shift)
+		string Availability(string email)
 		{
 			lock (Store.Sync)
 				return Store.Str(Store.DriverByEmail(email), "availability");

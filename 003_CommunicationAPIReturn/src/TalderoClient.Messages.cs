@@ -339,7 +339,8 @@ namespace Communication.APIReturn {
                     // Any other status is logged and the debugger breaks if one is attached. The
                     // caller still gets Unknown, so the list keeps loading.
                     Taldero.Diagnostic.Debug(String.Format("Unexpected Status value '{0}'", _ride_status));
-                    System.Diagnostics.Debugger.Break();
+                    if (System.Diagnostics.Debugger.IsAttached)
+                        System.Diagnostics.Debugger.Break();
                     return Status.Unknown;
                 }
             }
@@ -409,9 +410,8 @@ namespace Communication.APIReturn {
                 if (_estimatedAmount == null) {
                     return double.NaN;
                 } else {
-                    // Parsing uses the current culture, so the decimal separator depends on the
-                    // device settings.
-                    return double.Parse(_estimatedAmount);
+                    // The server sends a dot as the decimal separator on every device.
+                    return double.Parse(_estimatedAmount, CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -796,9 +796,8 @@ namespace Communication.APIReturn {
                     return res.ToLocalTime();
                 }
                 set {
-                    // Writes the value's own fields in the same six-part layout the getter
-                    // expects.
-                    _RideEndTime = value.ToString("yyyy.MM.dd.HH.mm.ss");
+                    // Writes the value in UTC in the same six-part layout the getter expects.
+                    _RideEndTime = value.ToUniversalTime().ToString("yyyy.MM.dd.HH.mm.ss");
                 }
             }
             [JsonProperty("earnings")]

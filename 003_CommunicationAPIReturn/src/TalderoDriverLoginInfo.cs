@@ -116,7 +116,7 @@ namespace Communication.APIReturn
         }
 
         /// <summary>
-        /// Optional field. When it is absent, wasAliveOther throws NullReferenceException on read.
+        /// Optional field. When it is absent, wasAliveOther is false.
         /// </summary>
         [JsonProperty("is_alive_other",Required=Required.Default)]
         private string _is_alive_other;
@@ -126,12 +126,12 @@ namespace Communication.APIReturn
         {
             get
             {
-                return this._is_alive_other.Equals("Yes");
+                return "Yes".Equals(this._is_alive_other);
             }
         }
 
         /// <summary>
-        /// Optional field. When it is absent, isVerified throws NullReferenceException on read.
+        /// Optional field. When it is absent, isVerified is false.
         /// </summary>
         [JsonProperty("verified",Required=Required.Default)]
         private string _verified;
@@ -141,7 +141,7 @@ namespace Communication.APIReturn
         {
             get
             {
-                return this._verified.Equals("Yes");
+                return "Yes".Equals(this._verified);
             }
         }
 

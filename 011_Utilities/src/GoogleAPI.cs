@@ -197,7 +197,7 @@ namespace Utilities
                         };
 
                         // Calculate distance and duration
-                        Tuple<int, int> distanceAndDuration = calculateTotalDistanceAndDurationWithStops(route);
+                        Tuple<int, int> distanceAndDuration = calculateTotalDistanceAndDuration(route);
                         result.totalDistanceMeters = distanceAndDuration.Item1;
                         result.totalTimeSeconds = distanceAndDuration.Item2;
 

@@ -58,13 +58,13 @@ namespace Utilities
                 return null;
             }
 
-            // Only the first route and its first section are read; an empty "routes" array throws
-            // here, outside the try block, so that exception reaches the caller.
-            var sections = (jsonObjDirections["routes"] as JArray)[0] as JObject;
-            JObject section = (sections["sections"] as JArray)[0]as JObject;
-
             try
             {
+                // Only the first route and its first section are read; an empty "routes" array
+                // throws here and gives a null route.
+                var sections = (jsonObjDirections["routes"] as JArray)[0] as JObject;
+                JObject section = (sections["sections"] as JArray)[0]as JObject;
+
                 var polyline = section["polyline"].ToString();
                 // With no stops there is a single section, so polyline and polylines hold the same
                 // string.
@@ -130,10 +130,9 @@ namespace Utilities
                 return null;
             }
 
-            var route = (jsonObjDirections["routes"] as JArray)[0] as JObject;
-
             try
             {
+                var route = (jsonObjDirections["routes"] as JArray)[0] as JObject;
                 JArray sections = (route["sections"] as JArray);
                 GoogleRoute googleRoute = new GoogleRoute();
                 for (var i = 0; i < sections.Count; i++)
@@ -147,8 +146,7 @@ namespace Utilities
                     googleRoute.polylines.Add(polyline);
                 }
 
-                // Only the first section's summary is used, so with stops the totals cover just
-                // the leg up to the first stop, not the whole trip.
+                // The totals add up every section, so with stops they cover the whole trip.
                 var totalDistanceAndDuration = calculateTotalDistanceAndDurationWithStops(sections);
                 googleRoute.totalDistanceMeters = totalDistanceAndDuration.Item1;
                 googleRoute.totalTimeSeconds = totalDistanceAndDuration.Item2;
@@ -175,16 +173,18 @@ namespace Utilities
             return new Tuple<int, int>(length, duration);
         }
         /// <summary>
-        /// Returns (0,0) for a null array; an empty array throws when index 0 is read.
+        /// Sums the summaries of every section; returns (0,0) for a null array.
         /// </summary>
         private static Tuple<int,int> calculateTotalDistanceAndDurationWithStops(JArray sections){
             if(sections == null){
                 return new Tuple<int, int>(0,0);
             }
-            var section = sections[0] as JObject;
-            var summary = section["summary"] as JObject;
-            var length = int.Parse(summary["length"].ToString());
-            var duration = int.Parse(summary["duration"].ToString());
+            int length = 0, duration = 0;
+            foreach (JObject section in sections) {
+                var summary = section["summary"] as JObject;
+                length += int.Parse(summary["length"].ToString());
+                duration += int.Parse(summary["duration"].ToString());
+            }
             return new Tuple<int, int>(length, duration);
         }
     }

@@ -147,8 +147,15 @@ namespace Utilities
         {
             GetImmutable().ContinueWith(new Action<Task<string>>((r1) =>
             {
-                // r1.Result rethrows any failure of GetImmutable inside this continuation, so the
-                // logger stays in Starting.
+                // A failure of GetImmutable ends the start, so a later start can try again.
+                if (r1.IsFaulted)
+                {
+                    lock (syncState)
+                    {
+                        instanceState = RunningState.NotRunning;
+                    }
+                    return;
+                }
                 immutable = r1.Result;
                 runStamp = DateTime.Now.Ticks.ToString();
                 // The result of CreateFolder is not checked; the loop starts even if it reports
@@ -200,9 +207,9 @@ namespace Utilities
         {
             lock (syncState)
             {
-                // Sets Stopping even when not running; PrivateStart then throws until something
-                // sets NotRunning again.
-                instanceState = RunningState.Stopping;
+                // Only a started logger stops; the loop's end sets NotRunning again.
+                if (instanceState != RunningState.NotRunning)
+                    instanceState = RunningState.Stopping;
             }
         }
 

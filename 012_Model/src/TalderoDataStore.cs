@@ -159,14 +159,13 @@ namespace Model
                     (FailureReason failureReason) => {
                         if (failureReason == FailureReason.NotFound)
                         {
-                            // Unlike the profile picture, a failed vehicle picture publishes no
-                            // ImageLoaded, so listeners hear only about success.
                             this._vehiclePictureState = LoadState.NotLoaded;
                         }
                         else
                         {
                             this._vehiclePictureState = LoadState.Failure;
                         }
+                        TalderoNotificationCenter.PublishImageLoaded();
                     },
                     (byte[] image) => {
                         this._vehiclePicture = image;

@@ -549,8 +549,8 @@ namespace Model.Ride
         {
             var paramsDic = new Dictionary<string, string> {
                 { "driver_id", driverId },
-                { "driver_lat", latitude.ToString() },
-                { "driver_lon", longitude.ToString() },
+                { "driver_lat", latitude.ToString(CultureInfo.InvariantCulture) },
+                { "driver_lon", longitude.ToString(CultureInfo.InvariantCulture) },
                 { "ride_id", rideId },
                 { "ride_merchant", rideMerchant }
             };
@@ -691,10 +691,10 @@ namespace Model.Ride
             // which use driver_id.
             var paramsDic = new Dictionary<string, string> {
                 { "user_id", driverId },
-                { "drop_lat", dropOffLatitude.ToString() },
-                { "drop_lon", dropOffLongitude.ToString() },
-                { "pickup_lat", pickUpLatitude.ToString() },
-                { "pickup_lon", pickUpLongitude.ToString() },
+                { "drop_lat", dropOffLatitude.ToString(CultureInfo.InvariantCulture) },
+                { "drop_lon", dropOffLongitude.ToString(CultureInfo.InvariantCulture) },
+                { "pickup_lat", pickUpLatitude.ToString(CultureInfo.InvariantCulture) },
+                { "pickup_lon", pickUpLongitude.ToString(CultureInfo.InvariantCulture) },
                 { "ride_id", rideId }
             };
 
@@ -1228,8 +1228,8 @@ namespace Model.Ride
                 {"driver_id", TalderoDataStore.userId},
                 {"ride_id", this.rideId},
                 {"toll_id", tollId},
-                {"driver_latitude", driverLatitude.ToString()},
-                {"driver_longitude", driverLongitude.ToString()},
+                {"driver_latitude", driverLatitude.ToString(CultureInfo.InvariantCulture)},
+                {"driver_longitude", driverLongitude.ToString(CultureInfo.InvariantCulture)},
             };
 
             UrlHandler.addTollToTrip(
@@ -1265,9 +1265,9 @@ namespace Model.Ride
             var paramsDic = new Dictionary<string, string> {
                 {"driver_id", TalderoDataStore.userId},
                 {"ride_id", this.rideId},
-                {"manual_toll_value", manualTollValue.ToString()},
-                {"driver_latitude", driverLatitude.ToString()},
-                {"driver_longitude", driverLongitude.ToString()},
+                {"manual_toll_value", manualTollValue.ToString(CultureInfo.InvariantCulture)},
+                {"driver_latitude", driverLatitude.ToString(CultureInfo.InvariantCulture)},
+                {"driver_longitude", driverLongitude.ToString(CultureInfo.InvariantCulture)},
             };
 
             UrlHandler.addTollToTrip(

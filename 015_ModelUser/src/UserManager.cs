@@ -10,6 +10,7 @@ using Communication.OpenData;
 using System.Threading.Tasks;
 using System.Diagnostics;
 using System.Linq;
+using System.Globalization;
 
 namespace Model.User
 {
@@ -412,7 +413,7 @@ namespace Model.User
 		}
 
 		public void updateDriverLocation(string driverId, double latitude, double longitude, double course, double error, Action<UpdateDriverLocationStatus> failure, Action success) {
-			UrlHandler.updateDriverLocation(new Dictionary<string, string> { { "user_id", driverId }, {"latitude", latitude.ToString() }, { "longitude", longitude.ToString()}, { "course", course.ToString()}, { "error", error.ToString()} },
+			UrlHandler.updateDriverLocation(new Dictionary<string, string> { { "user_id", driverId }, {"latitude", latitude.ToString(CultureInfo.InvariantCulture) }, { "longitude", longitude.ToString(CultureInfo.InvariantCulture)}, { "course", course.ToString(CultureInfo.InvariantCulture)}, { "error", error.ToString(CultureInfo.InvariantCulture)} },
 				(reason) => {
 					failure?.Invoke(getUpdateDriverLocationFailure(reason));
 				}, 
@@ -429,7 +430,7 @@ namespace Model.User
 
 
 		public void updateDriverLocation(string driverId, string rideId,  double latitude, double longitude, double course, double error, int eta, string route, Action<UpdateDriverLocationStatus> failure, Action success) {
-			UrlHandler.updateDriverLocation(new Dictionary<string, string> { { "user_id", driverId }, {"ride_id", rideId }, {"latitude", latitude.ToString() }, { "longitude", longitude.ToString()}, { "course", course.ToString()}, { "error", error.ToString()}, {"eta", eta.ToString()}, {"route", route} },
+			UrlHandler.updateDriverLocation(new Dictionary<string, string> { { "user_id", driverId }, {"ride_id", rideId }, {"latitude", latitude.ToString(CultureInfo.InvariantCulture) }, { "longitude", longitude.ToString(CultureInfo.InvariantCulture)}, { "course", course.ToString(CultureInfo.InvariantCulture)}, { "error", error.ToString(CultureInfo.InvariantCulture)}, {"eta", eta.ToString()}, {"route", route} },
 				(reason) => {
 					failure?.Invoke(getUpdateDriverLocationFailure(reason));
 				}, 
@@ -1014,8 +1015,8 @@ namespace Model.User
 						return;
 					}
 					NewDriverDataStore.email = email;
-					NewDriverDataStore.otp = ret.data.otp;
-					Diagnostic.Debug("Password recovery code received");
+					NewDriverDataStore.otp = null;
+					Diagnostic.Debug("Password recovery code sent");
 					success?.Invoke();
 				});
 		}
@@ -1632,7 +1633,7 @@ namespace Model.User
 				info2.color = cab["color"] != null ? cab["color"].ToString().ToLower() : "white";
 
 				info2.VIN = cab["vin"].ToString().ToUpper ();
-				if (NewDriverDataStore.driverInfo != null) {
+				if (NewDriverDataStore.driverInfo != null && NewDriverDataStore.driverInfo.isWheelchairTrained) {
 					info2.vehicleType = VehicleType.WAV;
 				}
 			}

@@ -153,7 +153,7 @@ namespace TalderoServer
 					return Reply.Fail (Code.NotFound, "email");
 				d ["recovery_otp"] = s.NewOtp ();
 				Console.WriteLine ($"e-mail to {Str (d, "email")}: your Taldero recovery code is {Str (d, "recovery_otp")}");
-				return Reply.Ok (new JsonObject { ["otp"] = Str (d, "recovery_otp") });
+				return Reply.Ok (new JsonObject { ["otp"] = null });
 			});
 
 			api ("common/update_password", r => {

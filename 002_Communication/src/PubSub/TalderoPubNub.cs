@@ -182,12 +182,13 @@ namespace Communication.PubSub
                             break;
 
                         // Any lost subscription marks the client unavailable and, while a user is
-                        // logged in, starts a new resubscribe loop under a new stamp.
+                        // logged in (and, for a finished unsubscribe, the network is up), starts a
+                        // new resubscribe loop under a new stamp.
                         case PNStatusCategory.PNDisconnectedCategory:
                             //PNDisconnectedCategory -- Return for operation complete, but client is not subscribed to any channel
 
                             setAvailable(false);
-                            if (shouldStartClient == true)
+                            if (shouldStartClient == true && isNetworkConnected == true)
                                 startClient();
                             break;
 

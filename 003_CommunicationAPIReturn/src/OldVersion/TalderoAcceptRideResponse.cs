@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -292,10 +293,9 @@ namespace Communication.APIReturn.OldVersion
             this.fare_type = user["fare_type"]?.ToString();
             this.pickup_location = user["pickup_location"].ToString();
             
-            // float.Parse uses the current culture, so a value such as "12.5" may not parse on a
-            // device that uses a comma as the decimal separator.
-            this.pickup_lat = float.Parse(user["pickup_lat"].ToString());
-            this.pickup_lon = float.Parse(user["pickup_lon"].ToString());
+            // The server sends a dot as the decimal separator on every device.
+            this.pickup_lat = float.Parse(user["pickup_lat"].ToString(), CultureInfo.InvariantCulture);
+            this.pickup_lon = float.Parse(user["pickup_lon"].ToString(), CultureInfo.InvariantCulture);
             this.pickupReferenceType = user["pickup_reference"]["type"].ToString();
             this.pickupReferenceAddress = user["pickup_reference"]["address"].ToString();
             this.pickupReference1 = user["pickup_reference"]["reference1"].ToString();
@@ -304,8 +304,8 @@ namespace Communication.APIReturn.OldVersion
             // Neither drop_loc_name nor stop_index is set here, so they keep their defaults on
             // this path.
             this.drop_loc = user["drop_loc"].ToString();
-            this.drop_lat = float.Parse(user["drop_lat"].ToString());
-            this.drop_lon = float.Parse(user["drop_lon"].ToString());
+            this.drop_lat = float.Parse(user["drop_lat"].ToString(), CultureInfo.InvariantCulture);
+            this.drop_lon = float.Parse(user["drop_lon"].ToString(), CultureInfo.InvariantCulture);
             this.dropOffReferenceType = user["dropoff_reference"]["type"].ToString();
             this.dropOffReferenceAddress = user["dropoff_reference"]["address"].ToString();
             this.dropOffReference1 = user["dropoff_reference"]["reference1"].ToString();

@@ -7,10 +7,10 @@ namespace Taldero.Common
     public class AddressService
     {
         /// <summary>
-        /// Group 1 is everything before a trailing ", US" or ", USA". The second alternative
-        /// matches a bare "United States" ending with no comma, so it leaves group 1 empty.
+        /// Group 1 is everything before a trailing ", US", ", USA" or ", United States". The second
+        /// alternative also matches a bare "United States", which leaves group 1 empty.
         /// </summary>
-        static Regex UsaRegex = new Regex(@"(.*)(,\s+(USA?)|(United States)$)");
+        static Regex UsaRegex = new Regex(@"(.*)(,\s+(USA?)|(,\s+|^)(United States)$)");
         /// <summary>
         /// Captures the text before a trailing two-letter state, with an optional five-digit ZIP
         /// and anything after it. Group 1 is the street and city, group 2 is the state.
@@ -35,7 +35,7 @@ namespace Taldero.Common
         /// </summary>
         public string UseNyc(string address)
         {
-            return address.Replace("New York, NY", "NYC").Replace("New York", "NYC");
+            return address.Replace("New York, NY", "NYC").Replace(", New York", ", NYC");
 
         }
 

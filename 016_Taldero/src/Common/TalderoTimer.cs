@@ -12,6 +12,8 @@ namespace Taldero.Common
 
 		private bool alive;
 
+		private int run;
+
 		public TalderoTimer(int intervalMillis, Action onInterval)
 		{
 			this.intervalMillis = intervalMillis;
@@ -21,19 +23,20 @@ namespace Taldero.Common
 		public void Start()
 		{
 			alive = true;
-			DoWork();
+			DoWork(++run);
 		}
 
-		private async void DoWork()
+		private async void DoWork(int thisRun)
 		{
-			while (alive)
+			// A later Start replaces this loop, so one loop runs at a time.
+			while (alive && thisRun == run)
 			{
 				// The first action runs one full interval after Start, never immediately.
 				await Task.Delay(intervalMillis);
 
                 // Checked again after the delay so a Pause during the wait cancels the pending
                 // call.
-                if (alive)
+                if (alive && thisRun == run)
                     onInterval?.Invoke();
             }
 		}

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
+using Communication.APIReturn;
+using Newtonsoft.Json;
 using Model.User;
 using Taldero.Common;
 using Utilities;
@@ -147,6 +151,48 @@ namespace Driver.Tests.Core
 		public void Email(string email, bool strict, bool valid)
 		{
 			Assert.Equal(valid, email.IsValidEmail(strict));
+		}
+	}
+
+	public class ReplyTests
+	{
+		[Fact]
+		public void LoginReplyWithoutTheOptionalFlagsReadsNo()
+		{
+			var info = JsonConvert.DeserializeObject<TalderoDriverLoginInfo>("{\"status\":\"logged\"}");
+			Assert.False(info.isVerified);
+			Assert.False(info.wasAliveOther);
+		}
+
+		[Fact]
+		public void RideEstimateReadsTheServersDotOnACommaDevice()
+		{
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal(12.5, new TalderoRideListItem { _estimatedAmount = "12.50" }.estimatedAmount);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
+		}
+	}
+
+	public class TalderoTimerTests
+	{
+		[Fact]
+		public void ARestartBeforeTheWaitEndsKeepsOneLoop()
+		{
+			int ticks = 0;
+			var timer = new TalderoTimer(200, () => Interlocked.Increment(ref ticks));
+			timer.Start();
+			timer.Pause();
+			timer.Start();
+			Thread.Sleep(1100);
+			timer.Pause();
+			Assert.InRange(ticks, 1, 6);
 		}
 	}
 

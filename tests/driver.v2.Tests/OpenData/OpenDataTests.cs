@@ -138,11 +138,11 @@ namespace Driver.Tests.OpenData
 		}
 
 		[Fact]
-		public async Task HereRouteWithStopsHasOneSectionPerLegAndTheFirstLegsTotals()
+		public async Task HereRouteWithStopsHasOneSectionPerLegAndTheWholeTripsTotals()
 		{
 			var stops = new List<Tuple<double, double>> { Tuple.Create(40.71, -74.00), Tuple.Create(40.72, -74.00) };
 			var route = await HereAPI.GetRouteMultiplePoints(40.70, -74.00, 0, 40.74, -74.00, stops, "key", null);
-			Assert.Equal((Metres(0.01), Seconds(0.01)), (route.totalDistanceMeters, route.totalTimeSeconds));
+			Assert.Equal((2 * Metres(0.01) + Metres(0.02), 2 * Seconds(0.01) + Seconds(0.02)), (route.totalDistanceMeters, route.totalTimeSeconds));
 			Assert.Equal(new[] { "40.7,-74 40.71,-74", "40.71,-74 40.72,-74", "40.72,-74 40.74,-74" },
 				route.polylines.Select(p => Points(HerePolylineDecoder.decode(p))));
 			Assert.Equal(route.polylines[0], route.polyline);
@@ -165,6 +165,8 @@ namespace Driver.Tests.OpenData
 			var route = await GoogleAPI.GetRoute(40.75, -73.99, 40.76, -73.99, "key", null);
 			Assert.Equal((Metres(0.01), Seconds(0.01), 40.76, 40.75), (route.totalDistanceMeters, route.totalTimeSeconds, route.boundNortheastLatitude, route.boundSouthwestLatitude));
 			Assert.Equal("40.75,-73.99 40.76,-73.99", string.Join(" ", GooglePoints.Decode(route.polyline).Select(p => $"{p.Latitude:0.#####},{p.Longitude:0.#####}")));
+			route = await GoogleAPI.GetRouteMultiplePoints(40.75, -73.99, 40.77, -73.99, new List<Tuple<double, double>> { Tuple.Create(40.76, -73.99) }, "key", null);
+			Assert.Equal((2 * Metres(0.01), 2 * Seconds(0.01)), (route.totalDistanceMeters, route.totalTimeSeconds));
 		}
 	}
 }

@@ -53,7 +53,7 @@ namespace Driver.Tests.Screens
 
 		[Theory]
 		[InlineData(Shift, "Shift#7001", "Gia Moretti", "5J21", "Toyota_Camry", "T123456C", "No")]
-		[InlineData("boston@taldero.test", "Bost#6001", "Rosa Silva", "B46", "CToyota_Camry_black", "MA4006", "Yes")]
+		[InlineData("boston@taldero.test", "Bost#6001", "Rosa Silva", "B46", "CToyota_Camry_black", "MA4006", "No")]
 		[InlineData("cambridge@taldero.test", "Camb#6002", "Gil Moreau", "C17", "CToyota_Camry_black", "CAB17", "No")]
 		public void GoingOnlineConfirmsTheMedallionAndGoingOfflineReturns(string email, string password, string name, string medallion, string image, string plate, string wheelchair)
 		{

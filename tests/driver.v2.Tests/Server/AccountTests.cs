@@ -31,6 +31,7 @@ namespace Driver.Tests.Server
 			Register(email, "First#111");
 			Assert.Equal<object>(RegisterDriverStatus.emailAlreadyInUse, TryRegister(email.ToUpper(), "First#222", out _));
 			Assert.Equal<object>("ok", Call<object>(t => users.checkDriverForPasswordRecovery(email, f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
+			Assert.Null(NewDriverDataStore.otp);
 			Assert.Equal<object>(UpdateDriverPasswordStatus.internalError, Call<object>(t => users.updateDriverPassword(email, "0000", "Second#222", f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
 
 			SignIn("unverified@taldero.test", "Wait#5005");

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Communication.APIReturn;
 using Communication.PubSub;
+using Microsoft.Extensions.DependencyInjection;
 using Model;
 using Model.Ride;
 using Taldero.Common;
@@ -116,6 +117,43 @@ namespace Driver.Tests.Server
 			Assert.Equal<object>(RidePaidInCashStatus.internalError, Call<object>(t => rides.ridePaidInCash(Me, id, "1.00", f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
 			Assert.Equal<object>("ok", Call<object>(t => rides.ridePaidInCash(Me, id, ended.rideFare.ToString(CultureInfo.InvariantCulture), f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
 			Assert.Equal(RideStatus.NoRide, rides.rideStatus);
+		}
+
+		[Fact]
+		public void ALostNetwork_StopsThePushesUntilItComesBack()
+		{
+			Online();
+			TalderoNotificationCenter.PublishOnNetworkDisconnected();
+			WaitUntil(() => !fixture.PubSubReady, "the PubSub client to stop");
+			Thread.Sleep(4500);
+			Assert.False(fixture.PubSubReady, "the PubSub client subscribed again without a network");
+			TalderoNotificationCenter.PublishOnNetworkConnected();
+			WaitUntil(() => fixture.PubSubReady, "the PubSub subscription");
+		}
+
+		[Fact]
+		public void ACommaDecimalDevice_SendsNumbersTheServerReads()
+		{
+			var store = fixture.Server.Services.GetRequiredService<TalderoServer.Store>();
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Online();
+				RequestAndReceive(out var id);
+				Assert.Equal<object>("ok", Call<object>(t => rides.acceptRide(Me, 40.7581, -73.9856, id, TalderoDataStore.rideMerchantName, f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
+				Assert.Equal(40.7581, TalderoServer.Store.Num(store.DriverById(Me), "lat"));
+				Assert.Equal<object>("ok", Arrive(id));
+				Assert.Equal<object>("ok", Start(id));
+				Assert.Equal(40.7590, TalderoServer.Store.Num(store.RideById(id), "start_lat"));
+				Assert.Equal<object>("ok", Call<object>(t => rides.addToll(6.5, 40.7625, -73.99, f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
+				var ended = End(id);
+				Assert.Equal<object>("ok", Call<object>(t => rides.ridePaidInCash(Me, id, ended.rideFare.ToString(CultureInfo.InvariantCulture), f => t.TrySetResult(f), () => t.TrySetResult("ok"))));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 	}
 }

@@ -96,6 +96,7 @@ namespace Android.Content
 		public virtual ComponentName StartService(Intent intent) { return Device.StartService(intent); }
 		public virtual bool StopService(Intent intent) { return Device.StopService(intent); }
 		public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) { return Device.BindService(service, conn); }
+		public virtual void UnbindService(IServiceConnection conn) { Device.UnbindService(conn); }
 
 		/// <summary>The host grants every permission the app asks for.</summary>
 		public virtual PM.Permission CheckSelfPermission(string permission) { return PM.Permission.Granted; }
@@ -499,5 +500,7 @@ namespace Android.Media
 		}
 
 		public void Stop() { playing = false; }
+
+		public void Release() { playing = false; }
 	}
 }

@@ -287,7 +287,7 @@ namespace Android.Host
 		}
 
 		// ---- services ----
-		class Running { public Service Service; public Android.OS.IBinder Binder; public bool Bound; public bool Started; }
+		class Running { public Service Service; public Android.OS.IBinder Binder; public bool Bound; public bool Started; public readonly List<IServiceConnection> Connections = new List<IServiceConnection>(); }
 		static readonly Dictionary<Type, Running> services = new Dictionary<Type, Running>();
 		static int startId;
 
@@ -340,9 +340,11 @@ namespace Android.Host
 			var type = intent.ComponentType;
 			if (type == null || !typeof(Service).IsAssignableFrom(type))
 				return false;
+			// The binding counts at once; the service is connected from the message queue.
+			var r = EnsureService(type);
+			r.Connections.Add(connection);
 			Post(() =>
 			{
-				var r = EnsureService(type);
 				if (!r.Bound)
 				{
 					r.Binder = r.Service.OnBind(intent);
@@ -351,6 +353,21 @@ namespace Android.Host
 				connection.OnServiceConnected(new ComponentName(PackageName, type.FullName), r.Binder);
 			});
 			return true;
+		}
+
+		/// <summary>Drops the binding; a service that no one binds any more and that was not started ends.</summary>
+		internal static void UnbindService(IServiceConnection connection)
+		{
+			foreach (var entry in services.ToList())
+				if (entry.Value.Connections.Remove(connection))
+					Post(() =>
+					{
+						if (entry.Value.Connections.Count > 0 || services.GetValueOrDefault(entry.Key) != entry.Value)
+							return;
+						entry.Value.Bound = false;
+						if (!entry.Value.Started)
+							StopNow(entry.Key);
+					});
 		}
 
 

@@ -78,6 +78,7 @@ namespace Android.Views
 		public int Id { get; set; }
 		public bool Enabled { get; set; } = true;
 		public bool Focusable { get; set; }
+		public bool FocusableInTouchMode { get; set; }
 		public float Alpha { get; set; } = 1;
 		public float Elevation { get; set; }
 		public int Height { get; internal set; }

@@ -113,6 +113,8 @@ namespace driver.v2.Droid.Activities
         {
             base.OnDestroy();
             alertShown = false;
+            timer?.Stop();
+            StopPlayer();
         }
 
         protected override void OnCreate(Android.OS.Bundle savedInstanceState)
@@ -305,9 +307,10 @@ namespace driver.v2.Droid.Activities
             }
             catch (Exception ex)
             {
-                // Only exceptions thrown synchronously by the two rideManager calls land here, and
-                // they are only logged.
+                // Only exceptions thrown synchronously by the two rideManager calls land here; they
+                // are logged and the overlay is hidden.
                 Debug("Error while confirming passenger request " + ex);
+                HideLoadingOverlay();
             }
 
         }
@@ -322,6 +325,8 @@ namespace driver.v2.Droid.Activities
             duration = (rideRequest_durationSeconds - 1) * 1000;//I set a litle less than duration just to go back even if the php is slow
             Android.Util.Log.Debug("DURATION", duration.ToString() + "ms");
             progressBar.Progress = 0;
+            // A resume sets the countdown up again; the earlier timer stops so one keeps counting.
+            timer?.Stop();
             timer = new System.Timers.Timer(intervalMillis);
             timer.Enabled = true;
             timer.Elapsed += delegate (System.Object sender, System.Timers.ElapsedEventArgs e)
@@ -543,7 +548,7 @@ namespace driver.v2.Droid.Activities
             cancelButton.Click += delegate
             {
                 StopPlayer();
-                timer.Stop();
+                timer?.Stop();
                 RestartActivity(typeof(OnlineActivity));
             };
 
@@ -580,6 +585,7 @@ namespace driver.v2.Droid.Activities
             if (_player != null)
             {
                 _player.Stop();
+                _player.Release();
                 SetVolumeOriginal();
             }
             _player = null;
@@ -628,6 +634,7 @@ namespace driver.v2.Droid.Activities
         void IActivityTalderoExtended.PrepareForDisappear()
         {
             LocationUpdated -= AcceptPassengerRequest_LocationUpdated;
+            TalderoNotificationCenter.OnNewRide -= TalderoNotificationCenter_OnNewRide;
             TalderoNotificationCenter.OnRideCanceled -= TalderoNotificationCenter_OnRideCanceled;
         }
 

@@ -71,10 +71,10 @@ namespace driver.v2.Droid.Activities
 
             base.OnCreate(savedInstanceState);
             // Bound on the application context so the binding is not tied to this screen's
-            // context.
+            // context; OnDestroy unbinds it.
             ApplicationContext.BindService(new Intent(this, typeof(SinchService)), this, Bind.AutoCreate);
 
-            // These handlers are added on every OnCreate and are never removed in this class.
+            // These handlers are added on every OnCreate and removed in OnDestroy.
             TalderoNotificationCenter.OnDriving += TalderoNotificationCenter_OnDriving;
             TalderoNotificationCenter.OnNotDriving += TalderoNotificationCenter_OnNotDriving;
 
@@ -175,12 +175,14 @@ namespace driver.v2.Droid.Activities
 
             CheckIsDriving();
 
-            // Compared by type name; while the stay-alive service runs, any other screen is sent
-            // on through MoveToNextScreen.
-            if(this.GetType().Name != nameof(OnlineActivity))
+            // Compared by type name; while the stay-alive service runs, the first other screen
+            // (but a call screen) is sent on through MoveToNextScreen, once, so the screen it
+            // leads to is not sent on again.
+            if(this.GetType().Name != nameof(OnlineActivity) && !(this is IncomingCallScreenActivity) && !(this is CallScreenActivity))
             {
                 if(Singleton.StayAliveServiceRunning)
                 {
+                    Singleton.StayAliveServiceRunning = false;
                     MoveToNextScreen(typeof(OnlineActivity));
                 }
             }
@@ -205,6 +207,10 @@ namespace driver.v2.Droid.Activities
         protected override void OnDestroy()
         {
             Diagnostic.Debug(GetType().Name + "OnDestroy was called.");
+            TalderoNotificationCenter.OnDriving -= TalderoNotificationCenter_OnDriving;
+            TalderoNotificationCenter.OnNotDriving -= TalderoNotificationCenter_OnNotDriving;
+            TalderoNotificationCenter.OnNotificationReceived -= TalderoNotificationCenter_OnNotificationReceived;
+            ApplicationContext.UnbindService(this);
             base.OnDestroy();
         }
 

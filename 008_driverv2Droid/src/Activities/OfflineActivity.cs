@@ -254,7 +254,7 @@ namespace driver.v2.Droid.Activities
 			// by OnlineActivity.
 			HideLoadingOverlay(() =>
 			{
-				if (!GetSinchServiceInterface().IsStarted() && IsVoIPOnly)
+				if (GetSinchServiceInterface() != null && !GetSinchServiceInterface().IsStarted() && IsVoIPOnly)
 				{
 					GetSinchServiceInterface().StartClient(TalderoDataStore.userId);
 				}
@@ -341,8 +341,9 @@ namespace driver.v2.Droid.Activities
 						throw new NotSupportedException("Unexpected load state: " + NewDriverDataStore.driverInfoState.ToString());
 				}
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				Taldero.Diagnostic.Debug("Going online stopped: " + e);
 				return false;
 			}
 		}
@@ -386,8 +387,9 @@ namespace driver.v2.Droid.Activities
 						throw new NotSupportedException("Unexpected load state: " + NewDriverDataStore.vehicleInfoState.ToString());
 				}
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				Taldero.Diagnostic.Debug("Going online stopped: " + e);
 				return false;
 			}
 		}

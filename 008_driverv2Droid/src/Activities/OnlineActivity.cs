@@ -633,6 +633,7 @@ namespace driver.v2.Droid.Activities
                 _timer.Close();
                 _timer = null;
             }
+            stopNewsTimer();
 
         }
 
@@ -668,6 +669,11 @@ namespace driver.v2.Droid.Activities
         protected override void OnDestroy()
         {
             base.OnDestroy();
+            if (changeNewsTimer != null)
+            {
+                changeNewsTimer.Close();
+                changeNewsTimer = null;
+            }
             stop20MinTimer();
             // Notification type 0 tells the driver they are signed out. It uses the same
             // notification id 20 as the others, so it replaces any earlier reminder.
@@ -1396,6 +1402,7 @@ namespace driver.v2.Droid.Activities
             // Adds the last measured session, which may be up to 10 s behind the real elapsed
             // time.
             totalTimeOnline += currentTimeOnline;
+            currentTimeOnline = TimeSpan.Zero;
             onlineTimeStopwatch?.Pause();
         }
 
@@ -1774,7 +1781,7 @@ namespace driver.v2.Droid.Activities
                             TextView tvNew = FindViewById<TextView>(Resource.Id.newsText);
                             tvNew.Text = news[lastPosition];
                         }
-                        catch (Java.Lang.IndexOutOfBoundsException exception)
+                        catch (ArgumentOutOfRangeException exception)
                         {
                             lastPosition = 0;
 
@@ -1795,7 +1802,7 @@ namespace driver.v2.Droid.Activities
                             TextView tvNew = FindViewById<TextView>(Resource.Id.newsEventsText);
                             tvNew.Text = events[lastPositionEvents].Name;
                         }
-                        catch (Java.Lang.IndexOutOfBoundsException exception)
+                        catch (ArgumentOutOfRangeException exception)
                         {
                             lastPositionEvents = 0;
 
@@ -1950,8 +1957,8 @@ namespace driver.v2.Droid.Activities
                 try
                 {
                     // Called before acceptRide, presumably to mark the ride as being accepted. The
-                    // outer catch only covers exceptions thrown synchronously, not failures
-                    // reported through callbacks.
+                    // outer catch only covers exceptions thrown synchronously (it hides the
+                    // overlay), not failures reported through callbacks.
                     Singleton.driver.rideManager.willAcceptRide(result.rideId);
 
                     Singleton.driver.rideManager.acceptRide(Model.TalderoDataStore.userId,
@@ -2018,6 +2025,7 @@ namespace driver.v2.Droid.Activities
                 catch (Exception ex)
                 {
                     Taldero.Diagnostic.Debug("Error while confirming passenger request " + ex);
+                    HideLoadingOverlay();
                 }
 
 

@@ -53,8 +53,37 @@ namespace driver.v2.Droid.CustomViews
             seekBar = FindViewById<SeekBar>(Resource.Id.seekbar);
             background = FindViewById<View>(Resource.Id.background);
 
-            // The slide handlers are attached only inside this branch, so a button built from code
-            // without attributes never raises OnSlideEnded.
+            // Set up the sliding animation
+            seekBar.ProgressChanged += (sender, e) =>
+           {
+               // difference becomes the jump since the last progress event; a jump larger than
+               // 40, such as tapping the far end of the track, does not trigger.
+               difference = e.Progress - difference;
+
+               // triggered stops repeated firing while the thumb stays past 80 in one drag.
+               if (e.FromUser && e.Progress > triggerPoint && !triggered && difference <= 40)
+               {
+                   triggered = true;
+                   OnSlideEnded?.Invoke();
+               }
+               // Saves this progress so the next event can measure its jump from it.
+               difference = e.Progress;
+
+               // Text fades as the thumb moves, for example progress 50 of 100 gives alpha
+               // 0.5.
+               float opacityChange = (float)e.Progress / seekBar.Max;
+
+               textView.Alpha = 1 - opacityChange;
+           };
+
+            seekBar.StopTrackingTouch += (sender, e) =>
+           {
+               // Releasing the thumb resets the button, so each slide has to start from the
+               // left again.
+               triggered = false;
+               seekBar.Progress = 0;
+           };
+
             if (attrs != null)
             {
                 TypedArray arr = context.ObtainStyledAttributes(attrs, Resource.Styleable.SlideButton, 0, 0);
@@ -75,37 +104,6 @@ namespace driver.v2.Droid.CustomViews
 
                 // Set the text colour of the button
                 textView.SetTextColor(textColor);
-
-                // Set up the sliding animation
-                seekBar.ProgressChanged += (sender, e) =>
-               {
-                   // difference becomes the jump since the last progress event; a jump larger than
-                   // 40, such as tapping the far end of the track, does not trigger.
-                   difference = e.Progress - difference;
-
-                   // triggered stops repeated firing while the thumb stays past 80 in one drag.
-                   if (e.FromUser && e.Progress > triggerPoint && !triggered && difference <= 40)
-                   {
-                       triggered = true;
-                       OnSlideEnded?.Invoke();
-                   }
-                   // Saves this progress so the next event can measure its jump from it.
-                   difference = e.Progress;
-
-                   // Text fades as the thumb moves, for example progress 50 of 100 gives alpha
-                   // 0.5.
-                   float opacityChange = (float)e.Progress / seekBar.Max;
-
-                   textView.Alpha = 1 - opacityChange;
-               };
-
-                seekBar.StopTrackingTouch += (sender, e) =>
-               {
-                   // Releasing the thumb resets the button, so each slide has to start from the
-                   // left again.
-                   triggered = false;
-                   seekBar.Progress = 0;
-               };
 
                 // Decide which color arrow to use, black vs white.
                 if (usingDarkArrow)

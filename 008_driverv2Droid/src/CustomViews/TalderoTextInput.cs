@@ -68,6 +68,8 @@ namespace driver.v2.Droid.CustomViews
             {
                 isReadonly = value;
                 textInput.Focusable = !isReadonly;
+                // Clearing Focusable also clears focus in touch mode, so it is set back with it.
+                textInput.FocusableInTouchMode = !isReadonly;
                 // Turning off focus on the big hint as well keeps a read-only field from being
                 // entered through the hint.
                 hintBig.Focusable = !isReadonly;

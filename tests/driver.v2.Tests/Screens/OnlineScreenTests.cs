@@ -280,12 +280,16 @@ namespace Driver.Tests.Screens
 			var id = BookLater("11 Wall St", TimeSpan.FromMinutes(4.5));
 			try
 			{
-				using (var phone = Online(Midtown))
+				using (var phone = Online(null))
 				{
 					Take(phone, "11 Wall St");
 					var card = WaitFor(phone, "view startBtn TextView \"START\"");
 					Assert.Contains("view pickupAddress TextView \"11 Wall St", card);
 					Assert.Matches("view timerView TextView \"[34]min\"", card);
+					// Before any fix the ride can't be taken, and the screen stays usable.
+					phone.Do("tap startBtn");
+					WaitFor(phone, "dialog: Working", gone: true);
+					phone.Do("location " + Midtown);
 					phone.Do("tap startBtn");
 					WaitFor(phone, "activity: TripStartedActivity");
 					lock (Store.Sync)

@@ -3,6 +3,8 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using Driver.Tests.Server;
+using Microsoft.Extensions.DependencyInjection;
+using TalderoServer;
 using Xunit;
 
 namespace Driver.Tests.Screens
@@ -121,6 +123,11 @@ namespace Driver.Tests.Screens
 				Assert.Contains("view accept_trip_doorman_view", offer);
 				Assert.DoesNotContain("view layoutPlane", offer);
 				Assert.Matches("progressBar ProgressBar progress [1-9]", phone.WaitFor("progress 1"));
+				// Back from the background, the countdown goes on at its own pace.
+				phone.Do("home");
+				phone.Do("open");
+				phone.Do("wait 9");
+				Assert.Contains("activity: AcceptPassengerRequestActivity", phone.Do("show"));
 				phone.Do("tap cancel_button");
 				phone.WaitFor("activity: OnlineActivity");
 				Assert.Contains("ride is requested", fixture.Post("/sim/trip_paired", ("ride_id", id)).body.ToString());
@@ -195,6 +202,27 @@ namespace Driver.Tests.Screens
 				phone.Do("longtap directions_btn");
 				phone.WaitFor("dialog: Select Navigation Item");
 				phone.Do("back");
+
+				// A start the server refuses after the wait leaves the trip cancellable.
+				phone.Do("slide arrived_start_btn");
+				Assert.DoesNotContain("view cancel_btn", phone.WaitFor("\"START TRIP\""));
+				var store = fixture.Server.Services.GetRequiredService<Store>();
+				var merchants = store.App["ride_merchants"].AsArray();
+				var kept = merchants.ToArray();
+				lock (store.Sync)
+					merchants.Clear();
+				try
+				{
+					phone.Do("slide arrived_start_btn");
+					phone.WaitFor("dialog: Could not Start Trip");
+				}
+				finally
+				{
+					lock (store.Sync)
+						foreach (var m in kept)
+							merchants.Add(m);
+				}
+				phone.Do("alert OK");
 
 				phone.Do("tap cancel_btn");
 				phone.WaitFor("dialog: Confirm Trip Cancellation");

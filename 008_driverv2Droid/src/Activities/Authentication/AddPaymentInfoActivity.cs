@@ -392,8 +392,7 @@ namespace driver.v2.Droid.Activities.Authentication
                     switch (status)
                     {
                         case UpdateDriverPaymentInfoStatus.DriverNotFound:
-                            // The message takes the id from NewDriverDataStore even in login mode.
-                            ShowAlert("Invalid Data", string.Format("Could not find driver with HackId {0}.", NewDriverDataStore.driverId));
+                            ShowAlert("Invalid Data", string.Format("Could not find driver with HackId {0}.", driverId));
                             break;
 
                         case UpdateDriverPaymentInfoStatus.CouldNotReachServers:

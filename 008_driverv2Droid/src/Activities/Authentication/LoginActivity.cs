@@ -73,6 +73,8 @@ namespace driver.v2.Droid.Activities.Authentication
                 }
             }
 
+            this.SoftKeyboardVisibleChanged += LoginActivity_SoftKeyboardVisibleChanged;
+
             // When the overlay permission is missing, the settings screen is opened and the
             // location request is put off until OnActivityResult runs on return.
             if (checkDrawOverlayPermission())
@@ -87,10 +89,6 @@ namespace driver.v2.Droid.Activities.Authentication
                     setupLocationManager();
                 }
             }
-            // When the overlay check fails this subscription is still made; it is only skipped
-            // when the method returns early to ask for permissions.
-            this.SoftKeyboardVisibleChanged += LoginActivity_SoftKeyboardVisibleChanged;
-            
         }
 
         protected override void OnResume()
@@ -211,6 +209,7 @@ namespace driver.v2.Droid.Activities.Authentication
                 }
             }
 
+            havePermission = true;
             setupLocationManager();
         }
 

@@ -48,17 +48,19 @@ namespace driver.v2.Droid.Activities.Base
 
         public static void SaveBitmapAsPng(Bitmap bitmap, string fileName)
         {
-            var stream = new FileStream(fileName, FileMode.Create);
-            // PNG is lossless, so the quality argument is ignored.
-            bitmap.Compress(Bitmap.CompressFormat.Png, 100, stream);
-            stream.Close();
+            using (var stream = new FileStream(fileName, FileMode.Create))
+            {
+                // PNG is lossless, so the quality argument is ignored.
+                bitmap.Compress(Bitmap.CompressFormat.Png, 100, stream);
+            }
         }
 
         public static void SaveBitmapAsJpeg(Bitmap bitmap, string fileName)
         {
-            var stream = new FileStream(fileName, FileMode.Create);
-            bitmap.Compress(Bitmap.CompressFormat.Jpeg, 100, stream);
-            stream.Close();
+            using (var stream = new FileStream(fileName, FileMode.Create))
+            {
+                bitmap.Compress(Bitmap.CompressFormat.Jpeg, 100, stream);
+            }
         }
 
         public static byte[] ImageViewImageToByteArray(ImageView imageView)

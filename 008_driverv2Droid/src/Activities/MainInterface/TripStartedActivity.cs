@@ -352,6 +352,7 @@ namespace driver.v2.Droid.Activities.MainInterface
             viewTimeOver.Visibility = ViewStates.Gone;
             viewWaitTime.Visibility = ViewStates.Gone;
             estimatesView.Visibility = ViewStates.Visible;
+            cancelBtn.Visibility = ViewStates.Visible;
         }
 
         void OnWaitingTimerElapsed()
@@ -794,6 +795,7 @@ namespace driver.v2.Droid.Activities.MainInterface
                     {
                         ShowAlert("Ride Canceled by Passenger", alertMessage, new Action(() =>
                         {
+                            CancelWaitingTimer();
                             RestartActivity(typeof(OnlineActivity));
                         }));
                     });

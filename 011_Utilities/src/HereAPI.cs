@@ -181,9 +181,9 @@ namespace Utilities
             }
             int length = 0, duration = 0;
             foreach (JObject section in sections) {
-                var summary = section["summary"] as JObject;
-                length += int.Parse(summary["length"].ToString());
-                duration += int.Parse(summary["duration"].ToString());
+                var sectionTotals = calculateTotalDistanceAndDuration(section);
+                length += sectionTotals.Item1;
+                duration += sectionTotals.Item2;
             }
             return new Tuple<int, int>(length, duration);
         }

@@ -570,14 +570,16 @@ namespace driver.v2.Droid.Activities.Authentication
                 return;
             }
 
+			// The flag stops a second picture screen opening when both MoveToNextScreen and the
+			// image-loaded event reach this point, and stops the uploaded picture's image-loaded
+			// event opening the payout screen while the picture screen's logout is under way.
+			if (collectingMissedUserPicture)
+			{
+				return;
+			}
+
             if ( TalderoDataStore.profilePictureState == Taldero.Common.LoadState.Missing )
             {
-				// The flag stops a second picture screen opening when both MoveToNextScreen and
-				// the image-loaded event reach this point.
-				if (collectingMissedUserPicture)
-				{
-					return;
-				}
 				collectingMissedUserPicture = true;
 				Intent intent = new Intent(this, typeof(driver.v2.Droid.Activities.Authentication.Register.AddProfilePictureActivity));
 				intent.PutExtra("mode", "login");

@@ -1,5 +1,5 @@
 // Stand-in for the Java.Lang, Java.Interop and Android.Runtime surface of Mono.Android that the app and
-// 001_JavaInterop call: the Java object base, char sequences, the type-registration table, Log.
+// Java/Interop/__TypeRegistrations.cs call: the Java object base, char sequences, the type-registration table, Log.
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,5 @@
 // Stand-in for the bottom sheet binding (Java package com.calratix.bottomsheet, registered by
-// 001_JavaInterop as Calratix.BottomSheetActions): a dialog listing items; tapping one tells the listener
+// Java/Interop as Calratix.BottomSheetActions): a dialog listing items; tapping one tells the listener
 // the item's id and closes the sheet.
 using System.Collections.Generic;
 using Android.App;

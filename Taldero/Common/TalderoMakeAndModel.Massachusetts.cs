@@ -15,10 +15,10 @@ namespace Taldero.Common
         static TalderoMakeAndModel fromVinMA(string VIN, string color = "white", string separator = " ")
         {
             // The table is rebuilt on every call, so each caller gets fresh objects. That is what
-            // keeps the colour suffix at 1051 from piling up across calls. If this table is ever
+            // keeps the colour suffix added below from piling up across calls. If this table is ever
             // hoisted into a static field, that line would append another colour on every lookup
             // of the same prefix. Keys are exactly six characters because they are matched against
-            // the six-character prefix taken at 1048; a key of any other length can never match.
+            // the six-character prefix taken below; a key of any other length can never match.
             // The entries use index initializers, which call the indexer setter, so a repeated key
             // does not throw. The later entry silently replaces the earlier one. This is why a
             // prefix listed twice keeps only the values of its last listing, for example the
@@ -1072,7 +1072,7 @@ namespace Taldero.Common
                 // "-", the name becomes "CToyota_Camry-black". An empty colour still leaves the
                 // trailing separator, giving "CToyota_Camry-".
                 TalderoMakeAndModelMap[key].TalderoModelYellowImage = TalderoMakeAndModelMap[key].TalderoModelYellowImage + separator + color;
-                // The same object that was just changed at 1051 is returned. No other caller
+                // The same object that was just changed above is returned. No other caller
                 // shares it, because the table is local to this call.
                 return TalderoMakeAndModelMap[key];
             }

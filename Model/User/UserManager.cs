@@ -760,19 +760,19 @@ namespace Model.User
 				failure?.Invoke(GetVehicleInfoStatus.notFound);
 				return;
 			}
-			TalderoVehicleInfo info2 = new TalderoVehicleInfo();
+			TalderoVehicleInfo vehicleInfo = new TalderoVehicleInfo();
 			if (yellowCabInfoArray != null &&  yellowCabInfoArray.Count != 0) {
 				var cab = yellowCabInfoArray[0] as JObject;
-				info2.licensePlate = cab["dmv_license_plate_number"].ToString();
-				info2.license = cab["license_number"].ToString();
-				info2.expirationDate = DateTime.Now.AddYears(1);
-				info2.driverName = cab["name"].ToString();
-				info2.modelYear = cab["model_year"].ToString();
-				info2.VIN = cab["vehicle_vin_number"].ToString();
+				vehicleInfo.licensePlate = cab["dmv_license_plate_number"].ToString();
+				vehicleInfo.license = cab["license_number"].ToString();
+				vehicleInfo.expirationDate = DateTime.Now.AddYears(1);
+				vehicleInfo.driverName = cab["name"].ToString();
+				vehicleInfo.modelYear = cab["model_year"].ToString();
+				vehicleInfo.VIN = cab["vehicle_vin_number"].ToString();
 				if (cab["vehicle_type"] != null) {
 					switch (cab["vehicle_type"].ToString()) {
-						case "HYB": info2.vehicleType |= VehicleType.HYB; break;
-						case "WAV": info2.vehicleType |= VehicleType.WAV; break;
+						case "HYB": vehicleInfo.vehicleType |= VehicleType.HYB; break;
+						case "WAV": vehicleInfo.vehicleType |= VehicleType.WAV; break;
 						default:
 							Debugger.Break();
 							break;
@@ -780,10 +780,10 @@ namespace Model.User
 				}
 				switch (cab["medallion_type"].ToString()) {
 					case "OWNER MUST DRIVE":
-						info2.vehicleLicenseType = VehicleLicenseType.medallion;
+						vehicleInfo.vehicleLicenseType = VehicleLicenseType.medallion;
 						break;
 					case "NAMED DRIVER":
-						info2.vehicleLicenseType = VehicleLicenseType.medallionNamed;
+						vehicleInfo.vehicleLicenseType = VehicleLicenseType.medallionNamed;
 						break;
 					default:
 						Debugger.Break();
@@ -797,21 +797,21 @@ namespace Model.User
 					failure?.Invoke(GetVehicleInfoStatus.notFound);
 					return;
 				}
-				info2.licensePlate = cab["dmv_license_plate_number"].ToString();
-				info2.license = cab["vehicle_license_number"].ToString();
-				info2.expirationDate = DateTime.Parse(cab["expiration_date"].ToString());
-				info2.driverName = cab["name"].ToString();
-				info2.modelYear = cab["vehicle_year"].ToString();
-				info2.VIN = cab["vehicle_vin_number"].ToString();
+				vehicleInfo.licensePlate = cab["dmv_license_plate_number"].ToString();
+				vehicleInfo.license = cab["vehicle_license_number"].ToString();
+				vehicleInfo.expirationDate = DateTime.Parse(cab["expiration_date"].ToString());
+				vehicleInfo.driverName = cab["name"].ToString();
+				vehicleInfo.modelYear = cab["vehicle_year"].ToString();
+				vehicleInfo.VIN = cab["vehicle_vin_number"].ToString();
 				if (cab["wheelchair_accessible"] != null) {
 					if (cab["wheelchair_accessible"].ToString() == "WAV")
-						info2.vehicleType |= VehicleType.WAV;
+						vehicleInfo.vehicleType |= VehicleType.WAV;
 					else
 						Debugger.Break();
 				}
-				info2.vehicleLicenseType = VehicleLicenseType.standard;
+				vehicleInfo.vehicleLicenseType = VehicleLicenseType.standard;
 			}
-			NewDriverDataStore.SaveVehicleInfo(license, info2);
+			NewDriverDataStore.SaveVehicleInfo(license, vehicleInfo);
 		}
 		#region Sign Up Data
 
@@ -1566,21 +1566,21 @@ namespace Model.User
 				failure?.Invoke(GetVehicleInfoStatus.notFound);
 				return;
 			}
-			TalderoVehicleInfo info2 = new TalderoVehicleInfo();
+			TalderoVehicleInfo vehicleInfo = new TalderoVehicleInfo();
 			if (yellowCabInfoArray != null &&  yellowCabInfoArray.Count != 0) {
 				var cab = yellowCabInfoArray[0] as JObject;
-				info2.licensePlate = cab["ma_registration"].ToString();
+				vehicleInfo.licensePlate = cab["ma_registration"].ToString();
 
-				info2.license = cab["medallion_number"].ToString();
-				info2.expirationDate = DateTime.Now.AddYears(1);
-				info2.driverName = cab["d_b_a"].ToString();
+				vehicleInfo.license = cab["medallion_number"].ToString();
+				vehicleInfo.expirationDate = DateTime.Now.AddYears(1);
+				vehicleInfo.driverName = cab["d_b_a"].ToString();
 
-				info2.modelYear = cab["model_year"] != null ? cab["model_year"].ToString() : "2018";
-				info2.color = cab["color"] != null ? cab["color"].ToString().ToLower() : "white";
+				vehicleInfo.modelYear = cab["model_year"] != null ? cab["model_year"].ToString() : "2018";
+				vehicleInfo.color = cab["color"] != null ? cab["color"].ToString().ToLower() : "white";
 
-				info2.VIN = cab["vin"].ToString().ToUpper ();
+				vehicleInfo.VIN = cab["vin"].ToString().ToUpper ();
 			}
-			NewDriverDataStore.SaveVehicleInfo(license, info2);
+			NewDriverDataStore.SaveVehicleInfo(license, vehicleInfo);
 		}
 
 		public void GetBostonVehicleInfo(string license, Action<GetVehicleInfoStatus> failure) {
@@ -1620,24 +1620,24 @@ namespace Model.User
 				failure?.Invoke(GetVehicleInfoStatus.notFound);
 				return;
 			}
-			TalderoVehicleInfo info2 = new TalderoVehicleInfo();
+			TalderoVehicleInfo vehicleInfo = new TalderoVehicleInfo();
 			if (yellowCabInfoArray != null &&  yellowCabInfoArray.Count != 0) {
 				var cab = yellowCabInfoArray[0] as JObject;
-				info2.licensePlate = cab["ma_registration"].ToString();
+				vehicleInfo.licensePlate = cab["ma_registration"].ToString();
 
-				info2.license = cab["medallion_number"].ToString();
-				info2.expirationDate = DateTime.Now.AddYears(1);
-				info2.driverName = cab["d_b_a"].ToString();
+				vehicleInfo.license = cab["medallion_number"].ToString();
+				vehicleInfo.expirationDate = DateTime.Now.AddYears(1);
+				vehicleInfo.driverName = cab["d_b_a"].ToString();
 
-				info2.modelYear = cab["model_year"] != null ? cab["model_year"].ToString() : "2018";
-				info2.color = cab["color"] != null ? cab["color"].ToString().ToLower() : "white";
+				vehicleInfo.modelYear = cab["model_year"] != null ? cab["model_year"].ToString() : "2018";
+				vehicleInfo.color = cab["color"] != null ? cab["color"].ToString().ToLower() : "white";
 
-				info2.VIN = cab["vin"].ToString().ToUpper ();
+				vehicleInfo.VIN = cab["vin"].ToString().ToUpper ();
 				if (NewDriverDataStore.driverInfo != null && NewDriverDataStore.driverInfo.isWheelchairTrained) {
-					info2.vehicleType = VehicleType.WAV;
+					vehicleInfo.vehicleType = VehicleType.WAV;
 				}
 			}
-			NewDriverDataStore.SaveVehicleInfo(license, info2);
+			NewDriverDataStore.SaveVehicleInfo(license, vehicleInfo);
 		}
 	}
 }

@@ -1239,13 +1239,13 @@ namespace Model.Ride
                     // Transport failures map through the shared reason-to-status helper:
                     // internalError, connectionError and timeout keep their names and anything
                     // else is unknown.
-                    failure?.Invoke(GetDriverPaymentAddressStatusFromFailure(reason));
+                    failure?.Invoke(getAddTollStatusFromFailure(reason));
                 },
                 ret =>
                 {
                     if (!ret.success)
                     {
-                        failure?.Invoke(GetDriverPaymentInfoStatusFromErrorCode(ret.responseCode, ret.response));
+                        failure?.Invoke(getAddTollStatusFromErrorCode(ret.responseCode, ret.response));
                         return;
                     }
 
@@ -1274,13 +1274,13 @@ namespace Model.Ride
                 paramsDic,
                 reason =>
                 {
-                    failure?.Invoke(GetDriverPaymentAddressStatusFromFailure(reason));
+                    failure?.Invoke(getAddTollStatusFromFailure(reason));
                 },
                 ret =>
                 {
                     if (!ret.success)
                     {
-                        failure?.Invoke(GetDriverPaymentInfoStatusFromErrorCode(ret.responseCode, ret.response));
+                        failure?.Invoke(getAddTollStatusFromErrorCode(ret.responseCode, ret.response));
                         return;
                     }
 
@@ -1291,7 +1291,7 @@ namespace Model.Ride
         /// <summary>
         /// Transport failure mapping for tolls; unlisted reasons give unknown.
         /// </summary>
-        private AddTollStatus GetDriverPaymentAddressStatusFromFailure(FailureReason reason)
+        private AddTollStatus getAddTollStatusFromFailure(FailureReason reason)
         {
             var ret = AddTollStatus.unknown;
             switch (reason)
@@ -1316,7 +1316,7 @@ namespace Model.Ride
         /// field, or any unlisted code, gives unknown. Both ride_status_change and
         /// toll_location_not_found are reported as internalError.
         /// </summary>
-        private AddTollStatus GetDriverPaymentInfoStatusFromErrorCode(ResponseCode errorCode, string error)
+        private AddTollStatus getAddTollStatusFromErrorCode(ResponseCode errorCode, string error)
         {
             var ret = AddTollStatus.unknown;
             switch (errorCode)

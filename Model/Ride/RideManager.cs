@@ -149,7 +149,7 @@ namespace Model.Ride
                 paramsDic,
                 reason =>
                 {
-                    failure?.Invoke(getCancelReasonStatusFromFailure(reason));
+                    failure?.Invoke(getCancelTripStatusFromFailure(reason));
                 },
                 ret =>
                 {
@@ -1035,7 +1035,7 @@ namespace Model.Ride
                 paramsDic,
                 reason =>
                 {
-                    failure?.Invoke(getCancelReasonStatusFromFailure(reason));
+                    failure?.Invoke(getCancelTripStatusFromFailure(reason));
                 },
                 ret =>
                 {
@@ -1055,7 +1055,7 @@ namespace Model.Ride
         /// <summary>
         /// Shared by cancelTrip and cancelLaterRide; unlisted reasons give unknown.
         /// </summary>
-        private CancelTripRequestStatus getCancelReasonStatusFromFailure(FailureReason reason)
+        private CancelTripRequestStatus getCancelTripStatusFromFailure(FailureReason reason)
         {
             var ret = CancelTripRequestStatus.unknown;
             switch (reason)

@@ -271,9 +271,9 @@ namespace Model.Ride
         /// Compares ordinally and with null handling, so two nulls compare equal; before any
         /// cancel, a null id matches.
         /// </summary>
-        public bool isLastCancelledRide(string ri)
+        public bool isLastCancelledRide(string rideId)
         {
-            return string.Equals(ri, lastCanceledRide);
+            return string.Equals(rideId, lastCanceledRide);
         }
 
 		private void gotRideRequestAcceptance(TalderoAcceptRideResponse response)
@@ -376,11 +376,11 @@ namespace Model.Ride
         /// Remembers the canceled ride so isLastCancelledRide can recognize it, and clears rideId
         /// so toll calls no longer target it.
         /// </summary>
-        public void gotRideCanceledByPassenger(string ri)
+        public void gotRideCanceledByPassenger(string canceledRideId)
         {
             //=== Passenger initiated
             rideStatus = RideStatus.NoRide;
-            lastCanceledRide = ri;
+            lastCanceledRide = canceledRideId;
 
             rideId = "";
         }
@@ -389,11 +389,11 @@ namespace Model.Ride
         /// Same reset as a passenger cancel. cancelTrip calls this with the ride id echoed by the
         /// server.
         /// </summary>
-        public void gotRideCanceledByDriver(string ri)
+        public void gotRideCanceledByDriver(string canceledRideId)
         {
             //=== Driver initiated
             rideStatus = RideStatus.NoRide;
-            lastCanceledRide = ri;
+            lastCanceledRide = canceledRideId;
 
             rideId = "";
         }

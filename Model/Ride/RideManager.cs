@@ -503,11 +503,11 @@ namespace Model.Ride
 
         void TalderoNotificationCenter_OnTripPairedExternally(object obj)
         {
-            var rid = obj as TalderoRidePaired;
+            var ridePaired = obj as TalderoRidePaired;
 
             // Only a pairing event for the ride currently held marks it paired; events for other
             // rides, or payloads of another type, are ignored.
-            if (rid != null && rid.rideId == rideId)
+            if (ridePaired != null && ridePaired.rideId == rideId)
             {
                 paired = true;
             }

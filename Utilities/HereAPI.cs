@@ -62,8 +62,8 @@ namespace Utilities
             {
                 // Only the first route and its first section are read; an empty "routes" array
                 // throws here and gives a null route.
-                var sections = (jsonObjDirections["routes"] as JArray)[0] as JObject;
-                JObject section = (sections["sections"] as JArray)[0]as JObject;
+                var firstRoute = (jsonObjDirections["routes"] as JArray)[0] as JObject;
+                JObject section = (firstRoute["sections"] as JArray)[0]as JObject;
 
                 var polyline = section["polyline"].ToString();
                 // With no stops there is a single section, so polyline and polylines hold the same

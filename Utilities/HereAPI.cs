@@ -165,9 +165,9 @@ namespace Utilities
         /// throws on a missing or non-integer value, which the caller's try block turns into a null
         /// route.
         /// </summary>
-        private static Tuple<int, int> calculateTotalDistanceAndDuration(JObject route)
+        private static Tuple<int, int> calculateTotalDistanceAndDuration(JObject section)
         {
-            var summary = route["summary"] as JObject;
+            var summary = section["summary"] as JObject;
             var length = int.Parse(summary["length"].ToString());
             var duration = int.Parse(summary["duration"].ToString());
             return new Tuple<int, int>(length, duration);

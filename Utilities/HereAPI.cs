@@ -19,7 +19,7 @@ namespace Utilities
         /// </summary>
         public static async Task<GoogleRoute> GetRoute(double originLat, double originLng, int heading, double destinationLat, double destinationLng, string hereApiKey, Action<FailureReason> failure)
         {
-            Dictionary<string, string> headers = new Dictionary<string, string>();
+            Dictionary<string, string> parameters = new Dictionary<string, string>();
 
             string url = baseURLDirections;
             url += "transportMode=car";
@@ -35,7 +35,7 @@ namespace Utilities
             url += hereApiKey;
 
             TalderoLogger.Info("Route", "HereAPI: GetRoute will call for directions");
-            Dictionary<string, object> jsonObjDirections = await TalderoNetwork.doGetFromUrl<Dictionary<string, object>>(url, headers, (reason) =>
+            Dictionary<string, object> jsonObjDirections = await TalderoNetwork.doGetFromUrl<Dictionary<string, object>>(url, parameters, (reason) =>
             {
                 TalderoLogger.Error("Route", "HereAPI: GetRoute got a error: " + reason);
                 // The network layer reports its own failure here; the method then still sees a
@@ -92,7 +92,7 @@ namespace Utilities
         /// </summary>
         public static async Task<GoogleRoute> GetRouteMultiplePoints(double originLat, double originLng, int heading, double destinationLat, double destinationLng, List<Tuple<double,double>> stops, string hereApiKey, Action<FailureReason> failure)
         {
-            Dictionary<string, string> headers = new Dictionary<string, string>();
+            Dictionary<string, string> parameters = new Dictionary<string, string>();
 
             string url = baseURLDirections;
             url += "transportMode=car";
@@ -111,7 +111,7 @@ namespace Utilities
             url += hereApiKey;
 
             TalderoLogger.Info("Route", "HereAPI: GetRoute will call for directions");
-            Dictionary<string, object> jsonObjDirections = await TalderoNetwork.doGetFromUrl<Dictionary<string, object>>(url, headers, (reason) =>
+            Dictionary<string, object> jsonObjDirections = await TalderoNetwork.doGetFromUrl<Dictionary<string, object>>(url, parameters, (reason) =>
             {
                 TalderoLogger.Error("Route", "HereAPI: GetRoute got a error: " + reason);
                 failure?.Invoke(reason);

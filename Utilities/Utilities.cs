@@ -145,10 +145,10 @@ namespace Utilities
         }
         private void StartThread()
         {
-            GetImmutable().ContinueWith(new Action<Task<string>>((r1) =>
+            GetImmutable().ContinueWith(new Action<Task<string>>((immutableTask) =>
             {
                 // A failure of GetImmutable ends the start, so a later start can try again.
-                if (r1.IsFaulted)
+                if (immutableTask.IsFaulted)
                 {
                     lock (syncState)
                     {
@@ -156,7 +156,7 @@ namespace Utilities
                     }
                     return;
                 }
-                immutable = r1.Result;
+                immutable = immutableTask.Result;
                 runStamp = DateTime.Now.Ticks.ToString();
                 // The result of CreateFolder is not checked; the loop starts even if it reports
                 // false.

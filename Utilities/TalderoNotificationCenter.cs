@@ -173,11 +173,7 @@ namespace Utilities{
 			}
 		}
 
-		/// <summary>
-		/// Spelled "Public" rather than "Publish", unlike the other methods; callers must use this
-		/// exact name.
-		/// </summary>
-		public static void PublicOnNotificationReceived(object notification) {
+		public static void PublishOnNotificationReceived(object notification) {
 			if(OnNotificationReceived != null){
 				doPublish(() => OnNotificationReceived(notification));
 			}

@@ -269,7 +269,7 @@ namespace Communication.PubSub
                                 break;
                             case "ads":
                                 TalderoLogger.Verbose("PubSub", "ads");
-                                TalderoNotificationCenter.PublicOnNotificationReceived(new TalderoNotification(o));
+                                TalderoNotificationCenter.PublishOnNotificationReceived(new TalderoNotification(o));
                                 break;
 
                             default:

@@ -108,7 +108,7 @@ namespace driver.v2.Droid.Activities.Trip
                     // Any status not listed below ends here with no retry.
                     default:
 
-                        this.ShowAlert("Internal Error", $"Get Cancellation reason returned an unexpected value ({reason}). (TSA203)", (System.Action)null);
+                        this.ShowAlert("Internal Error", $"Get Cancellation reason returned an unexpected value ({reason}). (TSA203)", null);
                         break;
 
                     case GetCancellationReasonRequestStatus.SERVER_ERROR:
@@ -144,7 +144,7 @@ namespace driver.v2.Droid.Activities.Trip
                 {
                     default:
 
-                        this.ShowAlert("Internal Error", $"Cancel trip returned an unexpected value ({reason}). (TSVC397)", (System.Action)null);
+                        this.ShowAlert("Internal Error", $"Cancel trip returned an unexpected value ({reason}). (TSVC397)", null);
                         break;
 
                     case CancelTripRequestStatus.SERVER_ERROR:
@@ -152,13 +152,13 @@ namespace driver.v2.Droid.Activities.Trip
 
                         // No retry is offered here; the reason list is left in place, so the
                         // driver can tap a reason again.
-                        this.ShowAlert("Couldn't Cancel Trip", "Could not reach our servers. Check your internet connection. (TSVC388)", (System.Action)null);
+                        this.ShowAlert("Couldn't Cancel Trip", "Could not reach our servers. Check your internet connection. (TSVC388)", null);
                         break;
 
                     case CancelTripRequestStatus.BAD_DATA_RECIEVED:
                     case CancelTripRequestStatus.UNAUTHORIZED:
 
-                        this.ShowAlert("Communication Error", "Could not talk to our servers. Please Try again. (TSVC393)", (System.Action)null);
+                        this.ShowAlert("Communication Error", "Could not talk to our servers. Please Try again. (TSVC393)", null);
                         break;
                 }
             });

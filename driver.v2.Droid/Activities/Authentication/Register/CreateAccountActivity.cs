@@ -119,10 +119,10 @@ namespace driver.v2.Droid.Activities.Authentication.Register
             if (requestCode == PickImageProfileId && resultCode == Result.Ok && data != null)
             {    
                 Android.Net.Uri uri = data.Data;
-                byte[] billData = new byte[0];
+                byte[] jpegPicture = new byte[0];
                 int compressionRate = 100;
 
-                using (Bitmap billImage = Android.Provider.MediaStore.Images.Media.GetBitmap(this.ContentResolver, uri))
+                using (Bitmap picture = Android.Provider.MediaStore.Images.Media.GetBitmap(this.ContentResolver, uri))
                 {
 
                     // The JPEG quality starts at 100 and halves each pass (100, 50, 25 … 1). The
@@ -131,21 +131,21 @@ namespace driver.v2.Droid.Activities.Authentication.Register
                     {
                         using (MemoryStream stream = new MemoryStream())
                         {
-                            billImage.Compress(Bitmap.CompressFormat.Jpeg, compressionRate, stream);
+                            picture.Compress(Bitmap.CompressFormat.Jpeg, compressionRate, stream);
                             stream.Flush();
-                            billData = stream.ToArray();
+                            jpegPicture = stream.ToArray();
                             compressionRate /= 2;
                         }
                     }
-                    while (billData.Length > 1024 * 1024 && compressionRate > 0);
+                    while (jpegPicture.Length > 1024 * 1024 && compressionRate > 0);
                 }
 
-                using (Bitmap billImage = DecodeByteArray(billData, 0, billData.Length))
+                using (Bitmap picture = DecodeByteArray(jpegPicture, 0, jpegPicture.Length))
                 {
-                    profilePictureBtn.SetImageBitmap(billImage);
+                    profilePictureBtn.SetImageBitmap(picture);
                     profilePictureBtn.SetPadding(0, 0, 0, 0);
                     profilePictureBtn.SetScaleType(ImageView.ScaleType.CenterCrop);
-                    NewDriverDataStore.profilePicture = billData;
+                    NewDriverDataStore.profilePicture = jpegPicture;
                 }
             }
         }

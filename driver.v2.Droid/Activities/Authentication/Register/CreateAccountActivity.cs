@@ -120,7 +120,7 @@ namespace driver.v2.Droid.Activities.Authentication.Register
             {    
                 Android.Net.Uri uri = data.Data;
                 byte[] jpegPicture = new byte[0];
-                int compressionRate = 100;
+                int quality = 100;
 
                 using (Bitmap picture = Android.Provider.MediaStore.Images.Media.GetBitmap(this.ContentResolver, uri))
                 {
@@ -131,13 +131,13 @@ namespace driver.v2.Droid.Activities.Authentication.Register
                     {
                         using (MemoryStream stream = new MemoryStream())
                         {
-                            picture.Compress(Bitmap.CompressFormat.Jpeg, compressionRate, stream);
+                            picture.Compress(Bitmap.CompressFormat.Jpeg, quality, stream);
                             stream.Flush();
                             jpegPicture = stream.ToArray();
-                            compressionRate /= 2;
+                            quality /= 2;
                         }
                     }
-                    while (jpegPicture.Length > 1024 * 1024 && compressionRate > 0);
+                    while (jpegPicture.Length > 1024 * 1024 && quality > 0);
                 }
 
                 using (Bitmap picture = DecodeByteArray(jpegPicture, 0, jpegPicture.Length))

@@ -657,21 +657,21 @@ namespace driver.v2.Droid.Activities.Authentication
                         (GetRideInfoRequestStatus reason) => {
                 this.HideLoadingOverlay(() => { ShowPendingPaymentReason(reason); });
             },
-                        ret => 
+                        rideInfo => 
                         {
-                            this.RunOnUiThread(() => { MakePayment(ret); });
+                            this.RunOnUiThread(() => { MakePayment(rideInfo); });
                         });
             
         }
 
-        void MakePayment(Communication.APIReturn.TalderoDriverDashboardRideInfo ret)
+        void MakePayment(Communication.APIReturn.TalderoDriverDashboardRideInfo rideInfo)
         {
             // Marks the pending trip as paid in cash, for example a fare of 12.5 is sent as "$
             // 12.5", then carries on with the normal next-screen logic.
             Singleton.driver.rideManager.ridePaidInCash(
                TalderoDataStore.userId,
                Singleton.driver.rideManager.rideId,
-               string.Format("$ {0}", ret.fare),
+               string.Format("$ {0}", rideInfo.fare),
                                                       ShowMakePaymentReason,
                                                       () =>
             this.HideLoadingOverlay(() =>

@@ -239,7 +239,7 @@ namespace driver.v2.Droid.Activities.Authentication.Register
             ShowLoadingOverlay("Checking", "Verifying in our servers if driver already exists.");
 
             Singleton.driver.userManager.checkInfoForNewDriver(reqData, ShowCheckNewDriverInfoReason,
-                ret =>
+                info =>
                 {
                     Taldero.Diagnostic.Debug("Good otp received");
 
@@ -252,7 +252,7 @@ namespace driver.v2.Droid.Activities.Authentication.Register
                          NewDriverDataStore.email = emailField.Text;
                          NewDriverDataStore.phoneNumber = phoneNumberField.Text;
                          NewDriverDataStore.password = passwordField.Text;
-                         NewDriverDataStore.otp = ret.otp;
+                         NewDriverDataStore.otp = info.otp;
 
                          String license = tlcLicenseField.Text;
 

@@ -26,14 +26,14 @@ namespace Communication.PubSub
 
             // A present but non-numeric value such as "abc" is not caught here and throws a
             // FormatException.
-            var feetAmount = json["key3"].ToString();
-            if (string.IsNullOrEmpty(feetAmount))
+            var feeAmount = json["key3"].ToString();
+            if (string.IsNullOrEmpty(feeAmount))
             {
                 cancellationFee = 0;
                 return;
             }
 
-            cancellationFee = double.Parse(feetAmount, CultureInfo.InvariantCulture);
+            cancellationFee = double.Parse(feeAmount, CultureInfo.InvariantCulture);
         }
     }
 }

@@ -137,7 +137,7 @@ namespace Communication.APIReturn
         }
 
         [JsonProperty("disp_status")]
-        private string dispDtatus;
+        private string dispStatus;
 
         [JsonProperty("do_cancel_action")]
         private string doCancelAction;

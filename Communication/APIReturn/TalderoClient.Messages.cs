@@ -270,7 +270,7 @@ namespace Communication.APIReturn {
 		[JsonProperty("ride.ride_status", Required = Required.AllowNull)]
 		private string _ride_status;
 		[JsonProperty("ride.booking_information.service_id", Required = Required.AllowNull)]
-		private string _sevice_id;
+		private string _service_id;
 
 		[JsonProperty("ride.booking_information.booking_date.sec", Required = Required.AllowNull)]
 		private Int32 _booking_date_secs;

@@ -243,38 +243,38 @@ namespace Communication.PubSub
                     TalderoLogger.Info("Flow", "Got From Pub Sub: " + jsonObject);
 
                     // Parsing happens outside the try, so malformed JSON is not caught here.
-                    JObject o = JsonConvert.DeserializeObject<JObject>(jsonObject);
+                    JObject payload = JsonConvert.DeserializeObject<JObject>(jsonObject);
                     try
                     {
                         // A message without "action" throws on the null index and lands in the
                         // catch, which logs it.
-                        switch (o["action"].ToString())
+                        switch (payload["action"].ToString())
                         {
                             //do not forget to update TalderoDataStore.onAppStatus if new actions are added
                             case "ride_request":
                                 TalderoLogger.Verbose("PubSub", "ride_request");
-                                TalderoNotificationCenter.PublishRideRequest(new TalderoRideRequest(o));
+                                TalderoNotificationCenter.PublishRideRequest(new TalderoRideRequest(payload));
                                 break;
                             case "ride_cancelled":
                                 TalderoLogger.Verbose("PubSub", "ride_cancelled");
-                                TalderoNotificationCenter.PublishRideCanceled(new TalderoRideCanceled(o));
+                                TalderoNotificationCenter.PublishRideCanceled(new TalderoRideCanceled(payload));
                                 break;
                             case "payment_paid":
                                 TalderoLogger.Verbose("PubSub", "payment_paid");
-                                TalderoNotificationCenter.PublishOnTripEndedExternally(new TalderoRideEnded(o));
+                                TalderoNotificationCenter.PublishOnTripEndedExternally(new TalderoRideEnded(payload));
                                 break;
                             case "trip_is_paired":
                                 TalderoLogger.Verbose("PubSub", "trip_is_paired");
-                                TalderoNotificationCenter.PublishOnTripPairedExternally(new TalderoRidePaired(o));
+                                TalderoNotificationCenter.PublishOnTripPairedExternally(new TalderoRidePaired(payload));
                                 break;
                             case "ads":
                                 TalderoLogger.Verbose("PubSub", "ads");
-                                TalderoNotificationCenter.PublishOnNotificationReceived(new TalderoNotification(o));
+                                TalderoNotificationCenter.PublishOnNotificationReceived(new TalderoNotification(payload));
                                 break;
 
                             default:
-                                TalderoLogger.Verbose("PubSub", "'" + o["action"] + "'");
-                                Taldero.Diagnostic.Debug($"Unexpected message ({o["action"]})");
+                                TalderoLogger.Verbose("PubSub", "'" + payload["action"] + "'");
+                                Taldero.Diagnostic.Debug($"Unexpected message ({payload["action"]})");
                                 // Unknown actions break into an attached debugger and are
                                 // otherwise only logged.
                                 Debugger.Break();

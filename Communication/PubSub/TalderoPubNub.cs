@@ -330,10 +330,10 @@ namespace Communication.PubSub
                     // name or host takes effect on the next pass.
                     string currentChannel = $"{TalderoDataStore.xmppUserName}@{TalderoDataStore.xmppHostName}";
 
-                    List<String> channelStatus = pubnub.GetSubscribedChannels();
-                    if (channelStatus != null)
+                    List<String> subscribedChannels = pubnub.GetSubscribedChannels();
+                    if (subscribedChannels != null)
                     {
-                        foreach (var item in channelStatus)
+                        foreach (var item in subscribedChannels)
                         {
                             if (String.Equals(item, currentChannel))
                             {

@@ -29,15 +29,15 @@ namespace Communication.OpenData.Cambridge
                 {"$where", where },
                 { "$limit", "2" }
             };
-            var sb = getTaxiDriverUrl;
+            var requestUrl = getTaxiDriverUrl;
             foreach (var item in getParams)
             {
                 // Each value is URL-encoded because the where clause contains spaces, quotes and
                 // equals signs; this leaves a trailing '&', which the query string tolerates.
-                sb += string.Format("{0}={1}&", item.Key, WebUtility.UrlEncode(item.Value));
+                requestUrl += string.Format("{0}={1}&", item.Key, WebUtility.UrlEncode(item.Value));
             }
             
-            var request = (HttpWebRequest)WebRequest.Create(sb);
+            var request = (HttpWebRequest)WebRequest.Create(requestUrl);
             request.Method = "GET";
             foreach (var item in requestHeaders)
             {
@@ -64,13 +64,13 @@ namespace Communication.OpenData.Cambridge
                 {"$where", where },
                 { "$limit", "2" }
             };
-            var sb = getYellowCabUrl;
+            var requestUrl = getYellowCabUrl;
             foreach (var item in getParams)
             {
-                sb += string.Format("{0}={1}&", item.Key, WebUtility.UrlEncode(item.Value));
+                requestUrl += string.Format("{0}={1}&", item.Key, WebUtility.UrlEncode(item.Value));
             }
 
-            var request = (HttpWebRequest)WebRequest.Create(sb);
+            var request = (HttpWebRequest)WebRequest.Create(requestUrl);
             request.Method = "GET";
             foreach (var item in requestHeaders)
             {

@@ -31,14 +31,14 @@ namespace Communication.APIReturn
             {
                 // Example: "2020.03.05.14.07.09" splits into six parts, giving year 2020, month 3,
                 // day 5, 14:07:09.
-                string[] arr = value.Split(new char[] {'.'});
+                string[] parts = value.Split(new char[] {'.'});
 
-                if (arr.Length != 6 )
+                if (parts.Length != 6 )
                     throw new Exception(string.Format("Invalid data string ({0}) as received in WaveLastTripItem",value));
 
                 // An out-of-range part, such as month 13, throws ArgumentOutOfRangeException, and
                 // a non-numeric part throws FormatException.
-                var dt = new DateTime(int.Parse(arr[0]), int.Parse(arr[1]), int.Parse(arr[2]), int.Parse(arr[3]), int.Parse(arr[4]), int.Parse(arr[5]));
+                var dt = new DateTime(int.Parse(parts[0]), int.Parse(parts[1]), int.Parse(parts[2]), int.Parse(parts[3]), int.Parse(parts[4]), int.Parse(parts[5]));
                 this.rideDate = dt;
                 
             }

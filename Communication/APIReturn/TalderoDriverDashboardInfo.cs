@@ -38,8 +38,7 @@ namespace Communication.APIReturn
 
                 // An out-of-range part, such as month 13, throws ArgumentOutOfRangeException, and
                 // a non-numeric part throws FormatException.
-                var dt = new DateTime(int.Parse(parts[0]), int.Parse(parts[1]), int.Parse(parts[2]), int.Parse(parts[3]), int.Parse(parts[4]), int.Parse(parts[5]));
-                this.rideDate = dt;
+                this.rideDate = new DateTime(int.Parse(parts[0]), int.Parse(parts[1]), int.Parse(parts[2]), int.Parse(parts[3]), int.Parse(parts[4]), int.Parse(parts[5]));
                 
             }
         }

@@ -405,9 +405,7 @@ namespace driver.v2.Droid.Activities
 
             // The route comes back on a thread-pool thread because of ConfigureAwait(false), so
             // all map work below is moved to the UI thread.
-            var route_res = route;
-
-            if (route_res == null)
+            if (route == null)
             {
                 TalderoLogger.Info("Route", "MapActivity: drawPoly route is null!");
                 return;
@@ -426,7 +424,7 @@ namespace driver.v2.Droid.Activities
                         currentPolyline = null;
                     }
 
-                    var flexline = route_res.polyline;
+                    var flexline = route.polyline;
                     List<HerePolylineDecoder.LatLngZ> points =
                             HerePolylineDecoder.decode(flexline);
 
@@ -444,7 +442,7 @@ namespace driver.v2.Droid.Activities
 
                     // The callback runs on the UI thread and only after the line has been added.
                     // If decoding throws, it is never called.
-                    callback(route_res);
+                    callback(route);
                     TalderoLogger.Info("Route", "MapActivity: drawPoly UI Thread is done.");
                 }
                 catch (Exception ex)
@@ -479,9 +477,7 @@ namespace driver.v2.Droid.Activities
                         }).ConfigureAwait(false);
                 }).ConfigureAwait(false);
 
-            var route_res = route;
-
-            if (route_res == null)
+            if (route == null)
             {
                 TalderoLogger.Info("Route", "MapActivity: drawPoly route is null!");
                 return;
@@ -502,7 +498,7 @@ namespace driver.v2.Droid.Activities
 
                     // The route comes back as several encoded sections, one per leg. Their points
                     // are joined in order into a single line.
-                    foreach (var flexline in route_res.polylines)
+                    foreach (var flexline in route.polylines)
                     {
                         points.AddRange(HerePolylineDecoder.decode(flexline));
                     }
@@ -520,7 +516,7 @@ namespace driver.v2.Droid.Activities
                     }
                     currentPolyline = _map.AddPolyline(polylineOptions);
 
-                    callback(route_res);
+                    callback(route);
                     TalderoLogger.Info("Route", "MapActivity: drawPoly UI Thread is done.");
                 }
                 catch (Exception ex)

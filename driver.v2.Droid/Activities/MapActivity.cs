@@ -749,9 +749,7 @@ namespace driver.v2.Droid.Activities
                 Resources.GetIdentifier(assetName, "drawable",
                 PackageName)))
             {
-                var retVal = Bitmap.CreateScaledBitmap(bm, width, height, false);
-
-                return retVal;
+                return Bitmap.CreateScaledBitmap(bm, width, height, false);
             }
         }
 

@@ -239,11 +239,11 @@ namespace driver.v2.Droid.Activities
             // can show the centre button again.
             _map.CameraIdle += (sender, e) =>
             {
-                Location l = new Location("");
-                l.Latitude = _map.CameraPosition.Target.Latitude;
-                l.Longitude = _map.CameraPosition.Target.Longitude;
-                CenterLocation = l;
-                CenterUpdated(this, new LocationUpdatedEventArgs(l));
+                Location center = new Location("");
+                center.Latitude = _map.CameraPosition.Target.Latitude;
+                center.Longitude = _map.CameraPosition.Target.Longitude;
+                CenterLocation = center;
+                CenterUpdated(this, new LocationUpdatedEventArgs(center));
                 centerPressed = false;
             };
 
@@ -365,9 +365,9 @@ namespace driver.v2.Droid.Activities
             List<Tuple<double, double>> stopsList = new List<Tuple<double, double>>();
             // Each stop becomes a (lat, lon) pair in the same order, which sets the order the
             // route visits the stops.
-            foreach (var m_stop in stops)
+            foreach (var stop in stops)
             {
-                stopsList.Add(new Tuple<double, double>(m_stop.lat, m_stop.lon));
+                stopsList.Add(new Tuple<double, double>(stop.lat, stop.lon));
             }
             await drawPolyStops(originLat, originLng, heading, destinationLat, destinationLng, stopsList, (route) =>
             {
@@ -573,7 +573,7 @@ namespace driver.v2.Droid.Activities
             var bounds = builder.Build();
             // The padding is in pixels, not dp.
             var padding = 75;
-            var cu = CameraUpdateFactory.NewLatLngBounds(bounds, padding);
+            var cameraUpdate = CameraUpdateFactory.NewLatLngBounds(bounds, padding);
             // The bounds are built before the map check. While the map is still loading the fit is
             // skipped, not queued, and only a debug trace is logged.
             if (_map == null)
@@ -586,7 +586,7 @@ namespace driver.v2.Droid.Activities
             }
             else
             {
-                _map.AnimateCamera(cu);
+                _map.AnimateCamera(cameraUpdate);
             }
         }
         /// <summary>
@@ -681,16 +681,16 @@ namespace driver.v2.Droid.Activities
         {
             // The index counts from zero but the drawable names count from one. Index 0 loads
             // "stop_1".
-            var number = "stop_" + (index + 1).ToString();
-            using (var bmp = GetBitmap(number, ScreenUtilities.DpToPx(this, 25), ScreenUtilities.DpToPx(this, 44)))
+            var assetName = "stop_" + (index + 1).ToString();
+            using (var bmp = GetBitmap(assetName, ScreenUtilities.DpToPx(this, 25), ScreenUtilities.DpToPx(this, 44)))
             {
                 AddMarker(named, bmp, at);
             }
         }
         public void AddPassengerEnd(string named, int index, LatLng at)
         {
-            var number = "end_" + (index + 1).ToString();
-            using (var bmp = GetBitmap(number, ScreenUtilities.DpToPx(this, 25), ScreenUtilities.DpToPx(this, 44)))
+            var assetName = "end_" + (index + 1).ToString();
+            using (var bmp = GetBitmap(assetName, ScreenUtilities.DpToPx(this, 25), ScreenUtilities.DpToPx(this, 44)))
             {
                 AddMarker(named, bmp, at);
             }
@@ -722,9 +722,9 @@ namespace driver.v2.Droid.Activities
         public void AddLollipopMarker(string named, LatLng at, string eta)
         {
             // Sized in raw pixels, unlike the other pins, which are converted from dp.
-            using (var bmp1 = GetBitmap("pin", 70, 100))
+            using (var pin = GetBitmap("pin", 70, 100))
             {
-                using (var bmp = DrawTextOnPin(bmp1, eta))
+                using (var bmp = DrawTextOnPin(pin, eta))
                 {
                     AddMarker(named, bmp, at);
                 }
@@ -760,7 +760,7 @@ namespace driver.v2.Droid.Activities
         Bitmap DrawTextOnPin(Bitmap bitmap, string text)
         {
             // Next we convert Pixels to Dp, so we fit any screen resolution
-            var s = Resources.DisplayMetrics.Density;
+            var density = Resources.DisplayMetrics.Density;
 
             var canvas = new Canvas(bitmap);
             // new antialised Paint
@@ -768,7 +768,7 @@ namespace driver.v2.Droid.Activities
             // text color
             paint.Color = Color.White;
             // text size in pixels
-            paint.TextSize = (int)(16 * s);
+            paint.TextSize = (int)(16 * density);
             // draw text to the Canvas center
             var bounds = new Rect();
             paint.GetTextBounds(text.ToCharArray(), 0, text.Length, bounds);

@@ -226,15 +226,15 @@ namespace driver.v2.Droid.Activities
             {
                 mSinchServiceInterface = (SinchServiceInterface)iBinder;
 
-                var callService = mSinchServiceInterface.GetCurrentCall();
-                if (callService != null)
+                var currentCall = mSinchServiceInterface.GetCurrentCall();
+                if (currentCall != null)
                 {
                     //We are using a single instance
                     //We have a call or we are calling
                     //Restart all activities in case we need to redirect to call's screens
-                    Diagnostic.Debug(string.Format("Call is at state {0}", callService.State));
+                    Diagnostic.Debug(string.Format("Call is at state {0}", currentCall.State));
 
-                    if (callService.State == TalderoVoIPCall.CallState.Incoming)
+                    if (currentCall.State == TalderoVoIPCall.CallState.Incoming)
                     {
                         // An incoming call is left alone if either call screen is already shown;
                         // any other screen is restarted onto the incoming-call screen.
@@ -244,7 +244,7 @@ namespace driver.v2.Droid.Activities
                             RestartActivity(typeof(IncomingCallScreenActivity));
                         }
                     }
-                    else if (callService.State == TalderoVoIPCall.CallState.Outgoing)
+                    else if (currentCall.State == TalderoVoIPCall.CallState.Outgoing)
                     {
                         if (!(this is CallScreenActivity))
                         {
@@ -257,7 +257,7 @@ namespace driver.v2.Droid.Activities
                          * Establish or connecting call.
                          * "Progressing" nad "establishing" are meant as synonyms.
                          */
-                        switch (callService.State)
+                        switch (currentCall.State)
                         {
                             // All connecting or connected states lead to the call screen; ended
                             // and ending states fall through to default.

@@ -32,7 +32,7 @@ namespace driver.v2.Droid.Activities
     {
         private SinchServiceInterface mSinchServiceInterface = null;
         private bool disableBack;
-        private bool showToast = true;
+        private bool isInForeground = true;
 
         private bool softKeyboardVisible;
         protected bool SoftKeyboardVisible
@@ -90,9 +90,9 @@ namespace driver.v2.Droid.Activities
 
         private void TalderoNotificationCenter_OnDriving()
         {
-            // showToast is false between OnPause/OnStop and OnResume/OnRestart, so a screen in the
+            // isInForeground is false between OnPause/OnStop and OnResume/OnRestart, so a screen in the
             // background ignores driving changes and does not lock its window.
-            if (!this.showToast)
+            if (!this.isInForeground)
             {
                 return;
             }
@@ -108,7 +108,7 @@ namespace driver.v2.Droid.Activities
 
         private void TalderoNotificationCenter_OnNotDriving()
         {
-            if (!this.showToast)
+            if (!this.isInForeground)
             {
                 return;
             }
@@ -155,7 +155,7 @@ namespace driver.v2.Droid.Activities
 
         protected override void OnPause()
         {
-            showToast = false;
+            isInForeground = false;
             Diagnostic.Debug(GetType().Name + ": OnPause was called.");
             TalderoActivityHandler.OnPause(this);
             base.OnPause();
@@ -163,7 +163,7 @@ namespace driver.v2.Droid.Activities
         }
         protected override void OnResume()
         {
-            showToast = true;
+            isInForeground = true;
             Diagnostic.Debug(GetType().Name + ": OnResume was called.");
             // Removing before adding keeps a single subscription however many times the screen
             // resumes.
@@ -190,14 +190,14 @@ namespace driver.v2.Droid.Activities
 
         protected override void OnStop()
         {            
-            showToast = false;
+            isInForeground = false;
             Diagnostic.Debug(GetType().Name + ": OnStop was called.");
             base.OnStop();
         }
 
         protected override void OnRestart()
         {
-            showToast = true;
+            isInForeground = true;
             Diagnostic.Debug(GetType().Name + ": OnRestart was called.");
             base.OnRestart();
 

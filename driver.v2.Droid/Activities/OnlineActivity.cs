@@ -177,11 +177,11 @@ namespace driver.v2.Droid.Activities
         }
 
         void ToggleAirportStatusVisibility(ViewStates visibility) {
-            View buttonUpdate1 = FindViewById(Resource.Id.airport_status_view);
-            buttonUpdate1.Visibility = visibility;
+            View airportStatusView = FindViewById(Resource.Id.airport_status_view);
+            airportStatusView.Visibility = visibility;
 
-            View buttonUpdate2 = FindViewById(Resource.Id.buttonsLayout);
-            buttonUpdate2.Visibility = visibility;
+            View buttonsLayout = FindViewById(Resource.Id.buttonsLayout);
+            buttonsLayout.Visibility = visibility;
         }
 
 
@@ -228,7 +228,7 @@ namespace driver.v2.Droid.Activities
 
             // The list position is the percent divided by 10. For example, "80 %" becomes 80, then
             // row 8. Text that does not parse as an integer throws here.
-            int percentCount = Java.Lang.Integer.ParseInt(percent) / 10;
+            int percentPosition = Java.Lang.Integer.ParseInt(percent) / 10;
 
             listViewPercents.Adapter = new ListViewPercentsAdaptes();
             listViewPercents.ItemClick += new EventHandler<AdapterView.ItemClickEventArgs>(ListViewPercents_ItemClick);
@@ -236,7 +236,7 @@ namespace driver.v2.Droid.Activities
 
             // Preselects the row for the current value, so pressing Update without touching the
             // list resends the same percent.
-            listViewPercents.SetItemChecked(percentCount, true);
+            listViewPercents.SetItemChecked(percentPosition, true);
 
 
             CardView fast = padView.FindViewById<CardView>(Resource.Id.btnFast);
@@ -967,8 +967,8 @@ namespace driver.v2.Droid.Activities
                         ic.SetColorFilter(inActive, PorterDuff.Mode.SrcIn);
                     });
 
-                    titles.ForEach((ic) => {
-                        ic.SetTextColor(inActive);
+                    titles.ForEach((title) => {
+                        title.SetTextColor(inActive);
                     });
 
                     // The index selects the same position in icons and titles, so both lists must
@@ -1655,7 +1655,7 @@ namespace driver.v2.Droid.Activities
         void RequestAvailablePickups() {
 
             Singleton.driver.rideManager.getRideLaterList(Model.TalderoDataStore.userId,
-                (action) =>
+                (reason) =>
                 {
 
             }, (rideList) =>
@@ -1867,10 +1867,10 @@ namespace driver.v2.Droid.Activities
 
                 // Only the first entry in myPickups is tracked; its order comes from the data
                 // store.
-                var result = TalderoDataStore.myPickups[0];
+                var pickup = TalderoDataStore.myPickups[0];
                 // Truncated toward zero. For example, 30 min 50 s gives 30, and a pickup 30 s in
                 // the past gives 0.
-                var minutes = (int)(result.estPickupDate - DateTime.Now).TotalMinutes;
+                var minutes = (int)(pickup.estPickupDate - DateTime.Now).TotalMinutes;
 
                 // With 10 s ticks, the same minute value repeats about six times. notificationSent
                 // fires the reminder once; it is re-armed at 29 and at 4 or less so the next
@@ -1907,8 +1907,8 @@ namespace driver.v2.Droid.Activities
                     RunOnUiThread(() =>
                                   {
                         timerView.Text = $"{minutes}min";
-                        pickupAddress.Text = result.pickupAddress ?? "";
-                        startTime.Text = result.estPickupDate.ToString("h:mmtt").ToLower();
+                        pickupAddress.Text = pickup.pickupAddress ?? "";
+                        startTime.Text = pickup.estPickupDate.ToString("h:mmtt").ToLower();
 
                         startBtn.Visibility = ViewStates.Gone;
 
@@ -1951,7 +1951,7 @@ namespace driver.v2.Droid.Activities
         void AcceptRide() {
             if (TalderoDataStore.myPickups.Length > 0)
             {
-                var result = TalderoDataStore.myPickups[0];
+                var pickup = TalderoDataStore.myPickups[0];
 
                 ShowLoadingOverlay("Working....", "Accepting the ride");
                 try
@@ -1959,11 +1959,11 @@ namespace driver.v2.Droid.Activities
                     // Called before acceptRide, presumably to mark the ride as being accepted. The
                     // outer catch only covers exceptions thrown synchronously (it hides the
                     // overlay), not failures reported through callbacks.
-                    Singleton.driver.rideManager.willAcceptRide(result.rideId);
+                    Singleton.driver.rideManager.willAcceptRide(pickup.rideId);
 
                     Singleton.driver.rideManager.acceptRide(Model.TalderoDataStore.userId,
                                                                     MyLocation.Latitude, MyLocation.Longitude,
-                                                                    result.rideId, Model.TalderoDataStore.rideMerchantName, reason =>
+                                                                    pickup.rideId, Model.TalderoDataStore.rideMerchantName, reason =>
                     {
 
                         Taldero.Diagnostic.Debug("failed accepting ride");

@@ -78,7 +78,7 @@ namespace driver.v2.Droid.Activities
         /// The timer re-creates itself on each tick instead of using AutoReset, so every period
         /// starts a fresh timer 30 s after the previous poll was launched.
         /// </summary>
-        void startTimer()
+        void startAirportStatusTimer()
         {
             if (_timer != null)
             {
@@ -96,7 +96,7 @@ namespace driver.v2.Droid.Activities
                 // case this line throws and the timer is not restarted.
                 _timer.Close();
                 _timer = null;
-                startTimer();
+                startAirportStatusTimer();
 
             };
             _timer.Start();
@@ -655,7 +655,7 @@ namespace driver.v2.Droid.Activities
 
 
             }
-            startTimer();
+            startAirportStatusTimer();
 
             startNewsTimer();
 

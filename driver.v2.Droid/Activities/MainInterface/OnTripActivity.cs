@@ -1008,17 +1008,17 @@ namespace driver.v2.Droid.Activities.MainInterface
 
         private void TalderoNotificationCenter_OnTripEndedExternally(object obj)
         {
-            var tollet = obj as Communication.PubSub.TalderoRideEnded;
+            var rideEnded = obj as Communication.PubSub.TalderoRideEnded;
             string msg = "Payment has being received.";
 
             // Doorman trips ask the driver to collect the metered fare. Other trips show the
             // amount paid to the driver, or a generic message when no fare info arrives.
-            if (tollet != null && tollet.fareInfo != null && !tollet.doorman)
+            if (rideEnded != null && rideEnded.fareInfo != null && !rideEnded.doorman)
             {
-                msg = "Payment of $" + tollet.fareInfo.toDriver.ToString("F2") + " received.";
+                msg = "Payment of $" + rideEnded.fareInfo.toDriver.ToString("F2") + " received.";
             }
 
-            if (tollet != null && tollet.fareInfo != null && tollet.doorman)
+            if (rideEnded != null && rideEnded.fareInfo != null && rideEnded.doorman)
             {
                 msg = "Please collect the metered fare from passenger.";
             }

@@ -549,13 +549,13 @@ namespace driver.v2.Droid.Activities.MainInterface
             Taldero.Diagnostic.Debug(string.Format("Can device make phone call? {0}", !IsVoIPOnly));
 
             ShowLoadingOverlay("Working...", "Getting number to call Passenger.");
-            Singleton.driver.rideManager.getRiderNumber(Model.TalderoDataStore.userId, Singleton.driver.rideManager.passengerId, (GetRiderNumberStatus) =>
+            Singleton.driver.rideManager.getRiderNumber(Model.TalderoDataStore.userId, Singleton.driver.rideManager.passengerId, (reason) =>
             {
                 RunOnUiThread(() =>
                 {
                     // invalidData is shown as a busy-lines message; every other failure is shown
                     // as a connection problem.
-                    if (GetRiderNumberStatus == Model.Ride.RideManager.GetRiderNumberStatus.invalidData)
+                    if (reason == Model.Ride.RideManager.GetRiderNumberStatus.invalidData)
                     {
                         ShowAlert("Warning", "All lines are busy. Please try again later.",
                             () => { HideLoadingOverlay(); });

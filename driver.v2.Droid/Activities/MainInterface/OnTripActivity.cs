@@ -589,16 +589,16 @@ namespace driver.v2.Droid.Activities.MainInterface
                     {
                         HideLoadingOverlay(() =>
                         {   
-                            var serv = GetSinchServiceInterface().CallUser(connection.CallId, Singleton.driver.rideManager.userNickName);
+                            var call = GetSinchServiceInterface().CallUser(connection.CallId, Singleton.driver.rideManager.userNickName);
                             // A null call object means the call could not be placed, so the call
                             // screen is not opened.
-                            if (serv == null)
+                            if (call == null)
                             {
                                 ShowAlert("Error", "Could not make the call. Please try again later.");
                                 return;
                             }
 
-                            string callId = serv.CallId;
+                            string callId = call.CallId;
 
                             Intent intent = new Intent(this, typeof(Activities.VoiceCall.CallScreenActivity));
                             intent.PutExtra(SinchService.CALL_ID, callId);

@@ -290,14 +290,14 @@ namespace driver.v2.Droid.Activities.MainInterface
 			        var dropoff_location = new Android.Gms.Maps.Model.LatLng(to_lat, to_long);
 			        var taxi_location = new Android.Gms.Maps.Model.LatLng(MyLocation.Latitude, MyLocation.Longitude);
 
-			        var el = new System.Collections.Generic.List<Android.Gms.Maps.Model.LatLng> { dropoff_location, taxi_location };
+			        var mapPoints = new System.Collections.Generic.List<Android.Gms.Maps.Model.LatLng> { dropoff_location, taxi_location };
 
 			        // The first route fits the camera to the taxi and the destination points.
 			        // Later updates only follow the taxi at zoom 16, rotated when a bearing is
 			        // given.
 			        if (firstStart)
 			        {
-				        MapFit(el, routeToDropoff);
+				        MapFit(mapPoints, routeToDropoff);
 				        firstStart = false;
 			        }
 			        else
@@ -351,11 +351,11 @@ namespace driver.v2.Droid.Activities.MainInterface
 			        var dropoff_location = new Android.Gms.Maps.Model.LatLng(to_lat, to_long);
 			        var taxi_location = new Android.Gms.Maps.Model.LatLng(MyLocation.Latitude, MyLocation.Longitude);
 
-			        var el = new System.Collections.Generic.List<Android.Gms.Maps.Model.LatLng> { dropoff_location, taxi_location };
+			        var mapPoints = new System.Collections.Generic.List<Android.Gms.Maps.Model.LatLng> { dropoff_location, taxi_location };
 
 			        if (firstStart)
 			        {
-				        MapFit(el, routeToDropoff);
+				        MapFit(mapPoints, routeToDropoff);
 				        firstStart = false;
 			        }
 			        else
@@ -402,15 +402,15 @@ namespace driver.v2.Droid.Activities.MainInterface
 		        var dropoff_location = new Android.Gms.Maps.Model.LatLng(to_lat, to_long);
 		        var taxi_location = new Android.Gms.Maps.Model.LatLng(MyLocation.Latitude, MyLocation.Longitude);
 
-		        var el = new System.Collections.Generic.List<Android.Gms.Maps.Model.LatLng> { dropoff_location, taxi_location };
+		        var mapPoints = new System.Collections.Generic.List<Android.Gms.Maps.Model.LatLng> { dropoff_location, taxi_location };
                 foreach (var stop in stops)
                 {
-                    el.Add(new Android.Gms.Maps.Model.LatLng(stop.lat, stop.lon));
+                    mapPoints.Add(new Android.Gms.Maps.Model.LatLng(stop.lat, stop.lon));
                 }
 
 		        if (firstStart)
 		        {
-			        MapFit(el, routeToDropoff);
+			        MapFit(mapPoints, routeToDropoff);
 			        firstStart = false;
 		        }
 		        else
@@ -504,7 +504,7 @@ namespace driver.v2.Droid.Activities.MainInterface
                 var dropoff_location = new Android.Gms.Maps.Model.LatLng(to_lat, to_long);
                 var taxi_location = new Android.Gms.Maps.Model.LatLng(MyLocation.Latitude, MyLocation.Longitude);
 
-                var el = new System.Collections.Generic.List<Android.Gms.Maps.Model.LatLng> { dropoff_location, taxi_location };
+                var mapPoints = new System.Collections.Generic.List<Android.Gms.Maps.Model.LatLng> { dropoff_location, taxi_location };
 
                 if (bearing != 0)
                 {

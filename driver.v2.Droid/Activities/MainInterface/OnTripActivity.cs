@@ -187,24 +187,24 @@ namespace driver.v2.Droid.Activities.MainInterface
         {
             var dialog = new ChooseTollLocationDialog(this);
 
-            dialog.SetPositiveButtonAction(ret =>
+            dialog.SetPositiveButtonAction(toll =>
             {
                 ShowLoadingOverlay("Processing", "Adding Toll...");
-                currentToll = ret;
+                currentToll = toll;
 
-                Singleton.driver.rideManager.addToll(ret.Code,
+                Singleton.driver.rideManager.addToll(toll.Code,
                 	Singleton.driver.rideManager.dropLat, Singleton.driver.rideManager.dropLon,
                      AddTollOnFailure, AddTollOnSuccess);
             });
 
-            dialog.SetManualButtonAction(ret =>
+            dialog.SetManualButtonAction(toll =>
             {
-                ShowYesNoAlert(string.Format("${0:0.00}", ret.Value), "OK?", () =>
+                ShowYesNoAlert(string.Format("${0:0.00}", toll.Value), "OK?", () =>
                 {
                     ShowLoadingOverlay("Processing", "Adding Toll...");
-                    currentToll = ret;
+                    currentToll = toll;
 
-                    Singleton.driver.rideManager.addToll(ret.Value,
+                    Singleton.driver.rideManager.addToll(toll.Value,
 	                    Singleton.driver.rideManager.dropLat, Singleton.driver.rideManager.dropLon,
 	                    AddTollOnFailure, AddTollOnSuccess);
                 }, ShowTollsDialog, "Yes", "No");

@@ -766,10 +766,10 @@ namespace driver.v2.Droid.Activities.MainInterface
             }
         }
 
-        private void MakePayment(Communication.APIReturn.TalderoEndTripInfo ret)
+        private void MakePayment(Communication.APIReturn.TalderoEndTripInfo tripInfo)
         {
             Singleton.driver.rideManager.ridePaidInCash(Model.TalderoDataStore.userId, Singleton.driver.rideManager.rideId,
-                string.Format("$ {0}", ret.rideFare),
+                string.Format("$ {0}", tripInfo.rideFare),
                 ShowMakePaymentReason, () => { HideLoadingOverlay(() => { RestartActivity(typeof(OnlineActivity)); }); });
         }
 

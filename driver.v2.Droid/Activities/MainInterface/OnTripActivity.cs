@@ -637,8 +637,8 @@ namespace driver.v2.Droid.Activities.MainInterface
 	                Singleton.driver.rideManager.dropLocation,
                     Singleton.driver.rideManager.dropLat, 
                     Singleton.driver.rideManager.dropLon));
-            var list = directionsHelper.GetDirectionsMenu();
-            list.Show();
+            var menu = directionsHelper.GetDirectionsMenu();
+            menu.Show();
         }
 
         private void Paired(bool paired)

@@ -379,7 +379,7 @@ namespace driver.v2.Droid.Activities
             // Example: 450 s and 3218.68 m give "7 min ᛫ 2.0 mi". Minutes are truncated, and miles
             // use 1609.34 m per mile.
             int minutes = (int)(rideRequest_PickUpSecondsEstimate / 60);
-            double miles = rideRequest_PickUpMeterEstimate / (double)1609.34;
+            double miles = rideRequest_PickUpMeterEstimate / 1609.34;
 
             costEstimateLbl.Text = "$" + rideRequest_CostEstimate.ToString("F2");
 

@@ -433,7 +433,7 @@ namespace driver.v2.Droid.Activities.MainInterface
                 UpdateCarImage();
                 RunOnUiThread(() =>
                 {
-                    infoMedallionNumberField.Text = $"{NewDriverDataStore.vehicleLicense}" + (string) (NewDriverDataStore.vehicleInfo.vehicleLicenseType == VehicleLicenseType.For_Hire ?  " (Green)" :" (Yellow)");
+                    infoMedallionNumberField.Text = $"{NewDriverDataStore.vehicleLicense}" + (NewDriverDataStore.vehicleInfo.vehicleLicenseType == VehicleLicenseType.For_Hire ?  " (Green)" :" (Yellow)");
                     infoMedallionPlateField.Text = NewDriverDataStore.vehicleInfo.licensePlate;
                     infoMedallionExpiryDateField.Text = NewDriverDataStore.vehicleInfo.expirationDate.ToShortDateString();
                     var infoMedallonWheelchairStatus = ((NewDriverDataStore.vehicleInfo.vehicleType & VehicleType.WheelchairAccessible) == VehicleType.WheelchairAccessible) ? "Yes" : "No";

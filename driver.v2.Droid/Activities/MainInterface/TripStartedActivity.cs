@@ -847,7 +847,7 @@ namespace driver.v2.Droid.Activities.MainInterface
                         lastETAEstimate = lastDistanceMeters * originalLastETAEstimate / originalLastDistanceMeters;
                         lastLocationTime = DateTime.Now;
 
-                        estimatesViewHandler.UpdateValues((int)lastETAEstimate, (int)lastDistanceMeters);
+                        estimatesViewHandler.UpdateValues(lastETAEstimate, lastDistanceMeters);
                     }
                     else
                     {

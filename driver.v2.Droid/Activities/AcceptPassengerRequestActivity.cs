@@ -389,26 +389,26 @@ namespace driver.v2.Droid.Activities
             }
             else
             {
-                string m = minutes.ToString();
-                string n = miles.ToString("N1");
-                string mL = " min ᛫ ";
-                string mi = " mi";
+                string minutesText = minutes.ToString();
+                string milesText = miles.ToString("N1");
+                string minutesSuffix = " min ᛫ ";
+                string milesSuffix = " mi";
 
                 StringBuilder builder = new StringBuilder();
-                builder.Append(m);
-                builder.Append(mL);
-                builder.Append(n);
-                builder.Append(mi);
+                builder.Append(minutesText);
+                builder.Append(minutesSuffix);
+                builder.Append(milesText);
+                builder.Append(milesSuffix);
                 string timePickUp = builder.ToString();
                 SpannableString spannableString = new SpannableString(timePickUp);
 
                 // In "7 min ᛫ 2.0 mi", " min ᛫ " is 7 characters, so spanStart is 8. The two spans
-                // enlarge "7" (0–1) and "2.0" (8–11) to 24 dp. Span lengths come from m and n, so
+                // enlarge "7" (0–1) and "2.0" (8–11) to 24 dp. Span lengths come from minutesText and milesText, so
                 // they still match if the culture changes the number format.
-                int spanStart = m.Length + mL.Length;
+                int spanStart = minutesText.Length + minutesSuffix.Length;
 
-                spannableString.SetSpan(new AbsoluteSizeSpan(ScreenUtilities.DpToPx(this, 24)), 0, m.Length, SpanTypes.ExclusiveExclusive);
-                spannableString.SetSpan(new AbsoluteSizeSpan(ScreenUtilities.DpToPx(this, 24)), spanStart, spanStart + n.Length, SpanTypes.ExclusiveExclusive);
+                spannableString.SetSpan(new AbsoluteSizeSpan(ScreenUtilities.DpToPx(this, 24)), 0, minutesText.Length, SpanTypes.ExclusiveExclusive);
+                spannableString.SetSpan(new AbsoluteSizeSpan(ScreenUtilities.DpToPx(this, 24)), spanStart, spanStart + milesText.Length, SpanTypes.ExclusiveExclusive);
 
                 estimateLbl.TextFormatted = spannableString;
             }

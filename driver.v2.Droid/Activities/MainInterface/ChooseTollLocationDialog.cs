@@ -157,14 +157,14 @@ namespace driver.v2.Droid.Activities.MainInterface
                 }
                 else
                 {
-                    AlertDialog.Builder argBuilder = new AlertDialog.Builder(this.Context);
-                    argBuilder.SetTitle("Error");
-                    argBuilder.SetMessage("The value entered cannot be processed. Please check the value and try again.");
-                    argBuilder.SetPositiveButton("OK", (sa, aa) =>
+                    AlertDialog.Builder errorBuilder = new AlertDialog.Builder(this.Context);
+                    errorBuilder.SetTitle("Error");
+                    errorBuilder.SetMessage("The value entered cannot be processed. Please check the value and try again.");
+                    errorBuilder.SetPositiveButton("OK", (sa, aa) =>
                     {
                         return;
                     });
-                    AlertDialog errorDialog = argBuilder.Create();
+                    AlertDialog errorDialog = errorBuilder.Create();
                     errorDialog.Show();
                 }
             });

@@ -1,8 +1,7 @@
 namespace Model.Ride
 {
     /// <summary>
-    /// Failure outcomes only; no member reports success, and alreadyAccepted is the default value
-    /// 0.
+    /// alreadyAccepted is the default value 0.
     /// </summary>
     public enum AcceptRideRequestStatus
     {

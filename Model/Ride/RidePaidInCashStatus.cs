@@ -1,7 +1,7 @@
 namespace Model.Ride
 {
     /// <summary>
-    /// Failure outcomes only; internalError is value 0 and so the default.
+    /// internalError is value 0 and so the default.
     /// </summary>
     public enum RidePaidInCashStatus
     {

@@ -18,7 +18,7 @@ namespace Model.User
 
     /// <summary>
     /// Each status enum below counts from 0 in declaration order, so inserting or reordering
-    /// members changes the numbers of those after them; unknown is last in each of them.
+    /// members changes the numbers of those after them.
     /// </summary>
     public enum CheckDriverForPasswordRecoveryStatus
     {

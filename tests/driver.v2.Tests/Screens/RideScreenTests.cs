@@ -156,7 +156,7 @@ namespace Driver.Tests.Screens
 			{
 				var id = Accept(phone, ("fare_type", "fixed"), ("drop_address", drop), ("drop_lat", lat), ("drop_lon", lon));
 				phone.Do("slide arrived_start_btn");
-				Assert.Contains("view txtWaitTime", phone.WaitFor("\"START TRIP\""));
+				Assert.Contains("\"START TRIP\"", phone.WaitFor("view txtWaitTime"));
 				phone.Do("slide arrived_start_btn");
 				Assert.Contains("\"END TRIP\"", phone.WaitFor("activity: OnTripActivity"));
 
@@ -205,7 +205,9 @@ namespace Driver.Tests.Screens
 
 				// A start the server refuses after the wait leaves the trip cancellable.
 				phone.Do("slide arrived_start_btn");
-				Assert.DoesNotContain("view cancel_btn", phone.WaitFor("\"START TRIP\""));
+				var waiting = phone.WaitFor("view txtWaitTime");
+				Assert.Contains("\"START TRIP\"", waiting);
+				Assert.DoesNotContain("view cancel_btn", waiting);
 				var store = fixture.Server.Services.GetRequiredService<Store>();
 				var merchants = store.App["ride_merchants"].AsArray();
 				var kept = merchants.ToArray();
@@ -227,7 +229,7 @@ namespace Driver.Tests.Screens
 				phone.Do("tap cancel_btn");
 				phone.WaitFor("dialog: Confirm Trip Cancellation");
 				phone.Do("alert Cancel");
-				Assert.Contains("row cancelReasonList 1 \"Rider asked to cancel\"", phone.WaitFor("activity: TripCancelActivity"));
+				phone.WaitFor("row cancelReasonList 1 \"Rider asked to cancel\"");
 				phone.Do("item cancelReasonList 1");
 				phone.WaitFor("activity: OnlineActivity");
 				Assert.Contains("ride is cancelled", fixture.Post("/sim/trip_paired", ("ride_id", id)).body.ToString());
